@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members and only marks its object.
+/// </summary>
+public class MissionsButtonsPanel : MonoBehaviour {}
