@@ -1,6 +1,5 @@
 using DG.Tweening;
 using OBTAVEL;
-using OBTAVEL.PopularityRating;
 using System;
 using UnityEngine;
 using System.Collections;
@@ -120,6 +119,7 @@ public class MissionsController : MonoBehaviour
 		InitTaxiClientsPool();
 		_operator.InitOperator();
 		InitOperatorsPhrases();
+		StartMissionController();
 	}
 
 	#region Taxi missions

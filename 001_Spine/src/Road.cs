@@ -73,6 +73,10 @@ public class Road : MonoBehaviour
     private void Start()
     {
         InitTypes();
+        northColliderComponent = northCollider.GetComponent<Collider>();
+        eastColliderComponent = eastCollider.GetComponent<Collider>();
+        southColliderComponent = southCollider.GetComponent<Collider>();
+        westColliderComponent = westCollider.GetComponent<Collider>();
         coinsPool = PoolManager.GetPoolByName("Coins");
         chestPool = PoolManager.GetPoolByName("Chests");
         waterBarrelPool = PoolManager.GetPoolByName("WaterBarrel");
@@ -370,6 +374,7 @@ public class Road : MonoBehaviour
             obstaclePool = PoolManager.GetPoolByName("Obstacle");
 
         GameObject obstacle = obstaclePool.GetPooledObject(transform.position.SetY(0.2f), true);
+        obstacleRef = obstacle.GetComponent<Obstacle>();
         obstacle.GetComponent<Obstacle>().Initialize();
 
         // East-west roads turn the obstacle 90 degrees about Y.

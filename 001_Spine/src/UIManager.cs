@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using AdmobAdLib;
 using DG.Tweening;
 using System.Collections;
 using System.Collections.Generic;
@@ -394,7 +393,7 @@ public class UIManager : MonoBehaviour
 
         moneyBagsGatheringPanel.transform.DOPunchScale(Vector3.one / 10, 0.5f, 1);
 
-        StartCoroutine(Waiter(0.5f, () => AudioHandler.PlayMoneyBagUI()));
+        StartCoroutine(Waiter(0.5f, () => Game.AudioHandler.PlayMoneyBagUI()));
     }
 
     public void GeneratePickedByCarMoneyBag(Action onBagReachedTarget = null)
@@ -830,6 +829,11 @@ public class UIManager : MonoBehaviour
     public void HideTimerPanel()
     {
         timerPanel.gameObject.SetActive(false);
+    }
+
+    public void UpdateTimerPanel(int seconds)
+    {
+        timerText.text = string.Format("{0:D1}:{1:D2}", seconds / 60, seconds % 60);
     }
     #endregion
 

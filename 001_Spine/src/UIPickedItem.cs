@@ -3,7 +3,6 @@ using DG.Tweening;
 using Game;
 using System;
 using UnityEngine.UI;
-using OBTAVEL.Features.Stats;
 
 /// <summary>
 /// Flies a picked money bag or water barrel to its HUD counter, then deactivates.

@@ -3,7 +3,7 @@ using UnityEngine;
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Languages;
+using static Languages;
 using OBTAVEL.SceneManagement;
 
 namespace OBTAVEL.AssetBundles

@@ -1,5 +1,6 @@
 using OBTAVEL.Audio;
 using OBTAVEL;
+using Tutorial;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

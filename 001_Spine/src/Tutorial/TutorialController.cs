@@ -15,6 +15,7 @@ namespace Tutorial
     /// </summary>
     public class TutorialController
     {
+        public enum TurnDirection { Left, Right }
         public static Action FirstStart;
         public static Action StartNewCycle;
         public static Action FinishCurrentCycle;

@@ -185,6 +185,7 @@ namespace OBTAVEL.Audio
 
             return this;
         }
+        public AudioHandler Group (StreamGroup group) { return Group((int)group); }
 
         /// <summary>
         /// Set voice volume in play sound time

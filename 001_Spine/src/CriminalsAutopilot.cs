@@ -1,0 +1,276 @@
+using System.Collections;
+using OBTAVEL;
+using UnityEngine;
+
+/// <summary>
+/// The criminals' car of the police mission. It waits, parked on a random road, for the police
+/// car; then it drives away along the route through the city while a chase timer runs. Car thieves
+/// and robbers are caught on the highway; bank robbers throw money bags and escape.
+/// </summary>
+public class CriminalsAutopilot : MonoBehaviour
+{
+	public static CriminalsAutopilot instance;
+
+	[SerializeField] private float citySpeed = 20f;
+	[SerializeField] private float highwaySpeed = 15f;
+	/// <summary>
+	/// How far ahead of the police car the criminals appear on the highway.
+	/// </summary>
+	[SerializeField] private float highwayLead = 40f;
+	/// <summary>
+	/// Seconds to catch the criminals before the mission fails.
+	/// </summary>
+	[SerializeField] private int chaseTime = 60;
+	/// <summary>
+	/// The distance shown as the full progress bar.
+	/// </summary>
+	[SerializeField] private float maxTrackedDistance = 100f;
+	[SerializeField] private float bagsThrowingDelay = 5f;
+	[SerializeField] private int bagsToThrow = 5;
+
+	/// <summary>
+	/// Distance to the police car as 0 (touching) .. 1 (maxTrackedDistance or more); -1 while not
+	/// chasing.
+	/// </summary>
+	[HideInInspector] public float distanceToPlayerState = -1;
+
+	private MissionsController.PoliceMissionType missionType;
+	private Coroutine waitingForSearch;
+	private Road currentRoad;
+	private Road nextRoad;
+	private Direction movingDirection;
+	private bool isDriving;
+	private bool isOnHighway;
+	private bool isThrowingBags;
+	private int bagsThrown;
+	private float chaseTimePassed;
+	private int shownSeconds;
+
+	private void Awake()
+	{
+		instance = this;
+	}
+
+	/// <summary>
+	/// Hides the car for a new mission; it is parked once the police car starts searching.
+	/// </summary>
+	public void InitializeCar(MissionsController.PoliceMissionType policeMissionType)
+	{
+		instance = this;
+		missionType = policeMissionType;
+		DisableCar();
+		// Run by the kept runner: this car is inactive until it is parked.
+		waitingForSearch = CoroutineHandler.Start(WaitForSearching());
+	}
+
+	private IEnumerator WaitForSearching()
+	{
+		while (MissionsController.CurrentMission == Mission.Police)
+		{
+			if (MissionsController.CurrentState == MissionsController.State.PoliceCatchACriminalSearching)
+			{
+				waitingForSearch = null;
+				Park();
+				yield break;
+			}
+			yield return null;
+		}
+		waitingForSearch = null;
+	}
+
+	/// <summary>
+	/// Parks on a random road other than the police car's, facing an open way, and leads the
+	/// navigation there.
+	/// </summary>
+	private void Park()
+	{
+		NavigationController navigation = NavigationController.instance;
+		Road road;
+		do
+		{
+			road = navigation[navigation.GetRandomRoadToStop()];
+		} while (road == CarController.instance.currentRoad);
+
+		currentRoad = road;
+		nextRoad = null;
+		movingDirection = Direction.None;
+		for (Direction d = Direction.N; movingDirection == Direction.None && d <= Direction.W; d = (Direction)((int)d * 2))
+		{
+			if (navigation.IsOpen(road, d))
+				movingDirection = d;
+		}
+		MissionsController.instance.LaunchACriminal(road.coordinates, NavigationController.GetNextRoad(road.coordinates, movingDirection));
+		transform.eulerAngles = new Vector3(0, CarController.GetAngle(movingDirection), 0);
+		navigation.SetNewDestinationPoint(road.coordinates);
+	}
+
+	/// <summary>
+	/// The police car has come: the criminals start from its road, one road ahead on its route,
+	/// and the chase timer starts.
+	/// </summary>
+	public void EnableNavigation(Road policeCarRoad, Direction policeCarDirection)
+	{
+		currentRoad = policeCarRoad;
+		movingDirection = policeCarDirection;
+		nextRoad = null;
+		if (ChooseNextRoad())
+		{
+			transform.position = nextRoad.transform.position.SetY(transform.position.y);
+			currentRoad = nextRoad;
+			nextRoad = null;
+		}
+
+		isDriving = true;
+		isOnHighway = false;
+		isThrowingBags = false;
+		bagsThrown = 0;
+		chaseTimePassed = 0;
+		shownSeconds = -1;
+		UIManager.instance.ShowTimerPanel();
+	}
+
+	private void Update()
+	{
+		if (!isDriving)
+			return;
+
+		CarController car = CarController.instance;
+		float dt = Time.deltaTime;
+		if (isOnHighway)
+		{
+			transform.position += transform.forward * highwaySpeed * dt;
+		}
+		else if (MissionsController.CurrentState == MissionsController.State.PoliceCatchACriminalHighwayCatching && car.CurrentDriveMode == CarController.DriveMode.Highway)
+		{
+			// The criminals got onto the highway ahead of the police car.
+			isOnHighway = true;
+			transform.rotation = car.transformRef.rotation;
+			transform.position = car.transformRef.position + car.transformRef.forward * highwayLead;
+		}
+		else
+		{
+			DriveInCity(citySpeed * dt);
+		}
+		if (!isDriving)
+			return;
+
+		distanceToPlayerState = Mathf.Clamp01(Vector3.Distance(transform.position, car.transformRef.position) / maxTrackedDistance);
+
+		if (missionType == MissionsController.PoliceMissionType.MoneyGathering && !isThrowingBags && chaseTimePassed >= bagsThrowingDelay)
+		{
+			isThrowingBags = true;
+			MissionsController.instance.OnCriminalsStartedBagsThrowing();
+		}
+
+		UpdateChaseTimer(dt);
+	}
+
+	private void UpdateChaseTimer(float dt)
+	{
+		MissionsController.State state = MissionsController.CurrentState;
+		if (MissionsController.CurrentMission != Mission.Police || (state != MissionsController.State.PoliceCatchACriminalChasing && state != MissionsController.State.PoliceCatchACriminalHighwayCatching))
+			return;
+
+		chaseTimePassed += dt;
+		int secondsLeft = Mathf.CeilToInt(chaseTime - chaseTimePassed);
+		if (secondsLeft <= 0)
+		{
+			isDriving = false;
+			MissionsController.instance.BreakPoliceMission();
+		}
+		else if (secondsLeft != shownSeconds)
+		{
+			shownSeconds = secondsLeft;
+			UIManager.instance.UpdateTimerPanel(secondsLeft);
+		}
+	}
+
+	/// <summary>
+	/// Road centre to road centre, like the police car.
+	/// </summary>
+	private void DriveInCity(float distance)
+	{
+		while (distance > 0 && isDriving)
+		{
+			if (nextRoad == null && !ChooseNextRoad())
+				return;
+			Vector3 target = nextRoad.transform.position.SetY(transform.position.y);
+			float left = Vector3.Distance(transform.position, target);
+			if (distance < left)
+			{
+				transform.position = Vector3.MoveTowards(transform.position, target, distance);
+				return;
+			}
+			transform.position = target;
+			distance -= left;
+			currentRoad = nextRoad;
+			nextRoad = null;
+			OnRoadReached();
+		}
+	}
+
+	/// <summary>
+	/// The route's way while on it, else straight, else any open way; back only at a dead end.
+	/// </summary>
+	private bool ChooseNextRoad()
+	{
+		NavigationController navigation = NavigationController.instance;
+		Direction back = CarController.GetOppositeDirection(movingDirection);
+		Direction direction = navigation.GetNavigationDirection(currentRoad);
+		if (direction == back || !navigation.IsOpen(currentRoad, direction))
+			direction = navigation.IsOpen(currentRoad, movingDirection) ? movingDirection : Direction.None;
+		for (Direction d = Direction.N; direction == Direction.None && d <= Direction.W; d = (Direction)((int)d * 2))
+		{
+			if (d != back && navigation.IsOpen(currentRoad, d))
+				direction = d;
+		}
+		if (direction == Direction.None && navigation.IsOpen(currentRoad, back))
+			direction = back;
+		if (direction == Direction.None)
+			return false;
+
+		movingDirection = direction;
+		transform.eulerAngles = new Vector3(0, CarController.GetAngle(direction), 0);
+		nextRoad = navigation[NavigationController.GetNextRoad(currentRoad.coordinates, direction)];
+		return true;
+	}
+
+	/// <summary>
+	/// Bank robbers drop a bag on each road they reach; after the last one they escape.
+	/// </summary>
+	private void OnRoadReached()
+	{
+		if (!isThrowingBags || bagsThrown >= bagsToThrow)
+			return;
+
+		PoolManager.GetPoolByName("MoneyBag").GetPooledObject(currentRoad.transform.position.SetY(0.2f), true).GetComponent<MoneyBag>().roadReference = currentRoad;
+		bagsThrown++;
+		if (bagsThrown == bagsToThrow)
+		{
+			isDriving = false;
+			MissionsController.instance.OnCriminalsEscapedMoneyGathering();
+		}
+	}
+
+	/// <summary>
+	/// Caught: the car stops where it is for the arrest scene.
+	/// </summary>
+	public void OnCatched()
+	{
+		isDriving = false;
+		distanceToPlayerState = -1;
+	}
+
+	public void DisableCar()
+	{
+		if (waitingForSearch != null)
+		{
+			CoroutineHandler.Stop(waitingForSearch);
+			waitingForSearch = null;
+		}
+		isDriving = false;
+		isOnHighway = false;
+		distanceToPlayerState = -1;
+		gameObject.SetActive(false);
+	}
+}

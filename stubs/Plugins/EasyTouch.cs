@@ -1,0 +1,13 @@
+// Stand-in for the touch gesture plug-in's types that the game's Finger extends; gestures are not
+// recognised here.
+public class BaseFinger
+{
+	public int fingerIndex;
+}
+
+public class EasyTouch
+{
+	public enum GestureType { Tap, LongTap, Swipe, Cancel, None }
+
+	public enum SwipeDirection { None, Left, Right, Up, Down, Other }
+}

@@ -1,0 +1,274 @@
+// Stand-in for Unity's object model: Object, GameObject, Component, Behaviour, MonoBehaviour.
+// Life-cycle messages are sent by reflection as the engine does (see Host.cs).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+	public class Object
+	{
+		static int next_id;
+		readonly int id = ++next_id;
+		internal bool destroyed;
+
+		public virtual string name { get; set; }
+
+		public int GetInstanceID() { return id; }
+
+		public override string ToString() { return name + " (" + GetType().Name + ")"; }
+		public override bool Equals(object other) { return other is Object o ? this == o : other == null && destroyed; }
+		public override int GetHashCode() { return id; }
+
+		public static bool operator ==(Object a, Object b)
+		{
+			bool a_null = (object)a == null || a.destroyed, b_null = (object)b == null || b.destroyed;
+			if (a_null || b_null) return a_null && b_null;
+			return ReferenceEquals(a, b);
+		}
+		public static bool operator !=(Object a, Object b) { return !(a == b); }
+		public static implicit operator bool(Object o) { return o != null; }
+
+		public static void Destroy(Object obj, float t = 0f)
+		{
+			if (obj != null) Host.ScheduleDestroy(obj, t);
+		}
+
+		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false)
+		{
+			if (obj != null) Host.DestroyNow(obj);
+		}
+
+		public static void DontDestroyOnLoad(Object target)
+		{
+			var go = target as GameObject ?? (target as Component)?.gameObject;
+			if (go != null) go.transform.root.gameObject.kept = true;
+		}
+
+		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null, false); }
+		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent, false); }
+		public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object { return (T)Cloner.Clone(original, parent, instantiateInWorldSpace); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return Instantiate(original, position, rotation, null); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+		{
+			T clone = (T)Cloner.Clone(original, parent, false, true);
+			var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
+			t.position = position;
+			t.rotation = rotation;
+			Cloner.Activate(t.gameObject);
+			return clone;
+		}
+		public static Object Instantiate(Object original) { return Cloner.Clone(original, null, false); }
+
+		public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
+
+		public static T[] FindObjectsOfType<T>() where T : Object
+		{
+			var found = new List<T>();
+			foreach (var go in Host.objects.ToArray())
+			{
+				if (!go.activeInHierarchy) continue;
+				if (go is T g) found.Add(g);
+				foreach (var c in go.components) if (c is T tc && !c.destroyed) found.Add(tc);
+			}
+			return found.ToArray();
+		}
+
+		internal Object ShallowCopy() { return (Object)MemberwiseClone(); }
+	}
+
+	public sealed class GameObject : Object
+	{
+		internal readonly List<Component> components = new List<Component>();
+		internal bool kept;
+		bool active_self = true;
+		string scene_name;
+
+		public Transform transform { get; internal set; }
+		public int layer { get; set; }
+		public string tag { get; set; } = "Untagged";
+		public GameObject gameObject { get { return this; } }
+		public Scene scene { get { return kept ? new Scene("DontDestroyOnLoad", -1) : SceneManager.GetSceneByName(scene_name); } }
+
+		public GameObject() : this("New Game Object") { }
+		public GameObject(string name) : this(name, null) { }
+		public GameObject(string name, params Type[] components)
+		{
+			this.name = name;
+			scene_name = SceneManager.GetActiveScene().name;
+			bool rect = components != null && components.Contains(typeof(RectTransform));
+			transform = rect ? new RectTransform() : new Transform();
+			transform.gameObject = this;
+			this.components.Add(transform);
+			Host.objects.Add(this);
+			if (components != null)
+				foreach (var type in components)
+					if (!typeof(Transform).IsAssignableFrom(type)) AddComponent(type);
+		}
+
+		internal GameObject(bool _) { Host.objects.Add(this); scene_name = SceneManager.GetActiveScene().name; }
+
+		public bool activeSelf { get { return active_self; } }
+		public bool activeInHierarchy
+		{
+			get
+			{
+				if (destroyed) return false;
+				for (var t = transform; t != null; t = t.parent)
+					if (!t.gameObject.active_self) return false;
+				return true;
+			}
+		}
+
+		public void SetActive(bool value)
+		{
+			if (value == active_self || destroyed) return;
+			bool was = activeInHierarchy;
+			active_self = value;
+			bool now = activeInHierarchy;
+			if (was != now) Lifecycle.ActivationChanged(this, now);
+		}
+
+		internal void SetActiveSilently(bool value) { active_self = value; }
+
+		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+
+		public Component AddComponent(Type type)
+		{
+			if (type == typeof(RectTransform) && !(transform is RectTransform))
+			{
+				var rect = new RectTransform();
+				rect.CopyFrom(transform);
+				components[0] = rect;
+				transform = rect;
+				return rect;
+			}
+			var c = (Component)Activator.CreateInstance(type, true);
+			c.gameObject = this;
+			components.Add(c);
+			if (activeInHierarchy) Lifecycle.Awaken(c);
+			return c;
+		}
+
+		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+		public Component GetComponent(Type type) { return components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c)); }
+		public T[] GetComponents<T>() { return components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray(); }
+		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
+
+		public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
+
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+		{
+			var list = new List<T>();
+			Collect(transform, includeInactive, list);
+			return list.ToArray();
+		}
+
+		static void Collect<T>(Transform t, bool includeInactive, List<T> list)
+		{
+			if (!includeInactive && !t.gameObject.activeInHierarchy) return;
+			list.AddRange(t.gameObject.GetComponents<T>());
+			foreach (var child in t.children.ToArray()) Collect(child, includeInactive, list);
+		}
+
+		public T GetComponentInParent<T>()
+		{
+			for (var t = transform; t != null; t = t.parent)
+			{
+				var c = t.gameObject.GetComponent<T>();
+				if (c != null) return c;
+			}
+			return default(T);
+		}
+
+		public bool CompareTag(string tag) { return this.tag == tag; }
+
+		public void SendMessage(string methodName, object value = null)
+		{
+			foreach (var c in components.ToArray())
+				if (!c.destroyed) Lifecycle.Call(c, methodName, value);
+		}
+
+		public static GameObject Find(string name)
+		{
+			return Host.objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+		}
+
+		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
+		public static GameObject FindGameObjectWithTag(string tag) { return Host.objects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
+		public static GameObject[] FindGameObjectsWithTag(string tag) { return Host.objects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
+	}
+
+	public class Component : Object
+	{
+		internal bool awoken, started, enable_called;
+		GameObject game_object;
+
+		public GameObject gameObject { get { return game_object; } internal set { game_object = value; } }
+		public Transform transform { get { return game_object.transform; } }
+		public override string name { get { return game_object?.name; } set { game_object.name = value; } }
+		public string tag { get { return game_object.tag; } set { game_object.tag = value; } }
+
+		public bool CompareTag(string tag) { return game_object.CompareTag(tag); }
+		public T GetComponent<T>() { return game_object.GetComponent<T>(); }
+		public Component GetComponent(Type type) { return game_object.GetComponent(type); }
+		public T[] GetComponents<T>() { return game_object.GetComponents<T>(); }
+		public bool TryGetComponent<T>(out T component) { return game_object.TryGetComponent(out component); }
+		public T GetComponentInChildren<T>(bool includeInactive = false) { return game_object.GetComponentInChildren<T>(includeInactive); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return game_object.GetComponentsInChildren<T>(includeInactive); }
+		public T GetComponentInParent<T>() { return game_object.GetComponentInParent<T>(); }
+		public void SendMessage(string methodName, object value = null) { game_object.SendMessage(methodName, value); }
+
+		internal virtual bool Runs { get { return true; } }
+	}
+
+	public class Behaviour : Component
+	{
+		bool is_enabled = true;
+
+		public bool enabled
+		{
+			get { return is_enabled; }
+			set
+			{
+				if (value == is_enabled) return;
+				is_enabled = value;
+				if (gameObject != null && gameObject.activeInHierarchy) Lifecycle.EnabledChanged(this, value);
+			}
+		}
+
+		public bool isActiveAndEnabled { get { return is_enabled && gameObject.activeInHierarchy; } }
+
+		internal override bool Runs { get { return is_enabled; } }
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			if (routine == null) throw new NullReferenceException("routine is null");
+			if (!gameObject.activeInHierarchy)
+			{
+				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
+				return null;
+			}
+			return Coroutines.Start(this, routine);
+		}
+
+		public void StopCoroutine(Coroutine routine) { Coroutines.Stop(routine); }
+		public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
+		public void StopAllCoroutines() { Coroutines.StopAll(this); }
+
+		public void Invoke(string methodName, float time) { StartCoroutine(InvokeLater(methodName, time)); }
+
+		IEnumerator InvokeLater(string methodName, float time)
+		{
+			yield return new WaitForSeconds(time);
+			Lifecycle.Call(this, methodName, null);
+		}
+
+		public static void print(object message) { Debug.Log(message); }
+	}
+}

@@ -1,0 +1,246 @@
+// Stand-in for Unity's UI (UnityEngine.UI): graphics keep their state (nothing is drawn); Button,
+// Toggle, ToggleGroup, Slider and ScrollRect do their logic and raise their events.
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public abstract class Graphic : UIBehaviour
+	{
+		[SerializeField] protected Color m_Color = Color.white;
+		[SerializeField] private bool m_RaycastTarget = true;
+
+		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
+		public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
+
+		// A UI object always has a RectTransform; a plain Transform is turned into one.
+		public RectTransform rectTransform
+		{
+			get { return transform as RectTransform ?? (RectTransform)gameObject.AddComponent(typeof(RectTransform)); }
+		}
+
+		public virtual void SetNativeSize() { }
+	}
+
+	public abstract class MaskableGraphic : Graphic { }
+
+	public class Image : MaskableGraphic
+	{
+		[SerializeField] private Sprite m_Sprite;
+		[SerializeField] private float m_FillAmount = 1f;
+		private Sprite m_OverrideSprite;
+
+		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
+		public Sprite overrideSprite { get { return m_OverrideSprite ?? m_Sprite; } set { m_OverrideSprite = value; } }
+		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
+
+		// The size becomes the shown sprite's size in pixels.
+		public override void SetNativeSize()
+		{
+			Sprite shown = overrideSprite;
+			if (shown == null) return;
+			RectTransform rt = rectTransform;
+			rt.anchorMax = rt.anchorMin;
+			rt.sizeDelta = shown.rect.size;
+		}
+	}
+
+	public class Text : MaskableGraphic
+	{
+		[SerializeField] private string m_Text = "";
+		[SerializeField] private TextAnchor m_Alignment = TextAnchor.UpperLeft;
+
+		public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+		public TextAnchor alignment { get { return m_Alignment; } set { m_Alignment = value; } }
+	}
+
+	public class Selectable : UIBehaviour
+	{
+		[SerializeField] private bool m_Interactable = true;
+		[SerializeField] private Graphic m_TargetGraphic;
+
+		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
+		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
+
+		public virtual bool IsInteractable() { return m_Interactable; }
+	}
+
+	public class Button : Selectable, IPointerClickHandler
+	{
+		public class ButtonClickedEvent : UnityEvent { }
+
+		[SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
+			m_OnClick.Invoke();
+		}
+	}
+
+	public class Toggle : Selectable, IPointerClickHandler
+	{
+		public class ToggleEvent : UnityEvent<bool> { }
+
+		[SerializeField] private bool m_IsOn;
+		[SerializeField] private ToggleGroup m_Group;
+		public ToggleEvent onValueChanged = new ToggleEvent();
+
+		public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
+
+		public ToggleGroup group
+		{
+			get { return m_Group; }
+			set
+			{
+				if (m_Group != null) m_Group.UnregisterToggle(this);
+				m_Group = value;
+				if (value != null && IsActive())
+				{
+					value.RegisterToggle(this);
+					if (m_IsOn) value.NotifyToggleOn(this);
+				}
+			}
+		}
+
+		public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
+
+		void Set(bool value, bool sendCallback)
+		{
+			if (m_IsOn == value) return;
+			m_IsOn = value;
+			// In a group that needs one toggle on, the last one on cannot be switched off.
+			if (m_Group != null && m_Group.isActiveAndEnabled && IsActive() &&
+				(m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)))
+			{
+				m_IsOn = true;
+				m_Group.NotifyToggleOn(this, sendCallback);
+			}
+			if (sendCallback) onValueChanged.Invoke(m_IsOn);
+		}
+
+		protected virtual void OnEnable() { if (m_Group != null) m_Group.RegisterToggle(this); }
+		protected virtual void OnDisable() { if (m_Group != null) m_Group.UnregisterToggle(this); }
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
+			isOn = !isOn;
+		}
+	}
+
+	public class ToggleGroup : UIBehaviour
+	{
+		[SerializeField] private bool m_AllowSwitchOff;
+		readonly List<Toggle> toggles = new List<Toggle>();
+
+		public bool allowSwitchOff { get { return m_AllowSwitchOff; } set { m_AllowSwitchOff = value; } }
+
+		public void RegisterToggle(Toggle toggle) { if (!toggles.Contains(toggle)) toggles.Add(toggle); }
+		public void UnregisterToggle(Toggle toggle) { toggles.Remove(toggle); }
+		public bool AnyTogglesOn() { return toggles.Exists(t => t.isOn); }
+
+		// Switches every other toggle of the group off.
+		public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+		{
+			foreach (var t in toggles.ToArray())
+			{
+				if (t == toggle) continue;
+				if (sendCallback) t.isOn = false;
+				else t.SetIsOnWithoutNotify(false);
+			}
+		}
+
+		// At start a group that needs one toggle on keeps exactly one on.
+		protected virtual void Start()
+		{
+			Toggle first = toggles.Find(t => t.isOn);
+			if (first != null) NotifyToggleOn(first);
+			else if (!m_AllowSwitchOff && toggles.Count > 0) toggles[0].isOn = true;
+		}
+	}
+
+	public class Slider : Selectable
+	{
+		public class SliderEvent : UnityEvent<float> { }
+
+		[SerializeField] private float m_MinValue;
+		[SerializeField] private float m_MaxValue = 1f;
+		[SerializeField] private float m_Value;
+		public SliderEvent onValueChanged = new SliderEvent();
+
+		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
+		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
+		public virtual float value { get { return m_Value; } set { Set(value); } }
+
+		public float normalizedValue
+		{
+			get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value); }
+			set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
+		}
+
+		void Set(float input)
+		{
+			float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
+			if (m_Value == v) return;
+			m_Value = v;
+			onValueChanged.Invoke(v);
+		}
+	}
+
+	// Scroll position from the content's offset in the viewport (content anchored top left).
+	public class ScrollRect : UIBehaviour
+	{
+		[SerializeField] private RectTransform m_Content;
+		[SerializeField] private RectTransform m_Viewport;
+		[SerializeField] private bool m_Horizontal = true;
+		[SerializeField] private bool m_Vertical = true;
+
+		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
+		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
+		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
+		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
+
+		Rect ViewRect
+		{
+			get
+			{
+				RectTransform view = m_Viewport != null ? m_Viewport : transform as RectTransform;
+				return view != null ? view.rect : new Rect();
+			}
+		}
+
+		// 0 = left edge shown, 1 = right edge shown.
+		public float horizontalNormalizedPosition
+		{
+			get
+			{
+				float hidden = m_Content.rect.width - ViewRect.width;
+				return hidden <= 0f ? 0f : -m_Content.anchoredPosition.x / hidden;
+			}
+			set
+			{
+				float hidden = Mathf.Max(0f, m_Content.rect.width - ViewRect.width);
+				m_Content.anchoredPosition = new Vector2(-value * hidden, m_Content.anchoredPosition.y);
+			}
+		}
+
+		// 1 = top edge shown, 0 = bottom edge shown.
+		public float verticalNormalizedPosition
+		{
+			get
+			{
+				float hidden = m_Content.rect.height - ViewRect.height;
+				return hidden <= 0f ? 0f : 1f - m_Content.anchoredPosition.y / hidden;
+			}
+			set
+			{
+				float hidden = Mathf.Max(0f, m_Content.rect.height - ViewRect.height);
+				m_Content.anchoredPosition = new Vector2(m_Content.anchoredPosition.x, (1f - value) * hidden);
+			}
+		}
+	}
+}
