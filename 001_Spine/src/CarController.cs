@@ -244,6 +244,8 @@ public class CarController : MonoBehaviour
 		nextRoad = null;
 		transformRef.position = road.transform.position.SetY(cityHeight);
 		SetMovingDirection(direction);
+		// A road still closed here is tried again while driving.
+		ChooseNextRoad();
 	}
 
 	public void PlaceOnHighway(Transform point)

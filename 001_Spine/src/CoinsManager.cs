@@ -109,13 +109,11 @@ public class CoinsManager : MonoBehaviour
 				if (direction == Direction.None)
 					break;
 				road = NavigationController.instance[NavigationController.GetNextRoad(road.coordinates, direction)];
-				if (road == null)
-					break;
 				position = road.transform.position.SetY(0.2f);
 			}
 			else
 			{
-				position = (car.transformRef.position + car.transformRef.forward * 12 * i).SetY(0.2f);
+				position = car.transformRef.position + car.transformRef.forward * 12 * i;
 			}
 
 			Coin coin = coinsPool.GetPooledObject(position, true).GetComponent<Coin>();
@@ -132,18 +130,17 @@ public class CoinsManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Straight on when the road allows it, else another open way that is not back.
+	/// Straight on when open, else another open way that is not back; None at a dead end.
 	/// </summary>
 	private static Direction GetWayOn(Road road, Direction direction)
 	{
-		if (road == null)
-			return Direction.None;
-		if (direction != Direction.None && road.IsDirectionAllowed(direction))
+		NavigationController navigation = NavigationController.instance;
+		if (navigation.IsOpen(road, direction))
 			return direction;
-		Direction back = (Direction)((((int)direction << 2) | ((int)direction >> 2)) & 15);
+		Direction back = CarController.GetOppositeDirection(direction);
 		for (Direction d = Direction.N; d <= Direction.W; d = (Direction)((int)d * 2))
 		{
-			if (d != back && road.IsDirectionAllowed(d))
+			if (d != back && navigation.IsOpen(road, d))
 				return d;
 		}
 		return Direction.None;

@@ -27,6 +27,7 @@ namespace OBTAVEL
         public long content_length;
 
         string[] necessary_for;
+        int requests;
 
         protected LoadableObject(string identifier)
         {
@@ -54,11 +55,24 @@ namespace OBTAVEL
                    identifier.StartsWith("https://", StringComparison.OrdinalIgnoreCase);
         }
 
+        /// <summary>
+        /// Starts on the next frame, so a load asked again from the previous one's OnLoadDone
+        /// begins after that one has ended.
+        /// </summary>
         public void LoadAsync()
         {
             if (loadPrepared) return;
             loadPrepared = true;
-            CoroutineHandler.Start(GetEnumerator());
+            requests++;
+            CoroutineHandler.Start(LoadNextFrame());
+        }
+
+        IEnumerator LoadNextFrame()
+        {
+            yield return null;
+            // Disposed meanwhile: nothing to load.
+            if (!isDone)
+                yield return GetEnumerator();
         }
 
         /// <summary>
@@ -79,6 +93,7 @@ namespace OBTAVEL
         {
             if (loadPrepared) return;
             loadPrepared = true;
+            requests++;
             SceneLoaderBase.AddLoadable(this);
         }
 
@@ -97,13 +112,18 @@ namespace OBTAVEL
                                           (load.necessary_for.Length == 0 || Array.IndexOf(load.necessary_for, scene) >= 0));
         }
 
+        /// <summary>
+        /// Runs the load; it is done at the end unless a new load was asked for meanwhile.
+        /// </summary>
         public IEnumerator GetEnumerator()
         {
             loadPrepared = true;
+            int request = requests;
             running.Add(this);
             yield return GetInstruction();
             running.Remove(this);
-            isDone = true;
+            if (request == requests)
+                isDone = true;
         }
 
         /// <summary>

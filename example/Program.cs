@@ -1,0 +1,143 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using OBTAVEL;
+using OBTAVEL.SceneManagement;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Example
+{
+	/// <summary>
+	/// The start: plays the engine's part. It builds the scenes, boots the game as a device would
+	/// (the build's first scene, then the splash to the scene asked for) and runs the commands read
+	/// from standard input; the game's own log lines are the output.
+	/// </summary>
+	static class Program
+	{
+		static readonly Vector3 centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
+		static readonly string[] panels = { "MissionsIndicatorsPanel", "StartMissionPanel", "PurchasePanel", "PausePanel", "TimerPanel",
+			"WaterGatheringPanel", "MoneyBagsGatheringPanel", "MissionCompletePanel", "MissionFailedPanel" };
+
+		static int Main(string[] args)
+		{
+			string scene = args.Length > 0 ? args[0] : "Game";
+			Host.PersistentDataPath = Environment.GetEnvironmentVariable("CITY_DRIVER_SAVE") ?? Path.Combine(Path.GetTempPath(), "city-driver-example");
+			if (int.TryParse(Environment.GetEnvironmentVariable("CITY_DRIVER_SEED") ?? "1", out int seed))
+				UnityEngine.Random.InitState(seed);
+			Scenes.Register();
+			if (!SceneManager.GetSceneByName(scene).IsValid())
+			{
+				Console.Error.WriteLine("usage: Example [InitScene|MainMenu|Game]");
+				return 1;
+			}
+			Scenes.UsePlaceholderSounds(Path.Combine(AppContext.BaseDirectory, "data"));
+			if (scene != SceneLoaderBase.zero_scene)
+				OBTAVELSettings.settings.first_scene_name = scene;
+
+			SceneManager.LoadScene(SceneLoaderBase.zero_scene);
+			Host.Frame();
+			Host.Boot();
+			Settle(SceneLoaderBase.first_scene);
+
+			string line;
+			while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
+			{
+				var words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+				if (words.Length == 0 || words[0].StartsWith("#"))
+					continue;
+				Console.WriteLine("> " + line.Trim());
+				Run(words);
+			}
+			return 0;
+		}
+
+		static void Run(string[] words)
+		{
+			string arg = words.Length > 1 ? words[1] : "";
+			switch (words[0])
+			{
+				case "wait":
+					Host.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+					break;
+				case "touch":
+					Host.PointerDown(centre);
+					break;
+				case "release":
+					Host.PointerUp();
+					break;
+				case "swipe":
+					Swipe(arg == "right");
+					break;
+				case "tap":
+					var target = GameObject.Find(arg);
+					if (target == null)
+						Console.WriteLine("no active object " + arg);
+					else
+						Host.Click(target);
+					break;
+				case "load":
+					SceneLoaderBase.SwitchToScene(arg);
+					Settle(arg);
+					break;
+				case "state":
+					Console.WriteLine(State());
+					break;
+				case "quit":
+					Host.QuitRequested = true;
+					break;
+				default:
+					Console.WriteLine("commands: wait SECONDS, touch, release, swipe left|right, tap NAME, load SCENE, state, quit");
+					break;
+			}
+		}
+
+		/// <summary>
+		/// Runs frames until the scene is up and the transition to it has ended (20 s at most).
+		/// </summary>
+		static void Settle(string scene)
+		{
+			for (int i = 0; i < 600 && !Host.QuitRequested && (SceneLoaderBase.IsLoadingLevel() || SceneManager.GetActiveScene().name != scene); i++)
+				Host.Frame();
+		}
+
+		/// <summary>
+		/// A finger put down (lifted first if it was held), moved 160 px sideways over four frames and
+		/// lifted; a held touch is put back.
+		/// </summary>
+		static void Swipe(bool right)
+		{
+			bool held = Input.GetMouseButton(0);
+			if (held)
+			{
+				Host.PointerUp();
+				Host.Frame();
+			}
+			Host.PointerDown(centre);
+			Host.Frame();
+			for (int i = 1; i <= 4; i++)
+			{
+				Host.PointerMove(centre + new Vector3((right ? 40 : -40) * i, 0));
+				Host.Frame();
+			}
+			Host.PointerUp();
+			Host.Frame();
+			if (held)
+				Host.PointerDown(centre);
+		}
+
+		static string State()
+		{
+			string state = "scene=" + SceneManager.GetActiveScene().name;
+			if (MissionsController.instance != null)
+			{
+				var car = CarController.instance;
+				state += " mission=" + MissionsController.CurrentMission + " state=" + MissionsController.CurrentState + " coins=" + CoinsManager.instance.Coins
+					+ " road=" + (car.currentRoad == null ? "-" : car.currentRoad.coordinates.ToString().Replace(" ", "")) + " drive=" + car.CurrentDriveMode;
+			}
+			var dbg = GameObject.Find("MoneyGatheringText"); if (dbg != null) state += " DBG bags=" + dbg.GetComponent<UnityEngine.UI.Text>().text + " next=" + CarController.instance.NextRoad?.coordinates + " dir=" + CarController.instance.movingDirection + " coef=" + CarController.instance.movingCoef + " pos=" + CarController.instance.transform.position + " dest=" + typeof(NavigationController).GetField("destination", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(NavigationController.instance) + " route=" + string.Join(";", ((System.Collections.Generic.List<Road>)typeof(NavigationController).GetField("route", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(NavigationController.instance)).Select(r => r.coordinates.ToString()));
+			return state + " panels=" + string.Join(",", panels.Where(name => GameObject.Find(name) != null));
+		}
+	}
+}
