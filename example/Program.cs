@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using OBTAVEL;
 using OBTAVEL.SceneManagement;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -32,14 +31,7 @@ namespace Example
 				Console.Error.WriteLine("usage: Example [InitScene|MainMenu|Game]");
 				return 1;
 			}
-			Scenes.UsePlaceholderSounds(Path.Combine(AppContext.BaseDirectory, "data"));
-			if (scene != SceneLoaderBase.zero_scene)
-				OBTAVELSettings.settings.first_scene_name = scene;
-
-			SceneManager.LoadScene(SceneLoaderBase.zero_scene);
-			Host.Frame();
-			Host.Boot();
-			Settle(SceneLoaderBase.first_scene);
+			Scenes.Start(scene);
 
 			string line;
 			while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
@@ -79,7 +71,7 @@ namespace Example
 					break;
 				case "load":
 					SceneLoaderBase.SwitchToScene(arg);
-					Settle(arg);
+					Scenes.Settle(arg);
 					break;
 				case "state":
 					Console.WriteLine(State());
@@ -91,15 +83,6 @@ namespace Example
 					Console.WriteLine("commands: wait SECONDS, touch, release, swipe left|right, tap NAME, load SCENE, state, quit");
 					break;
 			}
-		}
-
-		/// <summary>
-		/// Runs frames until the scene is up and the transition to it has ended (20 s at most).
-		/// </summary>
-		static void Settle(string scene)
-		{
-			for (int i = 0; i < 600 && !Host.QuitRequested && (SceneLoaderBase.IsLoadingLevel() || SceneManager.GetActiveScene().name != scene); i++)
-				Host.Frame();
 		}
 
 		/// <summary>
@@ -136,7 +119,6 @@ namespace Example
 				state += " mission=" + MissionsController.CurrentMission + " state=" + MissionsController.CurrentState + " coins=" + CoinsManager.instance.Coins
 					+ " road=" + (car.currentRoad == null ? "-" : car.currentRoad.coordinates.ToString().Replace(" ", "")) + " drive=" + car.CurrentDriveMode;
 			}
-			var dbg = GameObject.Find("MoneyGatheringText"); if (dbg != null) state += " DBG bags=" + dbg.GetComponent<UnityEngine.UI.Text>().text + " next=" + CarController.instance.NextRoad?.coordinates + " dir=" + CarController.instance.movingDirection + " coef=" + CarController.instance.movingCoef + " pos=" + CarController.instance.transform.position + " dest=" + typeof(NavigationController).GetField("destination", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(NavigationController.instance) + " route=" + string.Join(";", ((System.Collections.Generic.List<Road>)typeof(NavigationController).GetField("route", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(NavigationController.instance)).Select(r => r.coordinates.ToString()));
 			return state + " panels=" + string.Join(",", panels.Where(name => GameObject.Find(name) != null));
 		}
 	}

@@ -83,9 +83,13 @@ namespace Example
 			return button;
 		}
 
+		/// <summary>
+		/// An object saved inactive in the scene (a root one is then left asleep by Wake).
+		/// </summary>
 		public static GameObject Inactive(GameObject go)
 		{
 			go.SetActive(false);
+			roots.Remove(go);
 			return go;
 		}
 
@@ -118,7 +122,7 @@ namespace Example
 			for (var type = target.GetType(); type != null && type.Assembly != typeof(Object).Assembly && type != typeof(object); type = type.BaseType)
 				foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if ((!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.IsNotSerialized || f.GetCustomAttribute<HideInInspector>() != null)
+					if ((!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.IsDefined(typeof(NonSerializedAttribute)) || f.GetCustomAttribute<HideInInspector>() != null)
 						continue;
 					object value = f.GetValue(target);
 					if (typeof(Object).IsAssignableFrom(f.FieldType))
@@ -126,7 +130,7 @@ namespace Example
 						if ((Object)value == null && (value = Make(f.FieldType, FieldName(f.Name), parent)) != null)
 							f.SetValue(target, value);
 					}
-					else if (value == null && f.FieldType.IsClass && f.FieldType.IsSerializable && !f.FieldType.IsArray && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
+					else if (value == null && f.FieldType.IsClass && f.FieldType.IsDefined(typeof(SerializableAttribute), false) && !f.FieldType.IsArray && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
 					{
 						value = Activator.CreateInstance(f.FieldType);
 						FillFields(value, parent);

@@ -1,8 +1,12 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using OBTAVEL;
 using OBTAVEL.AssetBundles;
+using OBTAVEL.SceneManagement;
 using Spine.Unity;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static Example.SceneKit;
 
@@ -22,12 +26,38 @@ namespace Example
 		}
 
 		/// <summary>
-		/// Points the framework's bundle settings at the placeholder sound bundles in folder
-		/// ("English.locale" for the voice lines, "Englishnonlanguage.locale" for the rest). Call
-		/// before the engine boots.
+		/// Starts the game as a device does: the build's first scene (InitScene) loads, the engine
+		/// calls the start-up methods, and the splash leads to the scene asked for (MainMenu for
+		/// InitScene), with the placeholder sounds loaded on the way.
 		/// </summary>
-		public static void UsePlaceholderSounds(string folder)
+		public static void Start(string scene = "Game")
 		{
+			UsePlaceholderSounds();
+			if (scene != SceneLoaderBase.zero_scene)
+				OBTAVELSettings.settings.first_scene_name = scene;
+			SceneManager.LoadScene(SceneLoaderBase.zero_scene);
+			Host.Frame();
+			Host.Boot();
+			Settle(SceneLoaderBase.first_scene);
+		}
+
+		/// <summary>
+		/// Runs frames until the scene is up and the transition to it has ended (20 s at most).
+		/// </summary>
+		public static void Settle(string scene)
+		{
+			for (int i = 0; i < 600 && !Host.QuitRequested && (SceneLoaderBase.IsLoadingLevel() || SceneManager.GetActiveScene().name != scene); i++)
+				Host.Frame();
+		}
+
+		/// <summary>
+		/// Points the framework's bundle settings at the placeholder sound bundles in folder (the
+		/// example's data folder by default): "English.locale" holds the voice lines,
+		/// "Englishnonlanguage.locale" the rest. Call before the engine boots.
+		/// </summary>
+		public static void UsePlaceholderSounds(string folder = null)
+		{
+			folder = folder ?? Path.Combine(AppContext.BaseDirectory, "data");
 			var data = ScriptableObject.CreateInstance<OBTAVEL.Linker.AssetBundlesSettingsData>();
 			data.bundles = new[]
 			{
@@ -54,7 +84,7 @@ namespace Example
 			var roads = BuildRoads();
 			var nav = Obj("NavigationController", null, typeof(NavigationController)).GetComponent<NavigationController>();
 			nav.mostWRoad = nav.mostNRoad = roads[(1, 1)];
-			Fill(nav);
+			Host.SetField(nav, "parkingCarModel", Inactive(Obj("ParkingCarModel", null)));
 
 			var pools = Obj("PoolManager", null, typeof(PoolManager)).GetComponent<PoolManager>();
 			Obj("AudioHandler", null, typeof(Game.AudioHandler));
@@ -71,6 +101,7 @@ namespace Example
 			target.carTransform = car.transform;
 			target.carController = car;
 			Host.SetField(car, "cameraTarget", target);
+			Host.SetField(car, "policeSirenLight", Inactive(Obj("PoliceSirenLight", car.transform)));
 			Fill(car);
 			var cameraObj = Obj("Main Camera", null, typeof(Camera), typeof(AudioListener), typeof(CameraController));
 			cameraObj.tag = "MainCamera";

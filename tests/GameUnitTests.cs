@@ -1,9 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using OBTAVEL;
-using OBTAVEL.Audio;
-using OBTAVEL.Localization;
 using Spine.Unity;
 using Tutorial;
 using UnityEngine;
@@ -14,29 +12,18 @@ using Xunit;
 // Game jobs that need no whole scene: audio cues, operator sequences, the tutorial finger,
 // mission panel prices and colours, mission images, TempPool.
 [Collection("engine")]
-public class GameUnitTests
+public class GameUnitTests : IDisposable
 {
 	class Runner : MonoBehaviour { }
 
-	public GameUnitTests()
-	{
-		Host.Reset();
-		// Sounds are looked up in the storage, then in Resources (registered per test). The audio
-		// groups keep their sources on objects that Host.Reset destroyed, so they are made anew.
-		if (LocalizationManager.storage == null)
-			typeof(LocalizationManager).GetProperty("storage").SetValue(null, new LocalizationStorage());
-		AudioController.GetGroup(0);
-		var settings = OBTAVELSettings.settings.audio_groups;
-		var groups = new AudioStreamContainer[settings.Length];
-		for (int i = 0; i < groups.Length; i++)
-			groups[i] = new AudioStreamContainer(settings[i], AudioGroupSettings.GetDefaultNameGroup(i));
-		typeof(AudioControllerBase).GetField("groups", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, groups);
-	}
+	// Host.Reset, and the framework's audio as at a new start, without bundles.
+	public GameUnitTests() { Framework.Start(); }
+
+	public void Dispose() { Framework.Stop(); }
 
 	static void Sounds(float seconds, params string[] names)
 	{
-		foreach (var name in names)
-			Host.RegisterResource(name, AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false));
+		Framework.AddSounds(names.Select(name => Framework.Clip(name, seconds)).ToArray());
 	}
 
 	static bool Playing(string name) { return AudioController.IsSoundPlaying(name); }

@@ -63,11 +63,11 @@ public class HighwayController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Once the car is back in the city: no open stops and no traffic.
+	/// Once the car is back in the city: no traffic. Open stops stay: a taxi mission may already
+	/// wait at one (a broken highway pickup closes its own).
 	/// </summary>
 	public void ResetHighwayDefaultSettings()
 	{
-		PassengerSeatZone.DisableAllZones();
 		HighwayTraficControler.instance.SetTraficEnableState(false, true);
 	}
 

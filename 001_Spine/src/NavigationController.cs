@@ -227,8 +227,13 @@ public class NavigationController : MonoBehaviour
 				MissionsController.instance.OnMadeWrongTurn();
 		}
 
-		if (!route.Contains(road))
+		// The route is kept from the car's road on: a route that loops back past its start
+		// then leads on at the second pass.
+		int index = route.IndexOf(road);
+		if (index < 0)
 			BuildRoute();
+		else
+			route.RemoveRange(0, index);
 	}
 
 	/// <summary>
