@@ -21,6 +21,8 @@ static class GameScene
 		Host.Reset();
 		Log.Clear();
 		SceneLoaderTests.ResetLoader();
+		Example.Scenes.UsePlaceholderSounds();
+		BundlesManager.Init();
 		typeof(MainManifest).GetField("manifest_state", Static).SetValue(null, MainManifest.State.Empty);
 		foreach (string field in new[] { "loader", "instance" })
 			typeof(MainManifest).GetField(field, Static).SetValue(null, null);

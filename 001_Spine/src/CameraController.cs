@@ -10,7 +10,6 @@ public class CameraController : MonoBehaviour
 
 	public Vector3 cameraOffsetCity = new Vector3(0, 30, -15);
 	[SerializeField] private Vector3 cameraOffsetHighway = new Vector3(0, 25, -20);
-	[SerializeField] private Vector3 cameraOffsetFollowModel = new Vector3(0, 12, -12);
 	[SerializeField] private Vector3 cameraOffsetFireFight = new Vector3(10, 25, -10);
 	[SerializeField] private Vector3 cameraOffsetTaxiCutscene = new Vector3(8, 10, -8);
 	[SerializeField] private float offsetTransitionTime = 1f;
@@ -28,11 +27,6 @@ public class CameraController : MonoBehaviour
 				return;
 			previousCameraMode = cameraMode;
 			cameraMode = value;
-
-			if (value == CameraMode.FollowModel)
-				cameraTarget.SetCarModelAsTarget();
-			else
-				cameraTarget.SetCarAsTarget();
 			cameraTarget.LerpOffset(GetOffset(value), offsetTransitionTime);
 		}
 	}
@@ -57,7 +51,6 @@ public class CameraController : MonoBehaviour
 		switch (mode)
 		{
 			case CameraMode.Highway: return cameraOffsetHighway;
-			case CameraMode.FollowModel: return cameraOffsetFollowModel;
 			case CameraMode.FireFight: return cameraOffsetFireFight;
 			case CameraMode.TaxiCutscene: return cameraOffsetTaxiCutscene;
 			default: return cameraOffsetCity;

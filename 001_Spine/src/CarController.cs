@@ -133,16 +133,8 @@ public class CarController : MonoBehaviour
 		{
 			if (nextRoad == null && !ChooseNextRoad())
 				return;
-			Vector3 target = nextRoad.transform.position.SetY(transformRef.position.y);
-			float left = Vector3.Distance(transformRef.position, target);
-			if (distance < left)
-			{
-				transformRef.position = Vector3.MoveTowards(transformRef.position, target, distance);
-				return;
-			}
-			transformRef.position = target;
-			distance -= left;
-			EnterRoad(nextRoad);
+			if (NavigationController.MoveToRoad(transformRef, nextRoad, ref distance))
+				EnterRoad(nextRoad);
 		}
 	}
 
@@ -172,36 +164,18 @@ public class CarController : MonoBehaviour
 	{
 		NavigationController navigation = NavigationController.instance;
 		Direction back = GetOppositeDirection(movingDirection);
-		Direction direction = Direction.None;
-
+		Direction preferred;
 		if (currentRoad.isCrossRoad)
 		{
-			if (turnRequest != back && navigation.IsOpen(currentRoad, turnRequest))
-				direction = turnRequest;
-			else
-			{
-				Direction routeDirection = navigation.GetNavigationDirection(currentRoad);
-				if (routeDirection != back && navigation.IsOpen(currentRoad, routeDirection))
-					direction = routeDirection;
-			}
+			preferred = turnRequest != back && navigation.IsOpen(currentRoad, turnRequest) ? turnRequest : navigation.GetNavigationDirection(currentRoad);
 			turnRequest = Direction.None;
 		}
 		else
 		{
-			Direction only = GetDirection(currentRoad.coordinates, currentRoad.GetNextOnlyDirection(back, movingDirection));
-			if (navigation.IsOpen(currentRoad, only))
-				direction = only;
+			preferred = NavigationController.GetDirection(currentRoad.coordinates, currentRoad.GetNextOnlyDirection(back, movingDirection));
 		}
 
-		if (direction == Direction.None && navigation.IsOpen(currentRoad, movingDirection))
-			direction = movingDirection;
-		for (Direction d = Direction.N; direction == Direction.None && d <= Direction.W; d = (Direction)((int)d * 2))
-		{
-			if (d != back && navigation.IsOpen(currentRoad, d))
-				direction = d;
-		}
-		if (direction == Direction.None && navigation.IsOpen(currentRoad, back))
-			direction = back;
+		Direction direction = navigation.GetWayOn(currentRoad, movingDirection, preferred);
 		if (direction == Direction.None)
 			return false;
 
@@ -400,19 +374,6 @@ public class CarController : MonoBehaviour
 			case Direction.W: return 270;
 			default: return 0;
 		}
-	}
-
-	/// <summary>
-	/// The direction from one road to a neighbouring one, or None.
-	/// </summary>
-	private static Direction GetDirection(RoadCoordinates from, RoadCoordinates to)
-	{
-		for (Direction d = Direction.N; d <= Direction.W; d = (Direction)((int)d * 2))
-		{
-			if (NavigationController.GetNextRoad(from, d) == to)
-				return d;
-		}
-		return Direction.None;
 	}
 
 	#endregion

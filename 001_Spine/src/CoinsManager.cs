@@ -105,9 +105,11 @@ public class CoinsManager : MonoBehaviour
 			Vector3 position;
 			if (car.CurrentDriveMode == CarController.DriveMode.City)
 			{
-				direction = GetWayOn(road, direction);
-				if (direction == Direction.None)
+				// On along the car's way; a dead end ends the row.
+				Direction way = NavigationController.instance.GetWayOn(road, direction);
+				if (way == Direction.None || way == CarController.GetOppositeDirection(direction))
 					break;
+				direction = way;
 				road = NavigationController.instance[NavigationController.GetNextRoad(road.coordinates, direction)];
 				position = road.transform.position.SetY(0.2f);
 			}
@@ -127,23 +129,6 @@ public class CoinsManager : MonoBehaviour
 		{
 			coinsPanel.StartCoinsScaleAnimation(true);
 		}
-	}
-
-	/// <summary>
-	/// Straight on when open, else another open way that is not back; None at a dead end.
-	/// </summary>
-	private static Direction GetWayOn(Road road, Direction direction)
-	{
-		NavigationController navigation = NavigationController.instance;
-		if (navigation.IsOpen(road, direction))
-			return direction;
-		Direction back = CarController.GetOppositeDirection(direction);
-		for (Direction d = Direction.N; d <= Direction.W; d = (Direction)((int)d * 2))
-		{
-			if (d != back && navigation.IsOpen(road, d))
-				return d;
-		}
-		return Direction.None;
 	}
 
 	public void OnGroupCoinPicked()

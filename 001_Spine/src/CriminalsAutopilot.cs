@@ -91,16 +91,9 @@ public class CriminalsAutopilot : MonoBehaviour
 			road = navigation[navigation.GetRandomRoadToStop()];
 		} while (road == CarController.instance.currentRoad);
 
-		currentRoad = road;
-		nextRoad = null;
-		movingDirection = Direction.None;
-		for (Direction d = Direction.N; movingDirection == Direction.None && d <= Direction.W; d = (Direction)((int)d * 2))
-		{
-			if (navigation.IsOpen(road, d))
-				movingDirection = d;
-		}
-		MissionsController.instance.LaunchACriminal(road.coordinates, NavigationController.GetNextRoad(road.coordinates, movingDirection));
-		transform.eulerAngles = new Vector3(0, CarController.GetAngle(movingDirection), 0);
+		Direction facing = navigation.GetWayOn(road, Direction.N);
+		MissionsController.instance.LaunchACriminal(road.coordinates, NavigationController.GetNextRoad(road.coordinates, facing));
+		transform.eulerAngles = new Vector3(0, CarController.GetAngle(facing), 0);
 		navigation.SetNewDestinationPoint(road.coordinates);
 	}
 
@@ -194,18 +187,12 @@ public class CriminalsAutopilot : MonoBehaviour
 		{
 			if (nextRoad == null && !ChooseNextRoad())
 				return;
-			Vector3 target = nextRoad.transform.position.SetY(transform.position.y);
-			float left = Vector3.Distance(transform.position, target);
-			if (distance < left)
+			if (NavigationController.MoveToRoad(transform, nextRoad, ref distance))
 			{
-				transform.position = Vector3.MoveTowards(transform.position, target, distance);
-				return;
+				currentRoad = nextRoad;
+				nextRoad = null;
+				OnRoadReached();
 			}
-			transform.position = target;
-			distance -= left;
-			currentRoad = nextRoad;
-			nextRoad = null;
-			OnRoadReached();
 		}
 	}
 
@@ -215,17 +202,7 @@ public class CriminalsAutopilot : MonoBehaviour
 	private bool ChooseNextRoad()
 	{
 		NavigationController navigation = NavigationController.instance;
-		Direction back = CarController.GetOppositeDirection(movingDirection);
-		Direction direction = navigation.GetNavigationDirection(currentRoad);
-		if (direction == back || !navigation.IsOpen(currentRoad, direction))
-			direction = navigation.IsOpen(currentRoad, movingDirection) ? movingDirection : Direction.None;
-		for (Direction d = Direction.N; direction == Direction.None && d <= Direction.W; d = (Direction)((int)d * 2))
-		{
-			if (d != back && navigation.IsOpen(currentRoad, d))
-				direction = d;
-		}
-		if (direction == Direction.None && navigation.IsOpen(currentRoad, back))
-			direction = back;
+		Direction direction = navigation.GetWayOn(currentRoad, movingDirection, navigation.GetNavigationDirection(currentRoad));
 		if (direction == Direction.None)
 			return false;
 

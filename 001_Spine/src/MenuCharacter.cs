@@ -33,7 +33,7 @@ public class MenuCharacter : Character
 
         transform.position = firstPoint.position + startPos;
 
-        FirstMove((movingTime * startPos.magnitude) / (secondPoint.position - firstPoint.position).magnitude);
+        FirstMove((movingTime * (secondPoint.position - transform.position).magnitude) / (secondPoint.position - firstPoint.position).magnitude);
     }
 
     public void ContinueMoving()

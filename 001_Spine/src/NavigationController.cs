@@ -35,11 +35,6 @@ public class NavigationController : MonoBehaviour
 		get { return roadObjectsMap[coordinates.x, coordinates.y]; }
 	}
 
-	public bool IsNavigating
-	{
-		get { return destination != null; }
-	}
-
 	/// <summary>
 	/// The map is built here, before any Start, since city characters read it in their Awake.
 	/// </summary>
@@ -59,6 +54,33 @@ public class NavigationController : MonoBehaviour
 			case Direction.W: return new RoadCoordinates(from.x - 1, from.y);
 			default: return new RoadCoordinates(from.x, from.y);
 		}
+	}
+
+	/// <summary>
+	/// The direction from one road to a neighbouring one, or None.
+	/// </summary>
+	public static Direction GetDirection(RoadCoordinates from, RoadCoordinates to)
+	{
+		foreach (Direction direction in directions)
+		{
+			if (GetNextRoad(from, direction) == to)
+				return direction;
+		}
+		return Direction.None;
+	}
+
+	/// <summary>
+	/// Moves the mover up to distance toward the road's centre (at the mover's height). True when it
+	/// got there, with distance cut by the way it took; else the whole distance is used up.
+	/// </summary>
+	public static bool MoveToRoad(Transform mover, Road road, ref float distance)
+	{
+		Vector3 target = road.transform.position.SetY(mover.position.y);
+		float left = Vector3.Distance(mover.position, target);
+		bool reached = distance >= left;
+		mover.position = reached ? target : Vector3.MoveTowards(mover.position, target, distance);
+		distance = reached ? distance - left : 0;
+		return reached;
 	}
 
 	/// <summary>
@@ -192,12 +214,26 @@ public class NavigationController : MonoBehaviour
 		int index = route.IndexOf(road);
 		if (index < 0 || index + 1 >= route.Count)
 			return Direction.None;
+		return GetDirection(road.coordinates, route[index + 1].coordinates);
+	}
+
+	/// <summary>
+	/// The way out of the road for a car heading movingDirection: preferred if open and not back,
+	/// else straight on, else another open way; back only at a dead end. None when nothing is open.
+	/// </summary>
+	public Direction GetWayOn(Road road, Direction movingDirection, Direction preferred = Direction.None)
+	{
+		Direction back = CarController.GetOppositeDirection(movingDirection);
+		if (preferred != back && IsOpen(road, preferred))
+			return preferred;
+		if (IsOpen(road, movingDirection))
+			return movingDirection;
 		foreach (Direction direction in directions)
 		{
-			if (GetNextRoad(road.coordinates, direction) == route[index + 1].coordinates)
+			if (direction != back && IsOpen(road, direction))
 				return direction;
 		}
-		return Direction.None;
+		return IsOpen(road, back) ? back : Direction.None;
 	}
 
 	/// <summary>

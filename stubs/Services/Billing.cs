@@ -1,5 +1,5 @@
-// Stand-in for the in-app billing service: nothing is ever paid; only SimulatePurchase (the host's
-// or a test's call) reports a purchase.
+// Stand-in for the in-app billing service: nothing is ever paid; only SimulatePurchase, called by a
+// test itself, reports a purchase.
 using System;
 using UnityEngine;
 
@@ -22,6 +22,9 @@ namespace OBTAVEL.IAP
 	public abstract class BillingManagerBase
 	{
 		public static event Action<ProductProperties> OnPurchaseSucceded;
+
+		// A new run of the application starts with no subscribers.
+		static BillingManagerBase() { Host.OnReset += () => OnPurchaseSucceded = null; }
 
 		public static void SimulatePurchase(ProductProperties properties)
 		{
