@@ -13,14 +13,7 @@ using Object = UnityEngine.Object;
 [Collection("engine")]
 public class WorldTests
 {
-	// GameScene.Start with the placeholder sounds: the bundle settings are read once per process,
-	// maybe before the example registered its own, so they are read again first.
-	static void Start(string scene)
-	{
-		Example.Scenes.UsePlaceholderSounds();
-		OBTAVEL.AssetBundles.BundlesManager.Init();
-		GameScene.Start(scene);
-	}
+	static void Start(string scene) { GameScene.Start(scene); }
 
 	static bool Playing(string name) { return AudioController.IsSoundPlaying(name); }
 

@@ -129,7 +129,7 @@ public class CarController : MonoBehaviour
 
 	private void MoveInCity(float distance)
 	{
-		while (distance > 0 && CurrentDriveMode == DriveMode.City)
+		while (distance > 0 && movingCoef > 0 && CurrentDriveMode == DriveMode.City)
 		{
 			if (nextRoad == null && !ChooseNextRoad())
 				return;

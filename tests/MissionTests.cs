@@ -1,0 +1,584 @@
+using System.Linq;
+using OBTAVEL.AssetBundles;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using State = MissionsController.State;
+using PoliceMissionType = MissionsController.PoliceMissionType;
+
+// The missions played in the example's Game scene as a player plays them: the offer panel and
+// StartButton, the finger held down (the car drives along the route), swipes, waits. Seeds pick
+// the mission kinds: taxi pick-ups and drop-offs, police kinds, the burning house.
+[Collection("engine")]
+public class MissionTests : System.IDisposable
+{
+	static readonly Vector3 centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
+
+	static MissionsController Missions { get { return MissionsController.instance; } }
+	static CarController Car { get { return CarController.instance; } }
+	static NavigationController Navigation { get { return NavigationController.instance; } }
+
+	// A new run of the game with the placeholder sounds, its save saying which missions are done
+	// (the first not done is offered free; the scene is reloaded to read the save).
+	static void Play(int seed, params Mission[] done)
+	{
+		GameScene.Start("Game", seed);
+		if (done.Length == 0)
+			return;
+		GameSettings.IsPoliceMissionCompleted = done.Contains(Mission.Police);
+		GameSettings.IsTaxiMissionCompleted = done.Contains(Mission.Taxi);
+		GameScene.Tap("PauseButton");
+		GameScene.Tap("ReloadButton");
+		Host.Frame();
+		Host.Frame();
+	}
+
+	// The bundle settings back to those a test class without sounds finds.
+	public void Dispose()
+	{
+		Framework.Stop();
+		Host.Reset();
+		BundlesManager.Init();
+	}
+
+	static void Offer(string panel)
+	{
+		GameScene.Tap(panel);
+		GameScene.Tap("StartButton");
+	}
+
+	static void Touch() { Host.PointerDown(centre); }
+
+	static void Release() { Host.PointerUp(); }
+
+	// The finger lifted, put down, moved 160 px sideways over four frames, lifted and held again.
+	static void Swipe(bool right)
+	{
+		Release();
+		Host.Frame();
+		Touch();
+		Host.Frame();
+		for (int i = 1; i <= 4; i++)
+		{
+			Host.PointerMove(centre + new Vector3((right ? 40 : -40) * i, 0));
+			Host.Frame();
+		}
+		Release();
+		Host.Frame();
+		Touch();
+	}
+
+	static bool On(string name) { return GameObject.Find(name) != null; }
+
+	static void Until(System.Func<bool> condition, float seconds)
+	{
+		Assert.True(GameScene.RunUntil(condition, seconds), "not reached in " + seconds + " s");
+	}
+
+	static bool Logged(string line) { return GameScene.Log.Contains(line); }
+
+	static string TimerText { get { return GameObject.Find("TimerText").GetComponent<Text>().text; } }
+
+	static Road RoadAt(int x, int y) { return Navigation[new RoadCoordinates(x, y)]; }
+
+	static Road RoadAt(Vector3 position) { return Object.FindObjectsOfType<Road>().First(road => road.transform.position == position); }
+
+	static bool BarrierAnimatorsIn(string state)
+	{
+		return Missions.railRoadBarriersAnimators.All(animator => animator.GetCurrentAnimatorStateInfo(0).IsName(state));
+	}
+
+	static int Active(string pool) { return PoolManager.GetPoolByName(pool).pooledObjects.Count(item => item.activeSelf); }
+
+	// --- Taxi ---
+
+	[Fact]
+	public void Taxi_CityPassengerIsDrivenToADistantRoad()
+	{
+		Play(6, Mission.Police);
+		Offer("TaxiPanel");
+
+		Assert.Equal(Mission.Taxi, MissionsController.CurrentMission);
+		Assert.Equal(State.TaxiMovingToStartCity, MissionsController.CurrentState);
+		Assert.True(Logged("Analytics MissionState: TaxiMissionStarted"));
+		Assert.True(On("TimerPanel"));
+		Assert.Equal("1:00", TimerText);
+		Road pickup = RoadAt(Missions.taxiDestinationPointer.transform.position);
+		TaxiCharacter passenger = Missions.currentTaxiCharacter;
+		Assert.True(passenger.gameObject.activeSelf);
+		Assert.Equal(NavigationController.GetCharacterPosition(pickup.coordinates), passenger.transform.position);
+
+		Touch();
+		Until(() => MissionsController.CurrentState == State.TaxiMovingToFinishCity, 30);
+		Assert.Same(pickup, Car.currentRoad);
+		Road dropOff = RoadAt(Missions.taxiDestinationPointer.transform.position);
+		Assert.True(Vector3.Distance(pickup.transform.position, dropOff.transform.position) >= 200);
+		// The countdown ends with the pick-up.
+		Host.Run(1.1f);
+		Assert.False(On("TimerPanel"));
+
+		Until(() => On("MissionCompletePanel"), 40);
+		Assert.Same(dropOff, Car.currentRoad);
+		Assert.False(Missions.taxiDestinationPointer.activeSelf);
+		Assert.True(GameSettings.IsTaxiMissionCompleted);
+		Assert.True(Logged("Analytics MissionState: TaxiMissionComplete"));
+		Assert.False(On("MissionFailedPanel"));
+		Assert.Equal(CarController.DriveMode.City, Car.CurrentDriveMode);
+	}
+
+	[Fact]
+	public void Taxi_HighwayPassengerIsTakenToTheCity()
+	{
+		Play(9, Mission.Police);
+		Offer("TaxiPanel");
+
+		// A highway pick-up gets 90 s; the passenger waits at a stop on the highway.
+		Assert.Equal(State.TaxiMovingToStartHighway, MissionsController.CurrentState);
+		Assert.Equal("1:30", TimerText);
+		Transform spot = Missions.currentTaxiCharacter.transform.parent;
+		Assert.Equal("PassengerSpot", spot.name);
+		Assert.Same(spot, Missions.taxiDestinationPointer.transform.parent);
+
+		Touch();
+		Until(() => Car.CurrentDriveMode == CarController.DriveMode.Highway, 20);
+		Assert.Equal(State.TaxiMovingToStartHighway, MissionsController.CurrentState);
+		Until(() => Logged("Get passenger on highway"), 20);
+		// From the highway the drop-off is always in the city.
+		Assert.True(Logged("set finish point: True"));
+		Assert.Equal(State.TaxiMovingToFinishCity, MissionsController.CurrentState);
+		Host.Run(1.1f);
+		Assert.False(On("TimerPanel"));
+
+		Until(() => Car.CurrentDriveMode == CarController.DriveMode.City, 5);
+		Until(() => On("MissionCompletePanel"), 30);
+		Assert.Equal(Missions.taxiDestinationPointer.transform.position, Car.currentRoad.transform.position);
+		Assert.True(GameSettings.IsTaxiMissionCompleted);
+	}
+
+	[Fact]
+	public void Taxi_CountdownRunsOutBeforeThePickUp_MissionFails()
+	{
+		Play(6, Mission.Police);
+		Missions.maxTimeToReachCharacterCity = 3;
+		Offer("TaxiPanel");
+		TaxiCharacter passenger = Missions.currentTaxiCharacter;
+
+		Assert.Equal("0:03", TimerText);
+		Host.Run(1.1f);
+		Assert.Equal("0:02", TimerText);
+		Until(() => On("MissionFailedPanel"), 3);
+
+		Assert.True(Logged("Analytics MissionState: TaxiMissionFailed"));
+		Assert.False(On("TimerPanel"));
+		Assert.False(Missions.taxiDestinationPointer.activeSelf);
+		Assert.False(passenger.gameObject.activeSelf);
+		Assert.Same(Missions._taxiCharacterContainer, passenger.transform.parent);
+		Assert.False(TouchController.Active);
+		Assert.False(GameSettings.IsTaxiMissionCompleted);
+
+		GameScene.Tap("ConfirmMissionFailedButton");
+		Assert.Equal(Mission.None, MissionsController.CurrentMission);
+		Assert.Equal(State.None, MissionsController.CurrentState);
+		Assert.False(On("MissionFailedPanel"));
+		Assert.True(On("MissionsIndicatorsPanel"));
+		Assert.True(TouchController.Active);
+	}
+
+	[Fact]
+	public void Taxi_CountdownRunsOutOnTheWayToTheHighway_EntranceOrStopIsClosed()
+	{
+		// Still in the city: the entrance opened for the pick-up closes again.
+		Play(9, Mission.Police);
+		Missions.maxTimeToReachCharacterHighway = 2;
+		Offer("TaxiPanel");
+		Assert.True(RoadAt(3, 1).IsDirectionAllowed(Direction.W));
+		Until(() => On("MissionFailedPanel"), 3);
+		Assert.Equal(Direction.None, RoadAt(1, 1).allowedDirections);
+		Assert.Equal(Direction.None, RoadAt(2, 1).allowedDirections);
+		Assert.False(RoadAt(3, 1).IsDirectionAllowed(Direction.W));
+		Assert.True(RoadAt(3, 1).HasBarrier(Direction.W));
+		Host.Run(1.5f);
+		Assert.True(BarrierAnimatorsIn("Closed"));
+
+		// On the highway: the stop no longer takes the passenger, and closing the window brings
+		// the car back to the city with the next offer.
+		Play(9, Mission.Police);
+		Missions.maxTimeToReachCharacterHighway = 14;
+		Offer("TaxiPanel");
+		Touch();
+		Until(() => Car.CurrentDriveMode == CarController.DriveMode.Highway, 14);
+		Release();
+		Until(() => On("MissionFailedPanel"), 3);
+		Assert.True(Logged("Break taxi highway"));
+		Assert.DoesNotContain(Object.FindObjectsOfType<PassengerSeatZone>(), zone => zone.GetComponent<Collider>().enabled);
+
+		GameScene.Tap("ConfirmMissionFailedButton");
+		Assert.Equal(Mission.None, MissionsController.CurrentMission);
+		Until(() => Car.CurrentDriveMode == CarController.DriveMode.City, 4);
+		Assert.Equal(new RoadCoordinates(1, 36), Car.currentRoad.coordinates);
+		Assert.True(On("MissionsIndicatorsPanel"));
+	}
+
+	[Fact]
+	public void TaxiCutscenes_PassengerBoardsOnTheHighwayAndLeavesInTheCity()
+	{
+		Play(4, Mission.Police);
+		Offer("TaxiPanel");
+		TaxiCharacter passenger = Missions.currentTaxiCharacter;
+		Touch();
+		Until(() => CameraController.instance.CameraMode == CameraMode.TaxiCutscene, 30);
+
+		// Boarding: the car stops, input, HUD, city characters and traffic are off.
+		Assert.Equal(CarController.DriveMode.Highway, Car.CurrentDriveMode);
+		Vector3 stop = Car.transformRef.position;
+		Assert.False(TouchController.Active);
+		Assert.False(On("Speedometer"));
+		Assert.False(On("CoinsPanel"));
+		Assert.False(On("Characters"));
+		Assert.False(On("TraficCar0"));
+		float away = Vector3.Distance(passenger.transform.position, stop);
+		Host.Run(0.5f);
+		Assert.True(Vector3.Distance(stop, Car.transformRef.position) < 0.5f);
+		Assert.True(Vector3.Distance(passenger.transform.position, stop) < away);
+		float carX = Car.transformRef.position.x;
+
+		// Seated: the passenger rides hidden in the car, which moves into the lane.
+		Until(() => !passenger.gameObject.activeSelf, 3);
+		Assert.Same(Car.transform, passenger.transform.parent);
+		Assert.Equal(CameraMode.Highway, CameraController.instance.CameraMode);
+		Assert.Equal(carX - 2.7f, Car.transformRef.position.x, 3);
+		Assert.True(TouchController.Active);
+		Assert.True(On("Speedometer"));
+		Assert.True(On("CoinsPanel"));
+		Assert.True(On("TraficCar0"));
+
+		// Leaving at the drop-off: out of the car to its right, then the fade ends on the
+		// complete panel and the passenger goes back to the pool.
+		Until(() => passenger.gameObject.activeSelf, 40);
+		Assert.Equal(MissionsController.State.TaxiMovingToFinishCity, MissionsController.CurrentState);
+		Assert.Equal(CameraMode.TaxiCutscene, CameraController.instance.CameraMode);
+		Vector3 right = Car.transformRef.position + Car.transformRef.right * 4;
+		Until(() => On("Fader"), 3);
+		Assert.True(Vector3.Distance(right.SetY(0), passenger.transform.position.SetY(0)) < 1);
+		Assert.False(On("MissionCompletePanel"));
+		Until(() => On("MissionCompletePanel"), 1);
+		Assert.Equal(CameraMode.City, CameraController.instance.CameraMode);
+		Assert.True(On("Characters"));
+		Until(() => !passenger.gameObject.activeSelf, 2);
+		Assert.Same(Missions._taxiCharacterContainer, passenger.transform.parent);
+	}
+
+	// --- Highway ---
+
+	[Fact]
+	public void Highway_EnteredForADropOff_LeftAfterTheCompletePanel()
+	{
+		Play(10, Mission.Police);
+		Offer("TaxiPanel");
+		Touch();
+		Until(() => MissionsController.CurrentState == State.TaxiMovingToFinishHighway, 40);
+
+		// The entrance west of (3,1) opens and the barriers lift.
+		Assert.True(Logged("Open highway enter"));
+		Assert.Equal(Direction.W | Direction.E, RoadAt(1, 1).allowedDirections);
+		Assert.Equal(Direction.W | Direction.E, RoadAt(2, 1).allowedDirections);
+		Assert.True(RoadAt(3, 1).IsDirectionAllowed(Direction.W));
+		Assert.False(RoadAt(3, 1).HasBarrier(Direction.W));
+		Host.Run(1.5f);
+		Assert.True(BarrierAnimatorsIn("Open"));
+
+		Until(() => Car.CurrentDriveMode == CarController.DriveMode.Highway, 30);
+		Assert.Equal(new RoadCoordinates(1, 1), Car.currentRoad.coordinates);
+		Assert.Equal(CameraMode.Highway, CameraController.instance.CameraMode);
+		Assert.True(On("TraficCar0"));
+		Assert.Equal(CityDistricts.Cottages, Missions.currentDestinationDistrict);
+
+		Until(() => On("MissionCompletePanel"), 30);
+		Assert.Equal(CarController.DriveMode.Highway, Car.CurrentDriveMode);
+		Assert.True(GameSettings.IsTaxiMissionCompleted);
+		Release();
+		GameScene.Tap("ContinueButton");
+
+		// Out by the exit at (1,36), heading east; the exit closes once the car has passed (3,36).
+		Until(() => Car.CurrentDriveMode == CarController.DriveMode.City, 10);
+		Assert.Equal(Mission.None, MissionsController.CurrentMission);
+		Assert.Equal(new RoadCoordinates(1, 36), Car.currentRoad.coordinates);
+		Assert.Equal(Direction.E, Car.movingDirection);
+		Assert.Equal(CameraMode.City, CameraController.instance.CameraMode);
+		Assert.True(Logged("Open highway exit"));
+		Assert.False(RoadAt(3, 36).HasBarrier(Direction.W));
+		Assert.Equal(Direction.None, RoadAt(1, 1).allowedDirections);
+		Assert.True(RoadAt(3, 1).HasBarrier(Direction.W));
+		Assert.True(On("MissionsIndicatorsPanel"));
+
+		Touch();
+		Until(() => RoadAt(3, 36).HasBarrier(Direction.W), 10);
+		Assert.Equal(Direction.None, RoadAt(1, 36).allowedDirections);
+		Assert.False(RoadAt(3, 36).IsDirectionAllowed(Direction.W));
+		Assert.False(On("TraficCar0"));
+	}
+
+	// --- Police ---
+
+	[Fact]
+	public void Police_CriminalsCatch_ChasedOntoTheHighwayAndCaught()
+	{
+		Play(6);
+		Offer("PolicePanel");
+		Assert.True(Logged("Analytics MissionState: PoliceMissionStarted"));
+		Assert.Equal(PoliceMissionType.CriminalsCatch, MissionsController.CurrentPoliceMissionType);
+
+		// The start scene: no input, no HUD, still the taxi; then the police car with its siren.
+		Assert.False(TouchController.Active);
+		Assert.False(On("Speedometer"));
+		Assert.Equal("TaxiModel", Car.CarModel.name);
+		Until(() => Logged("police mission: CriminalsCatch"), 5);
+		Assert.Equal("PoliceModel", Car.CarModel.name);
+		Assert.True(On("PoliceSirenLight"));
+		Assert.True(TouchController.Active);
+		Assert.True(On("Speedometer"));
+		Assert.Equal(State.PoliceCatchACriminalPrepare, MissionsController.CurrentState);
+
+		Touch();
+		Until(() => MissionsController.CurrentState == State.PoliceCatchACriminalSearching, 30);
+		Host.Frame();
+		Assert.True(Missions.criminalsCar.gameObject.activeSelf);
+		Road hideout = RoadAt(Missions.criminalsCar.transform.position);
+		Assert.True(hideout.IsAllowedToStop);
+
+		Until(() => MissionsController.CurrentState == State.PoliceCatchACriminalChasing, 30);
+		Assert.Same(hideout, Car.currentRoad);
+		Assert.True(On("TimerPanel"));
+		Host.Frame();
+		Assert.Equal("1:00", TimerText);
+
+		Until(() => MissionsController.CurrentState == State.PoliceCatchACriminalHighwayCatching, 30);
+		Assert.True(Logged("HIGHWAY CATCHING"));
+		Assert.Equal(CarController.DriveMode.Highway, Car.CurrentDriveMode);
+
+		Until(() => MissionsController.CurrentMission == Mission.None, 20);
+		Assert.Equal(0, Car.movingCoef);
+		Until(() => On("MissionCompletePanel"), 8);
+		Assert.True(Logged("Analytics MissionState: PoliceMissionComplete"));
+		Assert.True(GameSettings.IsPoliceMissionCompleted);
+		Assert.False(Missions.criminalsCar.gameObject.activeSelf);
+		Assert.False(On("TimerPanel"));
+		Assert.False(On("MissionFailedPanel"));
+	}
+
+	[Fact]
+	public void Police_CarStealing_ThievesCaughtInTheCity()
+	{
+		Play(3);
+		Offer("PolicePanel");
+		Assert.Equal(PoliceMissionType.CarStealing, MissionsController.CurrentPoliceMissionType);
+		Touch();
+		Until(() => MissionsController.CurrentState == State.PoliceCatchACriminalChasing, 40);
+		Until(() => MissionsController.CurrentMission == Mission.None, 30);
+
+		Assert.Equal(CarController.DriveMode.City, Car.CurrentDriveMode);
+		Assert.True(Vector3.Distance(Missions.criminalsCar.transform.position, Car.transformRef.position) <= 4);
+		Until(() => On("MissionCompletePanel"), 8);
+		Assert.False(Logged("HIGHWAY CATCHING"));
+		Assert.True(GameSettings.IsPoliceMissionCompleted);
+	}
+
+	[Fact]
+	public void Police_MoneyGathering_BagsThrownByTheRobbersAreGathered()
+	{
+		Play(9);
+		Offer("PolicePanel");
+		Assert.Equal(PoliceMissionType.MoneyGathering, MissionsController.CurrentPoliceMissionType);
+		Touch();
+		Until(() => MissionsController.CurrentState == State.PoliceCatchACriminalChasing, 40);
+
+		// A few seconds into the chase the robbers throw bags; the bag counter takes the timer's place.
+		Until(() => On("MoneyBagsGatheringPanel"), 10);
+		Assert.Equal("0 / 10", GameObject.Find("MoneyGatheringText").GetComponent<Text>().text);
+		Assert.False(On("TimerPanel"));
+
+		// They escape: the rest of the ten bags lie about the city.
+		Until(() => MissionsController.CurrentState == State.PoliceGatheringMoneyBags, 10);
+		Assert.False(Missions.criminalsCar.gameObject.activeSelf);
+		Assert.False(On("PoliceSirenLight"));
+		Assert.InRange(Active("MoneyBag"), 1, 10);
+
+		Until(() => On("MissionCompletePanel"), 60);
+		Assert.Equal("10 / 10", Missions.uiManager.moneyGatheringText.text);
+		Assert.False(On("MoneyBagsGatheringPanel"));
+		Assert.Equal(0, Active("MoneyBag"));
+		Assert.Equal(Mission.Police, MissionsController.CurrentMission);
+		Assert.True(GameSettings.IsPoliceMissionCompleted);
+
+		Release();
+		GameScene.Tap("ContinueButton");
+		Until(() => MissionsController.CurrentMission == Mission.None, 5);
+	}
+
+	[Fact]
+	public void Police_ChaseTimeRunsOut_MissionFails()
+	{
+		Play(11);
+		Offer("PolicePanel");
+		Touch();
+		Until(() => MissionsController.CurrentState == State.PoliceCatchACriminalChasing, 30);
+		// The police car stops; the thieves drive away.
+		Release();
+		Host.Run(1.1f);
+		Assert.Equal("0:59", TimerText);
+
+		Until(() => On("MissionFailedPanel"), 60);
+		Assert.True(Logged("Break police mission"));
+		Assert.True(Logged("Analytics MissionState: PoliceMissionFailed"));
+		Assert.Equal(Mission.None, MissionsController.CurrentMission);
+		Assert.Equal(State.None, MissionsController.CurrentState);
+		Assert.False(Missions.criminalsCar.gameObject.activeSelf);
+		Assert.False(On("PoliceSirenLight"));
+		Assert.False(On("TimerPanel"));
+		Assert.Equal(Direction.None, Navigation.GetNavigationDirection(Car.currentRoad));
+		Assert.False(GameSettings.IsPoliceMissionCompleted);
+
+		GameScene.Tap("ConfirmMissionFailedButton");
+		Assert.False(On("MissionFailedPanel"));
+		Assert.True(On("MissionsIndicatorsPanel"));
+	}
+
+	// --- Fire fight ---
+
+	static HouseWithFire BurningHouse { get { return Object.FindObjectsOfType<HouseWithFire>().Single(house => house.fire.activeSelf); } }
+
+	// Gathers the three barrels asked for and drives to the burning house, the finger held.
+	static HouseWithFire DriveFireEngineToTheHouse()
+	{
+		Play(5, Mission.Police, Mission.Taxi);
+		Missions.neededWaterBarrelsAmount = 3;
+		Offer("FireFightPanel");
+		Assert.True(Logged("Analytics MissionState: FirerescueMissionStarted"));
+		Assert.Equal("FireFightModel", Car.CarModel.name);
+		Assert.Equal(State.FireFightGatheringWater, MissionsController.CurrentState);
+		Assert.True(On("WaterGatheringPanel"));
+		Assert.True(Active("WaterBarrel") >= 3);
+
+		Touch();
+		Until(() => Missions.uiManager.waterGatheringSlider.value > 0, 20);
+		Assert.Equal(1 / 3f, Missions.uiManager.waterGatheringSlider.value, 4);
+		Until(() => MissionsController.CurrentState == State.FireFightMovingToFire, 20);
+		Assert.Equal(1, Missions.uiManager.waterGatheringSlider.value);
+		Assert.Equal(0, Active("WaterBarrel"));
+		HouseWithFire house = BurningHouse;
+		Assert.Equal(house.houseRoad.transform.position, Missions.fireFightDestinationPointer.transform.position);
+
+		Until(() => MissionsController.CurrentState == State.FireFightFireExtinguishing, 30);
+		Assert.Same(house.houseRoad, Car.currentRoad);
+		Assert.False(Missions.fireFightDestinationPointer.activeSelf);
+		Assert.False(TouchController.Active);
+		Assert.False(On("Speedometer"));
+		Assert.Equal(CameraMode.FireFight, CameraController.instance.CameraMode);
+		return house;
+	}
+
+	[Fact]
+	public void FireFight_WaterGatheredAndFirePutOut()
+	{
+		HouseWithFire house = DriveFireEngineToTheHouse();
+		int coins = Active("Coins");
+
+		// The finger stays down: after the rescue the hose sprays until the fire is out.
+		Until(() => !house.fire.activeSelf, 15);
+		Until(() => On("MissionCompletePanel"), 1);
+		Assert.True(Logged("Analytics MissionState: FirerescueMissionComplete"));
+		Assert.True(GameSettings.IsFireFightMissionCompleted);
+		Assert.False(On("Hose"));
+		Assert.False(On("WaterGatheringPanel"));
+		Assert.Equal(0.5f, Missions.uiManager.waterGatheringSlider.value, 1);
+		Assert.Equal(CameraMode.City, CameraController.instance.CameraMode);
+		Assert.True(TouchController.Active);
+		Assert.True(On("Speedometer"));
+		Assert.True(Active("Coins") > coins);
+	}
+
+	[Fact]
+	public void FireFight_WaterRunsOutBeforeTheFire_MissionFails()
+	{
+		HouseWithFire house = DriveFireEngineToTheHouse();
+		Release();
+		Host.Run(8);
+		bool lowWaterShown = false;
+		// Short bursts: the fire grows back between them.
+		while (house.fire.activeSelf)
+		{
+			Touch();
+			Host.Run(1);
+			if (!house.fire.activeSelf)
+				break;
+			Assert.True(On("Hose"));
+			float sprayed = house.fire.transform.localScale.x;
+			Release();
+			Host.Run(1.5f);
+			lowWaterShown |= On("OutOfWater");
+			if (house.fire.activeSelf)
+				Assert.True(house.fire.transform.localScale.x > sprayed);
+			Assert.False(On("MissionCompletePanel"));
+		}
+		Until(() => On("MissionFailedPanel"), 1);
+		Assert.True(lowWaterShown);
+		Assert.True(Logged("Analytics MissionState: FirerescueMissionFailed"));
+		Assert.Equal(0, Missions.uiManager.waterGatheringSlider.value);
+		Assert.False(GameSettings.IsFireFightMissionCompleted);
+		Assert.False(On("WaterGatheringPanel"));
+
+		GameScene.Tap("ConfirmMissionFailedButton");
+		Assert.Equal(Mission.None, MissionsController.CurrentMission);
+		Assert.True(On("MissionsIndicatorsPanel"));
+	}
+
+	// --- Turns at crossroads ---
+
+	// The coins just before and just after the car enters the road past the crossroad at (x,y).
+	static (int before, int after, Road next) ThroughCrossroad(int x, int y)
+	{
+		Until(() => Car.currentRoad.coordinates == new RoadCoordinates(x, y), 30);
+		int before = 0;
+		Until(() =>
+		{
+			if (Car.currentRoad.coordinates != new RoadCoordinates(x, y))
+				return true;
+			before = CoinsManager.instance.Coins;
+			return false;
+		}, 3);
+		return (before, CoinsManager.instance.Coins, Car.currentRoad);
+	}
+
+	[Fact]
+	public void Turns_WithTheRouteEarnACoin_AgainstItCostsOne()
+	{
+		Play(6, Mission.Police);
+		Offer("TaxiPanel");
+		Touch();
+		// The route to the passenger turns east at (3,15).
+		var turn = ThroughCrossroad(3, 15);
+		Assert.Equal(new RoadCoordinates(4, 15), turn.next.coordinates);
+		Assert.Equal(turn.before + 1, turn.after);
+
+		// With the passenger on board the route turns south at (9,15); a left swipe goes north.
+		Until(() => Car.currentRoad.coordinates == new RoadCoordinates(8, 15), 20);
+		Assert.Equal(State.TaxiMovingToFinishCity, MissionsController.CurrentState);
+		Swipe(false);
+		turn = ThroughCrossroad(9, 15);
+		Assert.Equal(new RoadCoordinates(9, 14), turn.next.coordinates);
+		Assert.Equal(turn.before - 1, turn.after);
+		// A new route is found from there.
+		Assert.NotEqual(Direction.None, Navigation.GetNavigationDirection(Car.currentRoad));
+	}
+
+	[Fact]
+	public void Turns_WithoutAMission_CountNothing()
+	{
+		Play(6);
+		Touch();
+		var turn = ThroughCrossroad(3, 15);
+		Assert.Equal(new RoadCoordinates(3, 14), turn.next.coordinates);
+		Assert.Equal(turn.before, turn.after);
+		Assert.Equal(Direction.None, Navigation.GetNavigationDirection(Car.currentRoad));
+	}
+}
