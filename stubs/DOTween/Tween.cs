@@ -133,8 +133,6 @@ namespace DG.Tweening
 			ease = Ease.Linear;
 		}
 
-		public Sequence Append(Tween t) { return Put(duration, t); }
-
 		public Sequence Join(Tween t) { return Put(lastInsert, t); }
 
 		public Sequence AppendCallback(TweenCallback callback)

@@ -2,7 +2,6 @@
 // recognised here.
 public class BaseFinger
 {
-	public int fingerIndex;
 }
 
 public class EasyTouch

@@ -242,6 +242,5 @@ namespace Spine
 	public class AtlasPage
 	{
 		public string name;
-		public object rendererObject;
 	}
 }

@@ -239,12 +239,5 @@ namespace UnityEngine
 						File.Delete(file);
 			return true;
 		}
-
-		public static bool ClearCache()
-		{
-			if (Directory.Exists(CachePath))
-				Directory.Delete(CachePath, true);
-			return true;
-		}
 	}
 }

@@ -146,13 +146,6 @@ namespace UnityEngine
 		public override bool keepWaiting { get { return !predicate(); } }
 	}
 
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return predicate(); } }
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
 		Action<AsyncOperation> on_completed;
@@ -162,7 +155,6 @@ namespace UnityEngine
 		public bool isDone { get; private set; }
 		public float progress { get; internal set; }
 		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
 
 		public event Action<AsyncOperation> completed
 		{

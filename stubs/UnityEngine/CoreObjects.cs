@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -15,8 +14,6 @@ namespace UnityEngine
 		internal bool destroyed;
 
 		public virtual string name { get; set; }
-
-		public int GetInstanceID() { return id; }
 
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 		public override bool Equals(object other) { return other is Object o ? this == o : other == null && destroyed; }
@@ -84,20 +81,17 @@ namespace UnityEngine
 		internal readonly List<Component> components = new List<Component>();
 		internal bool kept;
 		bool active_self = true;
-		string scene_name;
 
 		public Transform transform { get; internal set; }
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
 		public GameObject gameObject { get { return this; } }
-		public Scene scene { get { return kept ? new Scene("DontDestroyOnLoad", -1) : SceneManager.GetSceneByName(scene_name); } }
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, null) { }
 		public GameObject(string name, params Type[] components)
 		{
 			this.name = name;
-			scene_name = SceneManager.GetActiveScene().name;
 			bool rect = components != null && components.Contains(typeof(RectTransform));
 			transform = rect ? new RectTransform() : new Transform();
 			transform.gameObject = this;
@@ -108,7 +102,7 @@ namespace UnityEngine
 					if (!typeof(Transform).IsAssignableFrom(type)) AddComponent(type);
 		}
 
-		internal GameObject(bool _) { Host.objects.Add(this); scene_name = SceneManager.GetActiveScene().name; }
+		internal GameObject(bool _) { Host.objects.Add(this); }
 
 		public bool activeSelf { get { return active_self; } }
 		public bool activeInHierarchy
@@ -155,7 +149,6 @@ namespace UnityEngine
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(Type type) { return components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c)); }
 		public T[] GetComponents<T>() { return components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray(); }
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
 
@@ -195,10 +188,6 @@ namespace UnityEngine
 		{
 			return Host.objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 		}
-
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag) { return Host.objects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return Host.objects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
 	}
 
 	public class Component : Object
@@ -213,9 +202,7 @@ namespace UnityEngine
 
 		public bool CompareTag(string tag) { return game_object.CompareTag(tag); }
 		public T GetComponent<T>() { return game_object.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return game_object.GetComponent(type); }
 		public T[] GetComponents<T>() { return game_object.GetComponents<T>(); }
-		public bool TryGetComponent<T>(out T component) { return game_object.TryGetComponent(out component); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return game_object.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return game_object.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return game_object.GetComponentInParent<T>(); }
@@ -268,7 +255,5 @@ namespace UnityEngine
 			yield return new WaitForSeconds(time);
 			Lifecycle.Call(this, methodName, null);
 		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

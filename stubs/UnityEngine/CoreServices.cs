@@ -17,15 +17,9 @@ namespace UnityEngine
 		public static void Log(object message) { Write(LogType.Log, message); }
 		public static void Log(object message, Object context) { Write(LogType.Log, message); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message); }
-		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
 		public static void LogError(object message) { Write(LogType.Error, message); }
 		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
-		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) { }
 
 		static void Write(LogType type, object message)
 		{
@@ -66,9 +60,6 @@ namespace UnityEngine
 		public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue; }
 		public static float GetFloat(string key, float defaultValue = 0f) { return Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); }
 
 		public static void Save()
 		{
@@ -93,9 +84,6 @@ namespace UnityEngine
 		public static SystemLanguage systemLanguage { get { return Host.SystemLanguage; } }
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isMobilePlatform { get { return true; } }
-		public static string version { get { return "1.0"; } }
-		public static int targetFrameRate { get; set; } = 30;
 
 		public static string persistentDataPath
 		{
@@ -114,15 +102,12 @@ namespace UnityEngine
 			Host.QuitRequested = true;
 		}
 
-		public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
-
 		internal static void Raise(string condition, string trace, LogType type) { log_received?.Invoke(condition, trace, type); }
 	}
 
 	public static class Resources
 	{
-		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
-		public static Object Load(string path) { return Host.resources.TryGetValue(path, out var asset) && asset != null ? asset : null; }
+		public static T Load<T>(string path) where T : Object { return Host.resources.TryGetValue(path, out var asset) ? asset as T : null; }
 
 		public static AsyncOperation UnloadUnusedAssets()
 		{
@@ -165,22 +150,12 @@ namespace UnityEngine.SceneManagement
 		public int buildIndex { get; }
 		public bool isLoaded { get { return name != null && name == SceneManager.GetActiveScene().name; } }
 		public bool IsValid() { return name != null; }
-
-		public GameObject[] GetRootGameObjects()
-		{
-			string n = name;
-			return Host.objects.Where(g => g.transform.parent == null && g.scene.name == n).ToArray();
-		}
 	}
 
 	public static class SceneManager
 	{
 		static Scene active = new Scene("", -1);
 		static SceneLoad pending;
-
-		public static event Action<Scene, LoadSceneMode> sceneLoaded;
-
-		public static int sceneCountInBuildSettings { get { return Host.scenes.Count; } }
 
 		public static Scene GetActiveScene() { return active; }
 
@@ -190,7 +165,6 @@ namespace UnityEngine.SceneManagement
 			return index < 0 ? default(Scene) : new Scene(name, index);
 		}
 
-		public static Scene GetSceneByBuildIndex(int index) { return index >= 0 && index < Host.scenes.Count ? new Scene(Host.scenes[index].name, index) : default(Scene); }
 
 		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { LoadSceneAsync(sceneName, mode); }
 		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { LoadSceneAsync(sceneBuildIndex, mode); }
@@ -215,7 +189,7 @@ namespace UnityEngine.SceneManagement
 		internal static void ProcessPending()
 		{
 			var load = pending;
-			if (load == null || !load.allowSceneActivation) return;
+			if (load == null) return;
 			pending = null;
 			if (load.mode == LoadSceneMode.Single) Host.UnloadScene();
 			var scene = Host.scenes[load.index];
@@ -223,21 +197,18 @@ namespace UnityEngine.SceneManagement
 			Time.timeSinceLevelLoad = 0f;
 			scene.build();
 			load.SetDone();
-			sceneLoaded?.Invoke(active, load.mode);
 		}
 
 		internal static void Reset()
 		{
 			active = new Scene("", -1);
 			pending = null;
-			sceneLoaded = null;
 		}
 
 		sealed class SceneLoad : AsyncOperation
 		{
 			internal int index;
 			internal LoadSceneMode mode;
-			internal override void Tick() { if (!allowSceneActivation) progress = 0.9f; }
 		}
 	}
 }

@@ -51,7 +51,7 @@ namespace UnityEngine
 			get { return parent_ref == null ? local_scale : Mul(parent_ref.lossyScale, local_scale); }
 		}
 
-		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+		public Vector3 forward { get { return rotation * Vector3.forward; } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
 
@@ -72,9 +72,6 @@ namespace UnityEngine
 			Vector3 p = parent_ref == null ? point : parent_ref.InverseTransformPoint(point);
 			return Div(Quaternion.Inverse(local_rotation) * (p - local_position), local_scale);
 		}
-
-		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-		public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
 
 		public Transform parent { get { return parent_ref; } set { SetParent(value, true); } }
 
@@ -125,11 +122,6 @@ namespace UnityEngine
 		}
 		public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle)); }
 
-		public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-		{
-			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-		}
-
 		public Transform Find(string n)
 		{
 			Transform t = this;
@@ -143,13 +135,7 @@ namespace UnityEngine
 
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
-		public bool IsChildOf(Transform other)
-		{
-			for (var t = this; t != null; t = t.parent_ref) if (t == other) return true;
-			return false;
-		}
 
-		public int GetSiblingIndex() { return parent_ref == null ? 0 : parent_ref.children.IndexOf(this); }
 		public void SetSiblingIndex(int index)
 		{
 			if (parent_ref == null) return;
@@ -157,8 +143,6 @@ namespace UnityEngine
 			list.Remove(this);
 			list.Insert(Mathf.Clamp(index, 0, list.Count), this);
 		}
-		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 	}

@@ -13,7 +13,6 @@ namespace UnityEngine.Events
 
 		internal void Add(Delegate call) { calls.Add(call); }
 		internal void Remove(Delegate call) { calls.RemoveAll(c => c.Equals(call)); }
-		public void RemoveAllListeners() { calls.Clear(); }
 	}
 
 	public class UnityEvent : UnityEventBase

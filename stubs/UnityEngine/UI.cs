@@ -172,15 +172,7 @@ namespace UnityEngine.UI
 		[SerializeField] private float m_Value;
 		public SliderEvent onValueChanged = new SliderEvent();
 
-		public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); } }
-		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); } }
 		public virtual float value { get { return m_Value; } set { Set(value); } }
-
-		public float normalizedValue
-		{
-			get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value); }
-			set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-		}
 
 		void Set(float input)
 		{
