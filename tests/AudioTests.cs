@@ -29,16 +29,22 @@ static class Framework
 		Log.Clear();
 		Stop();
 		OBTAVELSettings settings = OBTAVELSettings.settings;
-		foreach (string field in new[] { "manifest_state", "loader", "instance" })
-			typeof(MainManifest).GetField(field, Static).SetValue(null, null);
 		foreach (ManagedBundle bundle in BundlesManager.Init().bundles)
 			bundle.path.prefix = bundles;
 		settings.asset_bundle_storage_enabled = bundles != null;
 		setup?.Invoke(settings);
-		AudioStreamContainer[] groups = settings.audio_groups
+		Renew();
+		Host.Boot();
+	}
+
+	// The manifest unread and new audio groups (with their kept objects) from the settings.
+	public static void Renew()
+	{
+		foreach (string field in new[] { "manifest_state", "loader", "instance" })
+			typeof(MainManifest).GetField(field, Static).SetValue(null, null);
+		AudioStreamContainer[] groups = OBTAVELSettings.settings.audio_groups
 			.Select((group, i) => new AudioStreamContainer(group, AudioGroupSettings.GetDefaultNameGroup(i))).ToArray();
 		typeof(AudioControllerBase).GetField("groups", Static).SetValue(null, groups);
-		Host.Boot();
 	}
 
 	// Back to the default settings for the tests that follow.

@@ -23,13 +23,8 @@ static class GameScene
 		SceneLoaderTests.ResetLoader();
 		Example.Scenes.UsePlaceholderSounds();
 		BundlesManager.Init();
-		typeof(MainManifest).GetField("manifest_state", Static).SetValue(null, MainManifest.State.Empty);
-		foreach (string field in new[] { "loader", "instance" })
-			typeof(MainManifest).GetField(field, Static).SetValue(null, null);
+		Framework.Renew();
 		typeof(BundlesManager).GetProperty("prepareNowIndex").SetValue(null, 0);
-		AudioStreamContainer[] groups = OBTAVELSettings.settings.audio_groups
-			.Select((group, i) => new AudioStreamContainer(group, AudioGroupSettings.GetDefaultNameGroup(i))).ToArray();
-		typeof(AudioControllerBase).GetField("groups", Static).SetValue(null, groups);
 		((IDictionary<string, object>)typeof(BufferManager).GetField("vars", Static).GetValue(null)).Clear();
 		TouchController.Active = true;
 		typeof(TouchController).GetField("isTouchActive", Static).SetValue(null, false);
