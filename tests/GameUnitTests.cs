@@ -43,7 +43,7 @@ public class GameUnitTests : IDisposable
 
 		Game.AudioHandler.PlayHappyEmotion();
 
-		Assert.Single(happy.Where(Playing));
+		Assert.Single(happy, Playing);
 		Assert.True(AudioController.GetGroup(StreamGroup.VOICE).IsSoundPlayingAny());
 	}
 
@@ -66,12 +66,12 @@ public class GameUnitTests : IDisposable
 		// A rescue plays the ladder sound with one random rescue voice.
 		Game.AudioHandler.PlayPersonDescentsLadderSound();
 		Assert.True(Playing("person_descents_ladder"));
-		Assert.Single(new[] { "fire_person_rescued1", "fire_person_rescued2", "fire_person_rescued3" }.Where(Playing));
+		Assert.Single(new[] { "fire_person_rescued1", "fire_person_rescued2", "fire_person_rescued3" }, Playing);
 
 		// The passenger's district follows the opening phrase.
 		Host.Run(1.2f);
 		Game.AudioHandler.PlayTaxiDestinationPhrase(CityDistricts.Beach, true);
-		Assert.Single(new[] { "kmv-1", "kmv-2", "kmv-3", "kmv-4" }.Where(Playing));
+		Assert.Single(new[] { "kmv-1", "kmv-2", "kmv-3", "kmv-4" }, Playing);
 		Assert.False(Playing("kmv-11"));
 		Host.Run(1.1f);
 		Assert.True(Playing("kmv-11"));
