@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using OBTAVEL;
 using Spine.Unity;
@@ -51,10 +52,7 @@ namespace Example
 		/// </summary>
 		public static GameObject UI(string name, Transform parent, params Type[] components)
 		{
-			var go = Obj(name, parent, typeof(RectTransform));
-			foreach (var type in components)
-				go.AddComponent(type);
-			return go;
+			return Obj(name, parent, components.Prepend(typeof(RectTransform)).ToArray());
 		}
 
 		/// <summary>
@@ -142,7 +140,7 @@ namespace Example
 		static Object Make(Type type, string name, Transform parent)
 		{
 			if (type == typeof(Sprite))
-				return new Sprite { name = name };
+				return Sprite(name);
 			if (type == typeof(GameObject))
 				return Obj(name, parent);
 			if (type == typeof(Transform))
@@ -156,7 +154,7 @@ namespace Example
 		/// <summary>
 		/// "_coinsPanel" gives "CoinsPanel".
 		/// </summary>
-		public static string FieldName(string field)
+		static string FieldName(string field)
 		{
 			field = field.TrimStart('_');
 			return char.ToUpperInvariant(field[0]) + field.Substring(1);

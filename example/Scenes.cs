@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using OBTAVEL;
 using OBTAVEL.AssetBundles;
 using OBTAVEL.SceneManagement;
@@ -30,7 +31,7 @@ namespace Example
 		/// calls the start-up methods, and the splash leads to the scene asked for (MainMenu for
 		/// InitScene), with the placeholder sounds loaded on the way.
 		/// </summary>
-		public static void Start(string scene = "Game")
+		public static void Start(string scene)
 		{
 			UsePlaceholderSounds();
 			if (scene != SceneLoaderBase.zero_scene)
@@ -51,13 +52,13 @@ namespace Example
 		}
 
 		/// <summary>
-		/// Points the framework's bundle settings at the placeholder sound bundles in folder (the
-		/// example's data folder by default): "English.locale" holds the voice lines,
-		/// "Englishnonlanguage.locale" the rest. Call before the engine boots.
+		/// Points the framework's bundle settings at the placeholder sound bundles in the example's
+		/// data folder: "English.locale" holds the voice lines, "Englishnonlanguage.locale" the rest.
+		/// Call before the engine boots.
 		/// </summary>
-		public static void UsePlaceholderSounds(string folder = null)
+		public static void UsePlaceholderSounds()
 		{
-			folder = folder ?? Path.Combine(AppContext.BaseDirectory, "data");
+			string folder = Path.Combine(AppContext.BaseDirectory, "data");
 			var data = ScriptableObject.CreateInstance<OBTAVEL.Linker.AssetBundlesSettingsData>();
 			data.bundles = new[]
 			{
@@ -71,10 +72,10 @@ namespace Example
 		/// <summary>
 		/// The streets crossing the avenues (rows of the grid), and the avenues' columns.
 		/// </summary>
-		public static readonly int[] Streets = { 1, 8, 15, 22, 29, 36 };
-		public const int Avenue = 3, EastAvenue = 9;
+		static readonly int[] Streets = { 1, 8, 15, 22, 29, 36 };
+		const int Avenue = 3, EastAvenue = 9;
 
-		public static Vector3 RoadPosition(int x, int y)
+		static Vector3 RoadPosition(int x, int y)
 		{
 			return new Vector3(12 * (x - 1), 0, -12 * (y - 1));
 		}
@@ -96,7 +97,6 @@ namespace Example
 			With(car.GetComponent<Collider>(), c => { c.isTrigger = true; c.radius = 1.5f; });
 			car.animator = With(car.GetComponent<Animator>(), a => a.runtimeAnimatorController = new RuntimeAnimatorController().AddState("Drive", 1, true));
 			car.currentRoad = roads[(Avenue, 20)];
-			car.movingDirection = Direction.N;
 			var target = Obj("CameraTarget", null, typeof(CameraTarget)).GetComponent<CameraTarget>();
 			target.carTransform = car.transform;
 			target.carController = car;
@@ -251,10 +251,7 @@ namespace Example
 			{
 				Add(1, y, Direction.None, "Road1");
 				Add(2, y, Direction.None, "Road1");
-				var end = roads[(Avenue, y)];
-				end.barriersPlacenent = Direction.W;
-				end.barriersContainer = Obj("BarriersContainer", end.transform).transform;
-				Obj("BarrierW", end.barriersContainer, end.westCollider.transform.position + new Vector3(2, 0.2f, -1));
+				roads[(Avenue, y)].ToggleBarrier(Direction.W);
 			}
 			return roads;
 		}
@@ -305,10 +302,8 @@ namespace Example
 			}
 			GameObject Pickable(string name, params System.Type[] types)
 			{
-				var go = Prefab(name, typeof(Collider));
+				var go = Prefab(name, types.Prepend(typeof(Collider)).ToArray());
 				With(go.GetComponent<Collider>(), c => { c.isTrigger = true; c.radius = 1; });
-				foreach (var type in types)
-					go.AddComponent(type);
 				return go;
 			}
 

@@ -22,16 +22,12 @@ public class AssetBundleTests : IDisposable
 	const string manifest_hash_en = "0000000000000000000000000000000a";
 	readonly string root = Path.Combine(Path.GetTempPath(), "fwscenes-bundles-" + Guid.NewGuid().ToString("N"));
 	readonly HttpListener listener = new HttpListener();
-	readonly List<string> requests = new List<string>(), logs = new List<string>();
+	readonly List<string> requests = new List<string>();
 	readonly string url;
-	readonly ManagedBundle[] saved_bundles = BundlesManager.settings.bundles;
-	readonly ManifestLogic saved_state = BundlesManager.settings.manifest_state;
 
 	public AssetBundleTests()
 	{
-		Host.Reset();
-		SceneLoaderTests.ResetLoader();
-		SceneLoaderBase.RemoveOffers<ManagedBundle>();
+		Framework.Reset();
 		Host.Platform = RuntimePlatform.Android;
 		Directory.CreateDirectory(Path.Combine(root, "www"));
 		Caching.CachePath = Path.Combine(root, "cache");
@@ -49,14 +45,7 @@ public class AssetBundleTests : IDisposable
 		listener.Start();
 		Task.Run(Listen);
 
-		// The managers' static state outlives Host.Reset: back to a fresh start.
-		foreach (var field in new[] { "instance", "manifest_state", "loader" })
-		{
-			var f = typeof(MainManifest).GetField(field, BindingFlags.NonPublic | BindingFlags.Static);
-			f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-		}
-		typeof(BundlesManager).GetProperty("prepareNowIndex").SetValue(null, 0);
-		var settings = BundlesManager.settings;
+		var settings = BundlesManager.Init();
 		settings.manifest_state = ManifestLogic.Disabled;
 		settings.update_manifest_delay = 0;
 		settings.bundles = new[]
@@ -64,20 +53,14 @@ public class AssetBundleTests : IDisposable
 			new ManagedBundle(new PathInfo(url, ".locale")) { localized = true },
 			new ManagedBundle(new PathInfo(url, "nonlanguage.locale"))
 		};
-		Application.logMessageReceived += OnLog;
 	}
 
 	public void Dispose()
 	{
-		Application.logMessageReceived -= OnLog;
 		listener.Close();
 		Host.Reset();
-		BundlesManager.settings.bundles = saved_bundles;
-		BundlesManager.settings.manifest_state = saved_state;
 		Directory.Delete(root, true);
 	}
-
-	void OnLog(string text, string trace, LogType type) { logs.Add(text); }
 
 	void Serve(string name, string text) { File.WriteAllText(Path.Combine(root, "www", name), text); }
 
@@ -256,7 +239,7 @@ public class AssetBundleTests : IDisposable
 		new LoadAssetBundle(url + "/Missing.locale").AllowRestartAfterError(false).OnComplete(results.Add).LoadAsync();
 		RunUntil(() => results.Count == 1);
 		Assert.Null(results[0]);
-		Assert.Contains(logs, l => l.Contains("Code:404"));
+		Assert.Contains(Framework.Log, l => l.Contains("Code:404"));
 		Assert.False(WarningPanel.IsShown);
 
 		// With restart allowed the first error is logged and retried 3 s later; the second one

@@ -3,80 +3,18 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using OBTAVEL;
 using OBTAVEL.Audio;
-using OBTAVEL.AssetBundles;
 using OBTAVEL.Playables;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using Xunit;
 
-// The framework's static state (settings, audio groups with their kept objects, the manifest)
-// outlives Host.Reset: each test starts it as a new run of the application would.
-static class Framework
-{
-	const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-	public static readonly List<string> Log = new List<string>();
-
-	static Framework() { Application.logMessageReceived += (text, trace, type) => Log.Add(text); }
-
-	// bundles: the folder of the sound bundles, null for no bundles; setup runs before the boot.
-	public static void Start(string bundles = null, Action<OBTAVELSettings> setup = null)
-	{
-		Host.Reset();
-		Log.Clear();
-		Stop();
-		OBTAVELSettings settings = OBTAVELSettings.settings;
-		foreach (ManagedBundle bundle in BundlesManager.Init().bundles)
-			bundle.path.prefix = bundles;
-		settings.asset_bundle_storage_enabled = bundles != null;
-		setup?.Invoke(settings);
-		Renew();
-		Host.Boot();
-	}
-
-	// The manifest unread and new audio groups (with their kept objects) from the settings.
-	public static void Renew()
-	{
-		foreach (string field in new[] { "manifest_state", "loader", "instance" })
-			typeof(MainManifest).GetField(field, Static).SetValue(null, null);
-		AudioStreamContainer[] groups = OBTAVELSettings.settings.audio_groups
-			.Select((group, i) => new AudioStreamContainer(group, AudioGroupSettings.GetDefaultNameGroup(i))).ToArray();
-		typeof(AudioControllerBase).GetField("groups", Static).SetValue(null, groups);
-	}
-
-	// Back to the default settings for the tests that follow.
-	public static void Stop()
-	{
-		typeof(OBTAVELSettings).GetField("instance", Static).SetValue(null, null);
-	}
-
-	public static AudioClip Clip(string name, float seconds)
-	{
-		return AudioClip.Create(name, (int)Math.Round(seconds * 44100), 1, 44100, false);
-	}
-
-	// Sounds for every language, as the non-language bundle adds them.
-	public static void AddSounds(params AudioClip[] clips)
-	{
-		foreach (AudioClip clip in clips)
-			LocalizationManager.storage.AddSound(clip, LocalizationManager.storage.nonlanguage_sounds);
-	}
-
-	public static AudioSource[] Sources(StreamGroup group)
-	{
-		return GameObject.Find("[" + group + "] AudioSources").GetComponents<AudioSource>();
-	}
-}
-
 [Collection("engine")]
-public class AudioTests : IDisposable
+public class AudioTests
 {
 	public AudioTests() { Framework.Start(); }
-
-	public void Dispose() { Framework.Stop(); }
 
 	[Fact]
 	public void PlaySoundPlaysTheNamedSoundInItsGroupForItsLength()

@@ -4,16 +4,15 @@ using OBTAVEL;
 using OBTAVEL.IAP;
 using OBTAVEL.SceneManagement;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static GameScene;
 
 // The game scene as the player meets it: mission offers and the start panel, the purchase panel,
 // the mission complete panel, pause, the HUD, and what the car picks up on the roads.
 [Collection("engine")]
 public class GameFlowTests
 {
-	static readonly Vector3 centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
 	const string Offers = "show missions indicators panel: True", Ad = "ManagerGoogle.ShowInterstitial: no ad shown", Rating = "RateMeModule.ShowDialogue(True)";
 
 	static MissionsController Missions { get { return MissionsController.instance; } }
@@ -21,31 +20,10 @@ public class GameFlowTests
 	static CarController Car { get { return CarController.instance; } }
 	static int Coins { get { return CoinsManager.instance.Coins; } }
 
-	// A new run from a fresh save; with coins or completed missions the game scene is opened again,
-	// as on a later run with that save.
-	static void Start(int coins = 0, params Mission[] completed)
-	{
-		GameScene.Start("Game", 1);
-		if (coins == 0 && completed.Length == 0)
-			return;
-		PlayerPrefs.SetInt("Coins", coins);
-		GameSettings.IsPoliceMissionCompleted = completed.Contains(Mission.Police);
-		GameSettings.IsTaxiMissionCompleted = completed.Contains(Mission.Taxi);
-		GameSettings.IsFireFightMissionCompleted = completed.Contains(Mission.FireFight);
-		SceneManager.LoadScene("Game");
-		Host.Run(0.5f);
-	}
-
-	static bool Active(string name) { return GameObject.Find(name) != null; }
-	static void Touch() { Host.PointerDown(centre); }
-	static bool Until(System.Func<bool> condition, float seconds) { return GameScene.RunUntil(condition, seconds); }
-	static List<GameObject> Live(string pool) { return PoolManager.GetPoolByName(pool).pooledObjects.Where(o => o.activeSelf).ToList(); }
 	static bool Offered(CarPanel panel) { return panel.missionAvailableTimerText.gameObject.activeSelf; }
 	static string[] Order() { return Ui.missionsButtonsPanel.Cast<Transform>().Select(t => t.name).ToArray(); }
 	static string[] Prices(params CarPanel[] panels) { return panels.Select(p => p.priceText.text).ToArray(); }
-	static string Text(string name) { return GameObject.Find(name).GetComponent<Text>().text; }
 	static int Successes { get { return BufferManager.GetVar<int>("SuccessfulMissionsCount"); } }
-	static void TapAll(params string[] names) { foreach (var name in names) GameScene.Tap(name); }
 
 	// --- Mission offers ---
 
@@ -54,8 +32,8 @@ public class GameFlowTests
 	{
 		Start();
 
-		Assert.True(Active("MissionsIndicatorsPanel"));
-		Assert.Contains(Offers, GameScene.Log);
+		Assert.True(Shown("MissionsIndicatorsPanel"));
+		Assert.Contains(Offers, Log);
 		var m = Missions;
 		Assert.Equal(new[] { "PolicePanel", "TaxiPanel", "FireFightPanel" }, Order());
 		Assert.Equal(new[] { "0", "200", "400" }, Prices(m.policePanel, m.taxiPanel, m.fireFightPanel));
@@ -73,7 +51,7 @@ public class GameFlowTests
 	{
 		// Police done: taxi is offered first, police can be replayed last at 400, red while the
 		// coins fall short and green once they cover the price.
-		Start(200, Mission.Police);
+		Start(1, 200, Mission.Police);
 		var m = Missions;
 		Assert.Equal(new[] { "TaxiPanel", "FireFightPanel", "PolicePanel" }, Order());
 		Assert.Equal(new[] { "0", "200", "400" }, Prices(m.taxiPanel, m.fireFightPanel, m.policePanel));
@@ -87,13 +65,13 @@ public class GameFlowTests
 		Assert.Equal("GreenCoinsButtonSprite", m.policePanel.startNowButtonImage.sprite.name);
 
 		// Police and taxi done: fire-fight first.
-		Start(0, Mission.Police, Mission.Taxi);
+		Start(1, 0, Mission.Police, Mission.Taxi);
 		Assert.Equal(new[] { "FireFightPanel", "PolicePanel", "TaxiPanel" }, Order());
 		Assert.True(Offered(Missions.fireFightPanel));
 
 		// All done for the first time: saved as such, and the round starts with police, shown as
 		// a replay (the active look).
-		Start(0, Mission.Police, Mission.Taxi, Mission.FireFight);
+		Start(1, 0, Mission.Police, Mission.Taxi, Mission.FireFight);
 		m = Missions;
 		Assert.True(GameSettings.AllMissionsCompleted);
 		Assert.Equal(new[] { "PolicePanel", "TaxiPanel", "FireFightPanel" }, Order());
@@ -109,28 +87,28 @@ public class GameFlowTests
 		Transform taxi = Missions.taxiPanel.transform;
 		Host.Run(15);
 		Touch();
-		Assert.True(Until(() => taxi.localScale == Vector3.zero, 1));
+		Until(() => taxi.localScale == Vector3.zero, 1);
 
 		// No reminder before 21 s; then the buttons unfold while the offer is highlighted (2 s),
 		// and fold again since the touch is still held.
 		Host.Run(5);
 		Assert.Equal(Vector3.zero, taxi.localScale);
-		Assert.True(Until(() => taxi.localScale == Vector3.one, 3));
+		Until(() => taxi.localScale == Vector3.one, 3);
 		float unfolded = Time.timeSinceLevelLoad;
 		Assert.InRange(unfolded, 21, 23.5f);
-		Assert.True(Until(() => taxi.localScale == Vector3.zero, 3));
+		Until(() => taxi.localScale == Vector3.zero, 3);
 		Assert.InRange(Time.timeSinceLevelLoad - unfolded, 1.9f, 2.6f);
 	}
 
 	[Fact]
 	public void Offers_AfterAllAreCompleted_RotateEveryMinuteWithACountdown()
 	{
-		Start(0, Mission.Police, Mission.Taxi, Mission.FireFight);
+		Start(1, 0, Mission.Police, Mission.Taxi, Mission.FireFight);
 		var m = Missions;
 		Host.Run(10);
 		Assert.Matches("^0:(49|50)$", m.policePanel.missionAvailableTimerText.text);
 
-		Assert.True(Until(() => Offered(m.taxiPanel), 55));
+		Until(() => Offered(m.taxiPanel), 55);
 		Assert.InRange(Time.timeSinceLevelLoad, 59.5f, 61.5f);
 		Assert.False(Offered(m.policePanel));
 		Assert.True(m.policePanel.startNowButtonImage.gameObject.activeSelf);
@@ -144,44 +122,44 @@ public class GameFlowTests
 	public void StartPanel_TapTheOfferThenStart_StartsTheMission()
 	{
 		Start();
-		GameScene.Tap("PolicePanel");
+		Tap("PolicePanel");
 
-		Assert.True(Active("StartMissionPanel") && Active("StartButton"));
-		Assert.False(Active("StartByCoinsButton") || Active("MissionsIndicatorsPanel"));
+		Assert.True(Shown("StartMissionPanel") && Shown("StartButton"));
+		Assert.False(Shown("StartByCoinsButton") || Shown("MissionsIndicatorsPanel"));
 		Assert.Equal("PoliceMissionSprite", Ui.startMissionImage.sprite.name);
 		Assert.Equal(0, Time.timeScale);
 		Assert.False(TouchController.Active);
 
-		GameScene.Tap("StartButton");
-		Assert.False(Active("StartMissionPanel"));
+		Tap("StartButton");
+		Assert.False(Shown("StartMissionPanel"));
 		Assert.Equal(Mission.Police, MissionsController.CurrentMission);
 		Assert.Equal(1, Time.timeScale);
-		Assert.Contains("Analytics MissionState: PoliceMissionStarted", GameScene.Log);
+		Assert.Contains("Analytics MissionState: PoliceMissionStarted", Log);
 	}
 
 	[Fact]
 	public void StartPanel_Rules_IgnoredPanel_Cancel_ReplayForItsPrice()
 	{
-		Start(400, Mission.Taxi);
+		Start(1, 400, Mission.Taxi);
 
 		// A mission neither offered nor completed ignores the tap.
-		GameScene.Tap("FireFightPanel");
-		Assert.False(Active("StartMissionPanel"));
+		Tap("FireFightPanel");
+		Assert.False(Shown("StartMissionPanel"));
 
 		// Closing the panel goes back to the offers with the game running.
-		TapAll("PolicePanel", "CloseStartMissionButton");
-		Assert.False(Active("StartMissionPanel"));
-		Assert.True(Active("MissionsIndicatorsPanel") && TouchController.Active && Offered(Missions.policePanel));
+		Tap("PolicePanel", "CloseStartMissionButton");
+		Assert.False(Shown("StartMissionPanel"));
+		Assert.True(Shown("MissionsIndicatorsPanel") && TouchController.Active && Offered(Missions.policePanel));
 		Assert.Equal(1, Time.timeScale);
 		Assert.Equal(Mission.None, MissionsController.CurrentMission);
 
 		// A completed mission is replayed for its price; coins equal to it are enough.
-		GameScene.Tap("TaxiPanel");
-		Assert.True(Active("StartByCoinsButton"));
-		Assert.False(Active("StartButton"));
+		Tap("TaxiPanel");
+		Assert.True(Shown("StartByCoinsButton"));
+		Assert.False(Shown("StartButton"));
 		Assert.Equal("400", Ui.startByCoinsPriceText.text);
 		Assert.Equal("TaxiMissionSprite", Ui.startMissionImage.sprite.name);
-		GameScene.Tap("StartByCoinsButton");
+		Tap("StartByCoinsButton");
 		Assert.Equal(0, Coins);
 		Assert.Equal("0", Text("CoinsText"));
 		Assert.Equal(Mission.Taxi, MissionsController.CurrentMission);
@@ -190,35 +168,35 @@ public class GameFlowTests
 	[Fact]
 	public void PurchasePanel_OpensWhenCoinsFallShort_OnlyABillingPurchaseAddsCoins()
 	{
-		Start(100, Mission.Taxi);
-		TapAll("TaxiPanel", "StartByCoinsButton");
-		Assert.True(Active("PurchasePanel"));
+		Start(1, 100, Mission.Taxi);
+		Tap("TaxiPanel", "StartByCoinsButton");
+		Assert.True(Shown("PurchasePanel"));
 		Assert.Equal(0, Time.timeScale);
 		Assert.Equal(100, Coins);
 		Assert.Equal(Mission.None, MissionsController.CurrentMission);
 
 		// Closing it goes back to the offers; the store button only shows an ad.
-		GameScene.Tap("ClosePurchaseButton");
-		Assert.False(Active("PurchasePanel"));
-		Assert.True(Active("MissionsIndicatorsPanel") && TouchController.Active);
+		Tap("ClosePurchaseButton");
+		Assert.False(Shown("PurchasePanel"));
+		Assert.True(Shown("MissionsIndicatorsPanel") && TouchController.Active);
 		Assert.Equal(1, Time.timeScale);
-		TapAll("TaxiPanel", "StartByCoinsButton", "PurchaseCoinsButton");
-		Assert.False(Active("PurchasePanel"));
-		Assert.Contains(Ad, GameScene.Log);
+		Tap("TaxiPanel", "StartByCoinsButton", "PurchaseCoinsButton");
+		Assert.False(Shown("PurchasePanel"));
+		Assert.Contains(Ad, Log);
 		Assert.Equal(100, Coins);
 
 		// A purchase of coins credits them and closes the panel; other products add none.
-		TapAll("TaxiPanel", "StartByCoinsButton");
+		Tap("TaxiPanel", "StartByCoinsButton");
 		BillingManagerBase.SimulatePurchase(new ProductProperties(Products.SKU_COINS.ToString(), 500));
 		Assert.Equal(600, Coins);
 		Assert.Equal("600", Text("CoinsText"));
-		Assert.False(Active("PurchasePanel"));
+		Assert.False(Shown("PurchasePanel"));
 		Assert.Equal(1, Time.timeScale);
 		Assert.Equal("GreenPanel", Missions.taxiPanel.panelBackImage.sprite.name);
 		BillingManagerBase.SimulatePurchase(new ProductProperties(Products.SKU_ADMOB.ToString(), 1));
 		Assert.Equal(600, Coins);
 
-		TapAll("TaxiPanel", "StartByCoinsButton");
+		Tap("TaxiPanel", "StartByCoinsButton");
 		Assert.Equal(200, Coins);
 		Assert.Equal(Mission.Taxi, MissionsController.CurrentMission);
 	}
@@ -228,24 +206,24 @@ public class GameFlowTests
 	[Fact]
 	public void MissionComplete_ContinueGoesThroughATransitionToTheNextOffer()
 	{
-		Start(0, Mission.Police);
-		TapAll("TaxiPanel", "StartButton");
+		Start(1, 0, Mission.Police);
+		Tap("TaxiPanel", "StartButton");
 		Touch();
-		Assert.True(Until(() => Active("MissionCompletePanel"), 60));
+		Until(() => Shown("MissionCompletePanel"), 60);
 		Host.PointerUp();
 		Assert.True(GameSettings.IsTaxiMissionCompleted);
 
-		GameScene.Log.Clear();
-		GameScene.Tap("ContinueButton");
-		Assert.False(Active("MissionCompletePanel"));
+		Log.Clear();
+		Tap("ContinueButton");
+		Assert.False(Shown("MissionCompletePanel"));
 		Assert.Equal(1, Successes);
 		Host.Run(0.5f);
 		Assert.True(SceneLoaderBase.IsLoadingLevel());
 		Assert.Equal(Mission.Taxi, MissionsController.CurrentMission);
-		Assert.True(Until(() => MissionsController.CurrentMission == Mission.None, 6));
-		Assert.Contains(Ad, GameScene.Log);
-		Assert.DoesNotContain(Rating, GameScene.Log);
-		Assert.True(Active("MissionsIndicatorsPanel") && Offered(Missions.fireFightPanel));
+		Until(() => MissionsController.CurrentMission == Mission.None, 6);
+		Assert.Contains(Ad, Log);
+		Assert.DoesNotContain(Rating, Log);
+		Assert.True(Shown("MissionsIndicatorsPanel") && Offered(Missions.fireFightPanel));
 	}
 
 	[Fact]
@@ -256,12 +234,12 @@ public class GameFlowTests
 		{
 			Ui.ShowMissionCompletePanel(Mission.Police);
 			Host.Run(1);
-			GameScene.Log.Clear();
-			GameScene.Tap("ContinueButton");
-			Assert.True(Until(() => GameScene.Log.Contains(Offers), 6));
+			Log.Clear();
+			Tap("ContinueButton");
+			Until(() => Log.Contains(Offers), 6);
 			Assert.Equal(count, Successes);
-			Assert.Equal(rated, GameScene.Log.Contains(Rating));
-			Assert.Equal(!rated, GameScene.Log.Contains(Ad));
+			Assert.Equal(rated, Log.Contains(Rating));
+			Assert.Equal(!rated, Log.Contains(Ad));
 		}
 		BufferManager.SetVar("SuccessfulMissionsCount", 2);
 		Close(3, true);
@@ -277,17 +255,17 @@ public class GameFlowTests
 	public void Pause_HoldsTheCarUntilResumed()
 	{
 		Start();
-		GameScene.Tap("PauseButton");
-		Assert.True(Active("PausePanel"));
+		Tap("PauseButton");
+		Assert.True(Shown("PausePanel"));
 		Touch();
 		Host.Run(1);
 		Assert.Equal(0, Car.movingCoef);
 
-		GameScene.Tap("ResumeButton");
-		Assert.False(Active("PausePanel"));
+		Tap("ResumeButton");
+		Assert.False(Shown("PausePanel"));
 		Host.Run(1);
 		Assert.True(Car.movingCoef > 0.5f);
-		Assert.DoesNotContain(Ad, GameScene.Log);
+		Assert.DoesNotContain(Ad, Log);
 	}
 
 	[Fact]
@@ -295,36 +273,36 @@ public class GameFlowTests
 	{
 		Start();
 		Host.Run(30);
-		TapAll("PauseButton", "ResumeButton");
-		Assert.True(Active("PausePanel"));
+		Tap("PauseButton", "ResumeButton");
+		Assert.True(Shown("PausePanel"));
 		Assert.False(TouchController.Active);
-		Assert.True(Until(() => !Active("PausePanel"), 5));
-		Assert.Contains(Ad, GameScene.Log);
+		Until(() => !Shown("PausePanel"), 5);
+		Assert.Contains(Ad, Log);
 		Assert.True(TouchController.Active);
 
 		// The ad was just shown, so the next resume is at once.
-		TapAll("PauseButton", "ResumeButton");
-		Assert.False(Active("PausePanel"));
+		Tap("PauseButton", "ResumeButton");
+		Assert.False(Shown("PausePanel"));
 	}
 
 	[Fact]
 	public void Pause_ReloadStartsTheSceneAgainWithTheSave_MenuLeavesForTheMainMenu()
 	{
-		Start(50);
+		Start(1, 50);
 		var before = Missions;
-		TapAll("PauseButton", "ReloadButton");
+		Tap("PauseButton", "ReloadButton");
 		Host.Run(0.5f);
 		Assert.False(before);
 		Assert.True(Missions);
 		Assert.Equal("Game", GameScene.Active);
-		Assert.False(Active("PausePanel"));
-		Assert.True(Active("MissionsIndicatorsPanel") && TouchController.Active);
+		Assert.False(Shown("PausePanel"));
+		Assert.True(Shown("MissionsIndicatorsPanel") && TouchController.Active);
 		Assert.Equal("50", Text("CoinsText"));
 		// The old scene let go of the purchase callbacks: a purchase counts once.
 		BillingManagerBase.SimulatePurchase(new ProductProperties(Products.SKU_COINS.ToString(), 10));
 		Assert.Equal(60, Coins);
 
-		TapAll("PauseButton", "MenuButton");
+		Tap("PauseButton", "MenuButton");
 		Example.Scenes.Settle("MainMenu");
 		Assert.Equal("MainMenu", GameScene.Active);
 		Assert.False(Missions);
@@ -357,8 +335,8 @@ public class GameFlowTests
 	[Fact]
 	public void Hud_TaxiRide_TimerCountsDownToThePickup_DropOffFadesToTheCompletePanel()
 	{
-		Start(0, Mission.Police);
-		TapAll("TaxiPanel", "StartButton");
+		Start(1, 0, Mission.Police);
+		Tap("TaxiPanel", "StartButton");
 		var timer = GameObject.Find("TimerPanel");
 		Assert.Equal("1:00", Text("TimerText"));
 		Assert.Equal("TaxiMissionTimerSprite", timer.GetComponent<Image>().sprite.name);
@@ -370,37 +348,37 @@ public class GameFlowTests
 		Touch();
 		Host.Run(2.5f);
 		Assert.Equal("0:58", Text("TimerText"));
-		Assert.True(Until(() => MissionsController.CurrentState == MissionsController.State.TaxiMovingToFinishCity, 30));
-		Assert.True(Until(() => !timer.activeSelf, 1.5f));
+		Until(() => MissionsController.CurrentState == MissionsController.State.TaxiMovingToFinishCity, 30);
+		Until(() => !timer.activeSelf, 1.5f);
 
-		Assert.True(Until(() => Active("Fader"), 40));
+		Until(() => Shown("Fader"), 40);
 		var fader = GameObject.Find("Fader").GetComponent<Image>();
 		Assert.True(fader.color.a < 1);
-		Assert.False(Active("MissionCompletePanel"));
-		Assert.True(Until(() => Active("MissionCompletePanel"), 1));
+		Assert.False(Shown("MissionCompletePanel"));
+		Until(() => Shown("MissionCompletePanel"), 1);
 		Assert.True(fader.color.a > 0.9f);
-		Assert.True(Until(() => !fader.gameObject.activeSelf, 1));
+		Until(() => !fader.gameObject.activeSelf, 1);
 		Assert.Equal(0, fader.color.a, 2);
 	}
 
 	[Fact]
 	public void Hud_FireFight_WaterPanelFillsAsEachBarrelFliesToIt()
 	{
-		Start(0, Mission.Police, Mission.Taxi);
-		TapAll("FireFightPanel", "StartButton");
-		Assert.True(Active("WaterGatheringPanel"));
+		Start(1, 0, Mission.Police, Mission.Taxi);
+		Tap("FireFightPanel", "StartButton");
+		Assert.True(Shown("WaterGatheringPanel"));
 		Assert.Equal(0, Ui.waterGatheringSlider.value);
 		Assert.True(Ui.arrow2Object.gameObject.activeSelf);
 		Assert.Equal("FirefightSpeedometerBackSprite", Ui.speedometerBackImage.sprite.name);
 		Assert.Equal(20, Live("WaterBarrel").Count);
 
 		Touch();
-		Assert.True(Until(() => Ui.waterGatheringSlider.value > 0, 10));
+		Until(() => Ui.waterGatheringSlider.value > 0, 10);
 		Assert.Equal(1 / 15f, Ui.waterGatheringSlider.value, 4);
 		Assert.Equal(19, Live("WaterBarrel").Count);
 		Assert.True(AudioController.IsSoundPlaying("PickUpWaterBarrel"));
 		var drop = Live("WaterDropUI").Single();
-		Assert.True(Until(() => !drop.activeSelf, 1.5f));
+		Until(() => !drop.activeSelf, 1.5f);
 		Assert.True(Vector3.Distance(Ui.waterDropImage.rectTransform.position, drop.transform.position) < 0.01f);
 	}
 
@@ -408,18 +386,18 @@ public class GameFlowTests
 	public void Hud_Police_CutsceneHidesIt_ChaseTimerAndProgress_BagsFlyToTheirCounter()
 	{
 		Start();
-		TapAll("PolicePanel", "StartButton");
+		Tap("PolicePanel", "StartButton");
 		Host.Run(1);
-		Assert.False(Active("Speedometer") || Active("CoinsPanel"));
-		Assert.True(Until(() => Active("Speedometer"), 10));
-		Assert.True(Active("CoinsPanel") && Ui.arrow3Object.gameObject.activeSelf);
+		Assert.False(Shown("Speedometer") || Shown("CoinsPanel"));
+		Until(() => Shown("Speedometer"), 10);
+		Assert.True(Shown("CoinsPanel") && Ui.arrow3Object.gameObject.activeSelf);
 		Assert.Equal("PoliceSpeedometerBackSprite", Ui.speedometerBackImage.sprite.name);
 		Assert.Equal(MissionsController.PoliceMissionType.MoneyGathering, MissionsController.CurrentPoliceMissionType);
 
 		// The chase: its timer sits below the bag counter's place; the progress bar follows the
 		// distance to the criminals.
 		Touch();
-		Assert.True(Until(() => MissionsController.CurrentState == MissionsController.State.PoliceCatchACriminalChasing, 40));
+		Until(() => MissionsController.CurrentState == MissionsController.State.PoliceCatchACriminalChasing, 40);
 		var timer = GameObject.Find("TimerPanel");
 		Assert.Equal("1:00", Text("TimerText"));
 		Assert.Equal(new Vector3(-187, -543), timer.transform.localPosition);
@@ -429,16 +407,16 @@ public class GameFlowTests
 		Assert.True((float)progress.GetValue(Ui) > 0);
 
 		// The bags thrown: the counter replaces the timer and counts each bag when it lands.
-		Assert.True(Until(() => Active("MoneyBagsGatheringPanel"), 20));
+		Until(() => Shown("MoneyBagsGatheringPanel"), 20);
 		Assert.False(timer.activeSelf);
 		Assert.Equal("0 / 10", Ui.moneyGatheringText.text);
-		Assert.True(Until(() => Live("MoneyBagUI").Any(), 10));
+		Until(() => Live("MoneyBagUI").Any(), 10);
 		var bag = Live("MoneyBagUI")[0];
 		Assert.Equal("0 / 10", Ui.moneyGatheringText.text);
-		Assert.True(Until(() => !bag.activeSelf, 1.5f));
+		Until(() => !bag.activeSelf, 1.5f);
 		Assert.True(Vector3.Distance(Ui.pickedBagsTarget.position, bag.transform.position) < 0.01f);
 		Assert.Matches("^[1-9] / 10$", Ui.moneyGatheringText.text);
-		Assert.True(Until(() => AudioController.IsSoundPlaying("money_sound"), 1));
+		Until(() => AudioController.IsSoundPlaying("money_sound"), 1);
 	}
 
 	// --- Coins, chests, obstacles ---
@@ -449,10 +427,10 @@ public class GameFlowTests
 		Start();
 		var coins = Live("Coins");
 		Touch();
-		Assert.True(Until(() => coins.Any(c => !c.activeSelf), 20));
+		Until(() => coins.Any(c => !c.activeSelf), 20);
 		var flying = Live("CoinsUI").Single();
 		Assert.Equal(0, Coins);
-		Assert.True(Until(() => !flying.activeSelf, 1.5f));
+		Until(() => !flying.activeSelf, 1.5f);
 		Assert.Equal(1, Coins);
 		Assert.Equal("1", Text("CoinsText"));
 		Assert.True(Vector3.Distance(Ui.PickedCoinsTarget.position + new Vector3(-25, 0, 0), flying.transform.position) < 0.01f);
@@ -481,7 +459,7 @@ public class GameFlowTests
 		// (A picked coin's object may come back as a new single coin elsewhere.)
 		var picked = new HashSet<GameObject>();
 		Touch();
-		Assert.True(Until(() => { picked.UnionWith(reward.Where(c => !c.activeSelf)); return picked.Count == 10; }, 15));
+		Until(() => { picked.UnionWith(reward.Where(c => !c.activeSelf)); return picked.Count == 10; }, 15);
 		Assert.Equal(20, Live("Coins").Count);
 		Host.PointerUp();
 		Host.Run(1.5f);
@@ -493,9 +471,9 @@ public class GameFlowTests
 		// elsewhere.
 		Chest chest = null;
 		int coins = 0;
-		Assert.True(Until(() => (chest = chests.Select(c => c.GetComponent<Chest>()).FirstOrDefault(c => c.transform.parent == Car.transform)) != null || (coins = Coins) < 0, 30));
+		Until(() => (chest = chests.Select(c => c.GetComponent<Chest>()).FirstOrDefault(c => c.transform.parent == Car.transform)) != null || (coins = Coins) < 0, 30);
 		Assert.InRange(Coins - coins, 20, 21);
-		Assert.True(Until(() => !chest.gameObject.activeSelf, 2));
+		Until(() => !chest.gameObject.activeSelf, 2);
 		Assert.Same(PoolManager.instance.objectsContainer.transform, chest.transform.parent);
 		Assert.Equal(3, Live("Chests").Count);
 
@@ -503,7 +481,7 @@ public class GameFlowTests
 		var obstacles = Live("Obstacle").Select(o => o.GetComponent<Obstacle>()).Where(o => !o.destroyParticle.activeSelf).ToList();
 		float speed = 0;
 		Obstacle hit = null;
-		Assert.True(Until(() => (hit = obstacles.FirstOrDefault(o => o.destroyParticle.activeSelf)) != null || (speed = Car.movingCoef) < 0, 30));
+		Until(() => (hit = obstacles.FirstOrDefault(o => o.destroyParticle.activeSelf)) != null || (speed = Car.movingCoef) < 0, 30);
 		Assert.InRange(Car.movingCoef, 0.2f * speed, 0.4f * speed + 0.05f);
 		Assert.True(AudioController.IsSoundPlaying("car_crash"));
 		Host.Run(1.5f);

@@ -1,30 +1,25 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using Example;
-using OBTAVEL;
 using OBTAVEL.AssetBundles;
-using OBTAVEL.Audio;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
 
-// A scene of the example started as a new run of the application would start it: the engine and
-// the framework's static state reset, a fresh save, seeded random numbers, the placeholder sounds.
+// A scene of the example started as a new run of the application would start it (Framework.Reset,
+// a fresh save, seeded random numbers, the placeholder sounds), and the player's moves on it.
 static class GameScene
 {
 	const BindingFlags Static = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+	static readonly Vector3 centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
 	public static readonly List<string> Log = Framework.Log;
 
 	public static void Start(string scene = "Game", int seed = 1)
 	{
-		Framework.Stop();
-		Host.Reset();
-		Log.Clear();
-		SceneLoaderTests.ResetLoader();
+		Framework.Reset();
 		Example.Scenes.UsePlaceholderSounds();
 		BundlesManager.Init();
-		Framework.Renew();
-		typeof(BundlesManager).GetProperty("prepareNowIndex").SetValue(null, 0);
 		((IDictionary<string, object>)typeof(BufferManager).GetField("vars", Static).GetValue(null)).Clear();
 		TouchController.Active = true;
 		typeof(TouchController).GetField("isTouchActive", Static).SetValue(null, false);
@@ -33,18 +28,60 @@ static class GameScene
 		Example.Scenes.Start(scene);
 	}
 
+	// A new run of the Game scene with a save holding the coins and the missions completed: the
+	// scene is opened again to read it, as a later run with that save would.
+	public static void Start(int seed, int coins, params Mission[] completed)
+	{
+		Start("Game", seed);
+		PlayerPrefs.SetInt("Coins", coins);
+		GameSettings.IsPoliceMissionCompleted = completed.Contains(Mission.Police);
+		GameSettings.IsTaxiMissionCompleted = completed.Contains(Mission.Taxi);
+		GameSettings.IsFireFightMissionCompleted = completed.Contains(Mission.FireFight);
+		SceneManager.LoadScene("Game");
+		Host.Run(0.5f);
+	}
+
 	public static string Active { get { return SceneManager.GetActiveScene().name; } }
 
-	public static void Tap(string name) { Host.Click(GameObject.Find(name)); }
+	// Whether an active object of that name is in the scene.
+	public static bool Shown(string name) { return GameObject.Find(name) != null; }
 
-	// Frames until the condition holds, at most the seconds given; whether it held.
-	public static bool RunUntil(System.Func<bool> condition, float seconds)
+	public static string Text(string name) { return GameObject.Find(name).GetComponent<Text>().text; }
+
+	public static List<GameObject> Live(string pool) { return PoolManager.GetPoolByName(pool).pooledObjects.Where(o => o.activeSelf).ToList(); }
+
+	// Pointer clicks on the active objects of these names, in turn.
+	public static void Tap(params string[] names)
 	{
-		for (float t = 0; t < seconds; t += Host.FrameTime)
+		foreach (string name in names)
+			Host.Click(GameObject.Find(name));
+	}
+
+	public static void Touch() { Host.PointerDown(centre); }
+
+	// The finger lifted, put down, moved 160 px sideways over four frames, lifted and held again.
+	public static void Swipe(bool right)
+	{
+		Host.PointerUp();
+		Host.Frame();
+		Touch();
+		Host.Frame();
+		for (int i = 1; i <= 4; i++)
 		{
-			if (condition()) return true;
+			Host.PointerMove(centre + new Vector3((right ? 40 : -40) * i, 0));
 			Host.Frame();
 		}
-		return condition();
+		Host.PointerUp();
+		Host.Frame();
+		Touch();
+	}
+
+	// Frames until the condition holds, at most the seconds given; it must hold by then.
+	public static void Until(System.Func<bool> condition, float seconds)
+	{
+		bool held;
+		for (float t = 0; !(held = condition()) && t < seconds; t += Host.FrameTime)
+			Host.Frame();
+		Assert.True(held, "not reached in " + seconds + " s");
 	}
 }

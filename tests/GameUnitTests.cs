@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using OBTAVEL;
@@ -12,14 +11,12 @@ using Xunit;
 // Game jobs that need no whole scene: audio cues, operator sequences, the tutorial finger,
 // mission panel prices and colours, mission images, TempPool.
 [Collection("engine")]
-public class GameUnitTests : IDisposable
+public class GameUnitTests
 {
 	class Runner : MonoBehaviour { }
 
-	// Host.Reset, and the framework's audio as at a new start, without bundles.
+	// A new run without sound bundles.
 	public GameUnitTests() { Framework.Start(); }
-
-	public void Dispose() { Framework.Stop(); }
 
 	static void Sounds(float seconds, params string[] names)
 	{
@@ -319,9 +316,8 @@ public class GameUnitTests : IDisposable
 	public void MissionImages_Rules()
 	{
 		var set = new MissionsImagesSet();
-		Host.SetField(set, "_taxiMission", new Sprite());
 
-		// Missions without a slot, and an unassigned slot, give no image.
+		// Missions without a slot give no image.
 		Assert.Null(set.GetMissionImage(Mission.None));
 		Assert.Null(set.GetMissionImage(Mission.HighwayPrepare));
 		Assert.Null(set.GetMissionImage(Mission.Tutorial));

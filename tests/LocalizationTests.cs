@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using OBTAVEL;
@@ -10,13 +9,11 @@ using Xunit;
 using static Languages;
 
 [Collection("engine")]
-public class LocalizationTests : IDisposable
+public class LocalizationTests
 {
 	const string Hash = "0123456789abcdef0123456789abcdef";
 
 	public LocalizationTests() { Framework.Start(); }
-
-	public void Dispose() { Framework.Stop(); }
 
 	// A folder of sound bundles: (file name, its lines after the header).
 	static string Bundles(params (string file, string lines)[] bundles)

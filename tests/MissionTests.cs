@@ -1,8 +1,7 @@
 using System.Linq;
-using OBTAVEL.AssetBundles;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
+using static GameScene;
 using State = MissionsController.State;
 using PoliceMissionType = MissionsController.PoliceMissionType;
 
@@ -10,74 +9,11 @@ using PoliceMissionType = MissionsController.PoliceMissionType;
 // StartButton, the finger held down (the car drives along the route), swipes, waits. Seeds pick
 // the mission kinds: taxi pick-ups and drop-offs, police kinds, the burning house.
 [Collection("engine")]
-public class MissionTests : System.IDisposable
+public class MissionTests
 {
-	static readonly Vector3 centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
-
 	static MissionsController Missions { get { return MissionsController.instance; } }
 	static CarController Car { get { return CarController.instance; } }
 	static NavigationController Navigation { get { return NavigationController.instance; } }
-
-	// A new run of the game with the placeholder sounds, its save saying which missions are done
-	// (the first not done is offered free; the scene is reloaded to read the save).
-	static void Play(int seed, params Mission[] done)
-	{
-		GameScene.Start("Game", seed);
-		if (done.Length == 0)
-			return;
-		GameSettings.IsPoliceMissionCompleted = done.Contains(Mission.Police);
-		GameSettings.IsTaxiMissionCompleted = done.Contains(Mission.Taxi);
-		GameScene.Tap("PauseButton");
-		GameScene.Tap("ReloadButton");
-		Host.Frame();
-		Host.Frame();
-	}
-
-	// The bundle settings back to those a test class without sounds finds.
-	public void Dispose()
-	{
-		Framework.Stop();
-		Host.Reset();
-		BundlesManager.Init();
-	}
-
-	static void Offer(string panel)
-	{
-		GameScene.Tap(panel);
-		GameScene.Tap("StartButton");
-	}
-
-	static void Touch() { Host.PointerDown(centre); }
-
-	static void Release() { Host.PointerUp(); }
-
-	// The finger lifted, put down, moved 160 px sideways over four frames, lifted and held again.
-	static void Swipe(bool right)
-	{
-		Release();
-		Host.Frame();
-		Touch();
-		Host.Frame();
-		for (int i = 1; i <= 4; i++)
-		{
-			Host.PointerMove(centre + new Vector3((right ? 40 : -40) * i, 0));
-			Host.Frame();
-		}
-		Release();
-		Host.Frame();
-		Touch();
-	}
-
-	static bool On(string name) { return GameObject.Find(name) != null; }
-
-	static void Until(System.Func<bool> condition, float seconds)
-	{
-		Assert.True(GameScene.RunUntil(condition, seconds), "not reached in " + seconds + " s");
-	}
-
-	static bool Logged(string line) { return GameScene.Log.Contains(line); }
-
-	static string TimerText { get { return GameObject.Find("TimerText").GetComponent<Text>().text; } }
 
 	static Road RoadAt(int x, int y) { return Navigation[new RoadCoordinates(x, y)]; }
 
@@ -88,21 +24,19 @@ public class MissionTests : System.IDisposable
 		return Missions.railRoadBarriersAnimators.All(animator => animator.GetCurrentAnimatorStateInfo(0).IsName(state));
 	}
 
-	static int Active(string pool) { return PoolManager.GetPoolByName(pool).pooledObjects.Count(item => item.activeSelf); }
-
 	// --- Taxi ---
 
 	[Fact]
 	public void Taxi_CityPassengerIsDrivenToADistantRoad()
 	{
-		Play(6, Mission.Police);
-		Offer("TaxiPanel");
+		Start(6, 0, Mission.Police);
+		Tap("TaxiPanel", "StartButton");
 
 		Assert.Equal(Mission.Taxi, MissionsController.CurrentMission);
 		Assert.Equal(State.TaxiMovingToStartCity, MissionsController.CurrentState);
-		Assert.True(Logged("Analytics MissionState: TaxiMissionStarted"));
-		Assert.True(On("TimerPanel"));
-		Assert.Equal("1:00", TimerText);
+		Assert.Contains("Analytics MissionState: TaxiMissionStarted", Log);
+		Assert.True(Shown("TimerPanel"));
+		Assert.Equal("1:00", Text("TimerText"));
 		Road pickup = RoadAt(Missions.taxiDestinationPointer.transform.position);
 		TaxiCharacter passenger = Missions.currentTaxiCharacter;
 		Assert.True(passenger.gameObject.activeSelf);
@@ -115,26 +49,26 @@ public class MissionTests : System.IDisposable
 		Assert.True(Vector3.Distance(pickup.transform.position, dropOff.transform.position) >= 200);
 		// The countdown ends with the pick-up.
 		Host.Run(1.1f);
-		Assert.False(On("TimerPanel"));
+		Assert.False(Shown("TimerPanel"));
 
-		Until(() => On("MissionCompletePanel"), 40);
+		Until(() => Shown("MissionCompletePanel"), 40);
 		Assert.Same(dropOff, Car.currentRoad);
 		Assert.False(Missions.taxiDestinationPointer.activeSelf);
 		Assert.True(GameSettings.IsTaxiMissionCompleted);
-		Assert.True(Logged("Analytics MissionState: TaxiMissionComplete"));
-		Assert.False(On("MissionFailedPanel"));
+		Assert.Contains("Analytics MissionState: TaxiMissionComplete", Log);
+		Assert.False(Shown("MissionFailedPanel"));
 		Assert.Equal(CarController.DriveMode.City, Car.CurrentDriveMode);
 	}
 
 	[Fact]
 	public void Taxi_HighwayPassengerIsTakenToTheCity()
 	{
-		Play(9, Mission.Police);
-		Offer("TaxiPanel");
+		Start(9, 0, Mission.Police);
+		Tap("TaxiPanel", "StartButton");
 
 		// A highway pick-up gets 90 s; the passenger waits at a stop on the highway.
 		Assert.Equal(State.TaxiMovingToStartHighway, MissionsController.CurrentState);
-		Assert.Equal("1:30", TimerText);
+		Assert.Equal("1:30", Text("TimerText"));
 		Transform spot = Missions.currentTaxiCharacter.transform.parent;
 		Assert.Equal("PassengerSpot", spot.name);
 		Assert.Same(spot, Missions.taxiDestinationPointer.transform.parent);
@@ -142,15 +76,15 @@ public class MissionTests : System.IDisposable
 		Touch();
 		Until(() => Car.CurrentDriveMode == CarController.DriveMode.Highway, 20);
 		Assert.Equal(State.TaxiMovingToStartHighway, MissionsController.CurrentState);
-		Until(() => Logged("Get passenger on highway"), 20);
+		Until(() => Log.Contains("Get passenger on highway"), 20);
 		// From the highway the drop-off is always in the city.
-		Assert.True(Logged("set finish point: True"));
+		Assert.Contains("set finish point: True", Log);
 		Assert.Equal(State.TaxiMovingToFinishCity, MissionsController.CurrentState);
 		Host.Run(1.1f);
-		Assert.False(On("TimerPanel"));
+		Assert.False(Shown("TimerPanel"));
 
 		Until(() => Car.CurrentDriveMode == CarController.DriveMode.City, 5);
-		Until(() => On("MissionCompletePanel"), 30);
+		Until(() => Shown("MissionCompletePanel"), 30);
 		Assert.Equal(Missions.taxiDestinationPointer.transform.position, Car.currentRoad.transform.position);
 		Assert.True(GameSettings.IsTaxiMissionCompleted);
 	}
@@ -158,29 +92,29 @@ public class MissionTests : System.IDisposable
 	[Fact]
 	public void Taxi_CountdownRunsOutBeforeThePickUp_MissionFails()
 	{
-		Play(6, Mission.Police);
+		Start(6, 0, Mission.Police);
 		Missions.maxTimeToReachCharacterCity = 3;
-		Offer("TaxiPanel");
+		Tap("TaxiPanel", "StartButton");
 		TaxiCharacter passenger = Missions.currentTaxiCharacter;
 
-		Assert.Equal("0:03", TimerText);
+		Assert.Equal("0:03", Text("TimerText"));
 		Host.Run(1.1f);
-		Assert.Equal("0:02", TimerText);
-		Until(() => On("MissionFailedPanel"), 3);
+		Assert.Equal("0:02", Text("TimerText"));
+		Until(() => Shown("MissionFailedPanel"), 3);
 
-		Assert.True(Logged("Analytics MissionState: TaxiMissionFailed"));
-		Assert.False(On("TimerPanel"));
+		Assert.Contains("Analytics MissionState: TaxiMissionFailed", Log);
+		Assert.False(Shown("TimerPanel"));
 		Assert.False(Missions.taxiDestinationPointer.activeSelf);
 		Assert.False(passenger.gameObject.activeSelf);
 		Assert.Same(Missions._taxiCharacterContainer, passenger.transform.parent);
 		Assert.False(TouchController.Active);
 		Assert.False(GameSettings.IsTaxiMissionCompleted);
 
-		GameScene.Tap("ConfirmMissionFailedButton");
+		Tap("ConfirmMissionFailedButton");
 		Assert.Equal(Mission.None, MissionsController.CurrentMission);
 		Assert.Equal(State.None, MissionsController.CurrentState);
-		Assert.False(On("MissionFailedPanel"));
-		Assert.True(On("MissionsIndicatorsPanel"));
+		Assert.False(Shown("MissionFailedPanel"));
+		Assert.True(Shown("MissionsIndicatorsPanel"));
 		Assert.True(TouchController.Active);
 	}
 
@@ -188,11 +122,11 @@ public class MissionTests : System.IDisposable
 	public void Taxi_CountdownRunsOutOnTheWayToTheHighway_EntranceOrStopIsClosed()
 	{
 		// Still in the city: the entrance opened for the pick-up closes again.
-		Play(9, Mission.Police);
+		Start(9, 0, Mission.Police);
 		Missions.maxTimeToReachCharacterHighway = 2;
-		Offer("TaxiPanel");
+		Tap("TaxiPanel", "StartButton");
 		Assert.True(RoadAt(3, 1).IsDirectionAllowed(Direction.W));
-		Until(() => On("MissionFailedPanel"), 3);
+		Until(() => Shown("MissionFailedPanel"), 3);
 		Assert.Equal(Direction.None, RoadAt(1, 1).allowedDirections);
 		Assert.Equal(Direction.None, RoadAt(2, 1).allowedDirections);
 		Assert.False(RoadAt(3, 1).IsDirectionAllowed(Direction.W));
@@ -202,28 +136,28 @@ public class MissionTests : System.IDisposable
 
 		// On the highway: the stop no longer takes the passenger, and closing the window brings
 		// the car back to the city with the next offer.
-		Play(9, Mission.Police);
+		Start(9, 0, Mission.Police);
 		Missions.maxTimeToReachCharacterHighway = 14;
-		Offer("TaxiPanel");
+		Tap("TaxiPanel", "StartButton");
 		Touch();
 		Until(() => Car.CurrentDriveMode == CarController.DriveMode.Highway, 14);
-		Release();
-		Until(() => On("MissionFailedPanel"), 3);
-		Assert.True(Logged("Break taxi highway"));
+		Host.PointerUp();
+		Until(() => Shown("MissionFailedPanel"), 3);
+		Assert.Contains("Break taxi highway", Log);
 		Assert.DoesNotContain(Object.FindObjectsOfType<PassengerSeatZone>(), zone => zone.GetComponent<Collider>().enabled);
 
-		GameScene.Tap("ConfirmMissionFailedButton");
+		Tap("ConfirmMissionFailedButton");
 		Assert.Equal(Mission.None, MissionsController.CurrentMission);
 		Until(() => Car.CurrentDriveMode == CarController.DriveMode.City, 4);
 		Assert.Equal(new RoadCoordinates(1, 36), Car.currentRoad.coordinates);
-		Assert.True(On("MissionsIndicatorsPanel"));
+		Assert.True(Shown("MissionsIndicatorsPanel"));
 	}
 
 	[Fact]
 	public void TaxiCutscenes_PassengerBoardsOnTheHighwayAndLeavesInTheCity()
 	{
-		Play(4, Mission.Police);
-		Offer("TaxiPanel");
+		Start(4, 0, Mission.Police);
+		Tap("TaxiPanel", "StartButton");
 		TaxiCharacter passenger = Missions.currentTaxiCharacter;
 		Touch();
 		Until(() => CameraController.instance.CameraMode == CameraMode.TaxiCutscene, 30);
@@ -232,10 +166,10 @@ public class MissionTests : System.IDisposable
 		Assert.Equal(CarController.DriveMode.Highway, Car.CurrentDriveMode);
 		Vector3 stop = Car.transformRef.position;
 		Assert.False(TouchController.Active);
-		Assert.False(On("Speedometer"));
-		Assert.False(On("CoinsPanel"));
-		Assert.False(On("Characters"));
-		Assert.False(On("TraficCar0"));
+		Assert.False(Shown("Speedometer"));
+		Assert.False(Shown("CoinsPanel"));
+		Assert.False(Shown("Characters"));
+		Assert.False(Shown("TraficCar0"));
 		float away = Vector3.Distance(passenger.transform.position, stop);
 		Host.Run(0.5f);
 		Assert.True(Vector3.Distance(stop, Car.transformRef.position) < 0.5f);
@@ -248,9 +182,9 @@ public class MissionTests : System.IDisposable
 		Assert.Equal(CameraMode.Highway, CameraController.instance.CameraMode);
 		Assert.Equal(carX - 2.7f, Car.transformRef.position.x, 3);
 		Assert.True(TouchController.Active);
-		Assert.True(On("Speedometer"));
-		Assert.True(On("CoinsPanel"));
-		Assert.True(On("TraficCar0"));
+		Assert.True(Shown("Speedometer"));
+		Assert.True(Shown("CoinsPanel"));
+		Assert.True(Shown("TraficCar0"));
 
 		// Leaving at the drop-off: out of the car to its right, then the fade ends on the
 		// complete panel and the passenger goes back to the pool.
@@ -258,12 +192,12 @@ public class MissionTests : System.IDisposable
 		Assert.Equal(MissionsController.State.TaxiMovingToFinishCity, MissionsController.CurrentState);
 		Assert.Equal(CameraMode.TaxiCutscene, CameraController.instance.CameraMode);
 		Vector3 right = Car.transformRef.position + Car.transformRef.right * 4;
-		Until(() => On("Fader"), 3);
+		Until(() => Shown("Fader"), 3);
 		Assert.True(Vector3.Distance(right.SetY(0), passenger.transform.position.SetY(0)) < 1);
-		Assert.False(On("MissionCompletePanel"));
-		Until(() => On("MissionCompletePanel"), 1);
+		Assert.False(Shown("MissionCompletePanel"));
+		Until(() => Shown("MissionCompletePanel"), 1);
 		Assert.Equal(CameraMode.City, CameraController.instance.CameraMode);
-		Assert.True(On("Characters"));
+		Assert.True(Shown("Characters"));
 		Until(() => !passenger.gameObject.activeSelf, 2);
 		Assert.Same(Missions._taxiCharacterContainer, passenger.transform.parent);
 	}
@@ -273,13 +207,13 @@ public class MissionTests : System.IDisposable
 	[Fact]
 	public void Highway_EnteredForADropOff_LeftAfterTheCompletePanel()
 	{
-		Play(10, Mission.Police);
-		Offer("TaxiPanel");
+		Start(10, 0, Mission.Police);
+		Tap("TaxiPanel", "StartButton");
 		Touch();
 		Until(() => MissionsController.CurrentState == State.TaxiMovingToFinishHighway, 40);
 
 		// The entrance west of (3,1) opens and the barriers lift.
-		Assert.True(Logged("Open highway enter"));
+		Assert.Contains("Open highway enter", Log);
 		Assert.Equal(Direction.W | Direction.E, RoadAt(1, 1).allowedDirections);
 		Assert.Equal(Direction.W | Direction.E, RoadAt(2, 1).allowedDirections);
 		Assert.True(RoadAt(3, 1).IsDirectionAllowed(Direction.W));
@@ -290,14 +224,14 @@ public class MissionTests : System.IDisposable
 		Until(() => Car.CurrentDriveMode == CarController.DriveMode.Highway, 30);
 		Assert.Equal(new RoadCoordinates(1, 1), Car.currentRoad.coordinates);
 		Assert.Equal(CameraMode.Highway, CameraController.instance.CameraMode);
-		Assert.True(On("TraficCar0"));
+		Assert.True(Shown("TraficCar0"));
 		Assert.Equal(CityDistricts.Cottages, Missions.currentDestinationDistrict);
 
-		Until(() => On("MissionCompletePanel"), 30);
+		Until(() => Shown("MissionCompletePanel"), 30);
 		Assert.Equal(CarController.DriveMode.Highway, Car.CurrentDriveMode);
 		Assert.True(GameSettings.IsTaxiMissionCompleted);
-		Release();
-		GameScene.Tap("ContinueButton");
+		Host.PointerUp();
+		Tap("ContinueButton");
 
 		// Out by the exit at (1,36), heading east; the exit closes once the car has passed (3,36).
 		Until(() => Car.CurrentDriveMode == CarController.DriveMode.City, 10);
@@ -305,17 +239,17 @@ public class MissionTests : System.IDisposable
 		Assert.Equal(new RoadCoordinates(1, 36), Car.currentRoad.coordinates);
 		Assert.Equal(Direction.E, Car.movingDirection);
 		Assert.Equal(CameraMode.City, CameraController.instance.CameraMode);
-		Assert.True(Logged("Open highway exit"));
+		Assert.Contains("Open highway exit", Log);
 		Assert.False(RoadAt(3, 36).HasBarrier(Direction.W));
 		Assert.Equal(Direction.None, RoadAt(1, 1).allowedDirections);
 		Assert.True(RoadAt(3, 1).HasBarrier(Direction.W));
-		Assert.True(On("MissionsIndicatorsPanel"));
+		Assert.True(Shown("MissionsIndicatorsPanel"));
 
 		Touch();
 		Until(() => RoadAt(3, 36).HasBarrier(Direction.W), 10);
 		Assert.Equal(Direction.None, RoadAt(1, 36).allowedDirections);
 		Assert.False(RoadAt(3, 36).IsDirectionAllowed(Direction.W));
-		Assert.False(On("TraficCar0"));
+		Assert.False(Shown("TraficCar0"));
 	}
 
 	// --- Police ---
@@ -323,20 +257,20 @@ public class MissionTests : System.IDisposable
 	[Fact]
 	public void Police_CriminalsCatch_ChasedOntoTheHighwayAndCaught()
 	{
-		Play(6);
-		Offer("PolicePanel");
-		Assert.True(Logged("Analytics MissionState: PoliceMissionStarted"));
+		Start("Game", 6);
+		Tap("PolicePanel", "StartButton");
+		Assert.Contains("Analytics MissionState: PoliceMissionStarted", Log);
 		Assert.Equal(PoliceMissionType.CriminalsCatch, MissionsController.CurrentPoliceMissionType);
 
 		// The start scene: no input, no HUD, still the taxi; then the police car with its siren.
 		Assert.False(TouchController.Active);
-		Assert.False(On("Speedometer"));
+		Assert.False(Shown("Speedometer"));
 		Assert.Equal("TaxiModel", Car.CarModel.name);
-		Until(() => Logged("police mission: CriminalsCatch"), 5);
+		Until(() => Log.Contains("police mission: CriminalsCatch"), 5);
 		Assert.Equal("PoliceModel", Car.CarModel.name);
-		Assert.True(On("PoliceSirenLight"));
+		Assert.True(Shown("PoliceSirenLight"));
 		Assert.True(TouchController.Active);
-		Assert.True(On("Speedometer"));
+		Assert.True(Shown("Speedometer"));
 		Assert.Equal(State.PoliceCatchACriminalPrepare, MissionsController.CurrentState);
 
 		Touch();
@@ -348,29 +282,29 @@ public class MissionTests : System.IDisposable
 
 		Until(() => MissionsController.CurrentState == State.PoliceCatchACriminalChasing, 30);
 		Assert.Same(hideout, Car.currentRoad);
-		Assert.True(On("TimerPanel"));
+		Assert.True(Shown("TimerPanel"));
 		Host.Frame();
-		Assert.Equal("1:00", TimerText);
+		Assert.Equal("1:00", Text("TimerText"));
 
 		Until(() => MissionsController.CurrentState == State.PoliceCatchACriminalHighwayCatching, 30);
-		Assert.True(Logged("HIGHWAY CATCHING"));
+		Assert.Contains("HIGHWAY CATCHING", Log);
 		Assert.Equal(CarController.DriveMode.Highway, Car.CurrentDriveMode);
 
 		Until(() => MissionsController.CurrentMission == Mission.None, 20);
 		Assert.Equal(0, Car.movingCoef);
-		Until(() => On("MissionCompletePanel"), 8);
-		Assert.True(Logged("Analytics MissionState: PoliceMissionComplete"));
+		Until(() => Shown("MissionCompletePanel"), 8);
+		Assert.Contains("Analytics MissionState: PoliceMissionComplete", Log);
 		Assert.True(GameSettings.IsPoliceMissionCompleted);
 		Assert.False(Missions.criminalsCar.gameObject.activeSelf);
-		Assert.False(On("TimerPanel"));
-		Assert.False(On("MissionFailedPanel"));
+		Assert.False(Shown("TimerPanel"));
+		Assert.False(Shown("MissionFailedPanel"));
 	}
 
 	[Fact]
 	public void Police_CarStealing_ThievesCaughtInTheCity()
 	{
-		Play(3);
-		Offer("PolicePanel");
+		Start("Game", 3);
+		Tap("PolicePanel", "StartButton");
 		Assert.Equal(PoliceMissionType.CarStealing, MissionsController.CurrentPoliceMissionType);
 		Touch();
 		Until(() => MissionsController.CurrentState == State.PoliceCatchACriminalChasing, 40);
@@ -378,69 +312,69 @@ public class MissionTests : System.IDisposable
 
 		Assert.Equal(CarController.DriveMode.City, Car.CurrentDriveMode);
 		Assert.True(Vector3.Distance(Missions.criminalsCar.transform.position, Car.transformRef.position) <= 4);
-		Until(() => On("MissionCompletePanel"), 8);
-		Assert.False(Logged("HIGHWAY CATCHING"));
+		Until(() => Shown("MissionCompletePanel"), 8);
+		Assert.DoesNotContain("HIGHWAY CATCHING", Log);
 		Assert.True(GameSettings.IsPoliceMissionCompleted);
 	}
 
 	[Fact]
 	public void Police_MoneyGathering_BagsThrownByTheRobbersAreGathered()
 	{
-		Play(9);
-		Offer("PolicePanel");
+		Start("Game", 9);
+		Tap("PolicePanel", "StartButton");
 		Assert.Equal(PoliceMissionType.MoneyGathering, MissionsController.CurrentPoliceMissionType);
 		Touch();
 		Until(() => MissionsController.CurrentState == State.PoliceCatchACriminalChasing, 40);
 
 		// A few seconds into the chase the robbers throw bags; the bag counter takes the timer's place.
-		Until(() => On("MoneyBagsGatheringPanel"), 10);
-		Assert.Equal("0 / 10", GameObject.Find("MoneyGatheringText").GetComponent<Text>().text);
-		Assert.False(On("TimerPanel"));
+		Until(() => Shown("MoneyBagsGatheringPanel"), 10);
+		Assert.Equal("0 / 10", Text("MoneyGatheringText"));
+		Assert.False(Shown("TimerPanel"));
 
 		// They escape: the rest of the ten bags lie about the city.
 		Until(() => MissionsController.CurrentState == State.PoliceGatheringMoneyBags, 10);
 		Assert.False(Missions.criminalsCar.gameObject.activeSelf);
-		Assert.False(On("PoliceSirenLight"));
-		Assert.InRange(Active("MoneyBag"), 1, 10);
+		Assert.False(Shown("PoliceSirenLight"));
+		Assert.InRange(Live("MoneyBag").Count, 1, 10);
 
-		Until(() => On("MissionCompletePanel"), 60);
+		Until(() => Shown("MissionCompletePanel"), 60);
 		Assert.Equal("10 / 10", Missions.uiManager.moneyGatheringText.text);
-		Assert.False(On("MoneyBagsGatheringPanel"));
-		Assert.Equal(0, Active("MoneyBag"));
+		Assert.False(Shown("MoneyBagsGatheringPanel"));
+		Assert.Empty(Live("MoneyBag"));
 		Assert.Equal(Mission.Police, MissionsController.CurrentMission);
 		Assert.True(GameSettings.IsPoliceMissionCompleted);
 
-		Release();
-		GameScene.Tap("ContinueButton");
+		Host.PointerUp();
+		Tap("ContinueButton");
 		Until(() => MissionsController.CurrentMission == Mission.None, 5);
 	}
 
 	[Fact]
 	public void Police_ChaseTimeRunsOut_MissionFails()
 	{
-		Play(11);
-		Offer("PolicePanel");
+		Start("Game", 11);
+		Tap("PolicePanel", "StartButton");
 		Touch();
 		Until(() => MissionsController.CurrentState == State.PoliceCatchACriminalChasing, 30);
 		// The police car stops; the thieves drive away.
-		Release();
+		Host.PointerUp();
 		Host.Run(1.1f);
-		Assert.Equal("0:59", TimerText);
+		Assert.Equal("0:59", Text("TimerText"));
 
-		Until(() => On("MissionFailedPanel"), 60);
-		Assert.True(Logged("Break police mission"));
-		Assert.True(Logged("Analytics MissionState: PoliceMissionFailed"));
+		Until(() => Shown("MissionFailedPanel"), 60);
+		Assert.Contains("Break police mission", Log);
+		Assert.Contains("Analytics MissionState: PoliceMissionFailed", Log);
 		Assert.Equal(Mission.None, MissionsController.CurrentMission);
 		Assert.Equal(State.None, MissionsController.CurrentState);
 		Assert.False(Missions.criminalsCar.gameObject.activeSelf);
-		Assert.False(On("PoliceSirenLight"));
-		Assert.False(On("TimerPanel"));
+		Assert.False(Shown("PoliceSirenLight"));
+		Assert.False(Shown("TimerPanel"));
 		Assert.Equal(Direction.None, Navigation.GetNavigationDirection(Car.currentRoad));
 		Assert.False(GameSettings.IsPoliceMissionCompleted);
 
-		GameScene.Tap("ConfirmMissionFailedButton");
-		Assert.False(On("MissionFailedPanel"));
-		Assert.True(On("MissionsIndicatorsPanel"));
+		Tap("ConfirmMissionFailedButton");
+		Assert.False(Shown("MissionFailedPanel"));
+		Assert.True(Shown("MissionsIndicatorsPanel"));
 	}
 
 	// --- Fire fight ---
@@ -450,21 +384,21 @@ public class MissionTests : System.IDisposable
 	// Gathers the three barrels asked for and drives to the burning house, the finger held.
 	static HouseWithFire DriveFireEngineToTheHouse()
 	{
-		Play(5, Mission.Police, Mission.Taxi);
+		Start(5, 0, Mission.Police, Mission.Taxi);
 		Missions.neededWaterBarrelsAmount = 3;
-		Offer("FireFightPanel");
-		Assert.True(Logged("Analytics MissionState: FirerescueMissionStarted"));
+		Tap("FireFightPanel", "StartButton");
+		Assert.Contains("Analytics MissionState: FirerescueMissionStarted", Log);
 		Assert.Equal("FireFightModel", Car.CarModel.name);
 		Assert.Equal(State.FireFightGatheringWater, MissionsController.CurrentState);
-		Assert.True(On("WaterGatheringPanel"));
-		Assert.True(Active("WaterBarrel") >= 3);
+		Assert.True(Shown("WaterGatheringPanel"));
+		Assert.True(Live("WaterBarrel").Count >= 3);
 
 		Touch();
 		Until(() => Missions.uiManager.waterGatheringSlider.value > 0, 20);
 		Assert.Equal(1 / 3f, Missions.uiManager.waterGatheringSlider.value, 4);
 		Until(() => MissionsController.CurrentState == State.FireFightMovingToFire, 20);
 		Assert.Equal(1, Missions.uiManager.waterGatheringSlider.value);
-		Assert.Equal(0, Active("WaterBarrel"));
+		Assert.Empty(Live("WaterBarrel"));
 		HouseWithFire house = BurningHouse;
 		Assert.Equal(house.houseRoad.transform.position, Missions.fireFightDestinationPointer.transform.position);
 
@@ -472,7 +406,7 @@ public class MissionTests : System.IDisposable
 		Assert.Same(house.houseRoad, Car.currentRoad);
 		Assert.False(Missions.fireFightDestinationPointer.activeSelf);
 		Assert.False(TouchController.Active);
-		Assert.False(On("Speedometer"));
+		Assert.False(Shown("Speedometer"));
 		Assert.Equal(CameraMode.FireFight, CameraController.instance.CameraMode);
 		return house;
 	}
@@ -481,27 +415,27 @@ public class MissionTests : System.IDisposable
 	public void FireFight_WaterGatheredAndFirePutOut()
 	{
 		HouseWithFire house = DriveFireEngineToTheHouse();
-		int coins = Active("Coins");
+		int coins = Live("Coins").Count;
 
 		// The finger stays down: after the rescue the hose sprays until the fire is out.
 		Until(() => !house.fire.activeSelf, 15);
-		Until(() => On("MissionCompletePanel"), 1);
-		Assert.True(Logged("Analytics MissionState: FirerescueMissionComplete"));
+		Until(() => Shown("MissionCompletePanel"), 1);
+		Assert.Contains("Analytics MissionState: FirerescueMissionComplete", Log);
 		Assert.True(GameSettings.IsFireFightMissionCompleted);
-		Assert.False(On("Hose"));
-		Assert.False(On("WaterGatheringPanel"));
+		Assert.False(Shown("Hose"));
+		Assert.False(Shown("WaterGatheringPanel"));
 		Assert.Equal(0.5f, Missions.uiManager.waterGatheringSlider.value, 1);
 		Assert.Equal(CameraMode.City, CameraController.instance.CameraMode);
 		Assert.True(TouchController.Active);
-		Assert.True(On("Speedometer"));
-		Assert.True(Active("Coins") > coins);
+		Assert.True(Shown("Speedometer"));
+		Assert.True(Live("Coins").Count > coins);
 	}
 
 	[Fact]
 	public void FireFight_WaterRunsOutBeforeTheFire_MissionFails()
 	{
 		HouseWithFire house = DriveFireEngineToTheHouse();
-		Release();
+		Host.PointerUp();
 		Host.Run(8);
 		bool lowWaterShown = false;
 		// Short bursts: the fire grows back between them.
@@ -511,25 +445,25 @@ public class MissionTests : System.IDisposable
 			Host.Run(1);
 			if (!house.fire.activeSelf)
 				break;
-			Assert.True(On("Hose"));
+			Assert.True(Shown("Hose"));
 			float sprayed = house.fire.transform.localScale.x;
-			Release();
+			Host.PointerUp();
 			Host.Run(1.5f);
-			lowWaterShown |= On("OutOfWater");
+			lowWaterShown |= Shown("OutOfWater");
 			if (house.fire.activeSelf)
 				Assert.True(house.fire.transform.localScale.x > sprayed);
-			Assert.False(On("MissionCompletePanel"));
+			Assert.False(Shown("MissionCompletePanel"));
 		}
-		Until(() => On("MissionFailedPanel"), 1);
+		Until(() => Shown("MissionFailedPanel"), 1);
 		Assert.True(lowWaterShown);
-		Assert.True(Logged("Analytics MissionState: FirerescueMissionFailed"));
+		Assert.Contains("Analytics MissionState: FirerescueMissionFailed", Log);
 		Assert.Equal(0, Missions.uiManager.waterGatheringSlider.value);
 		Assert.False(GameSettings.IsFireFightMissionCompleted);
-		Assert.False(On("WaterGatheringPanel"));
+		Assert.False(Shown("WaterGatheringPanel"));
 
-		GameScene.Tap("ConfirmMissionFailedButton");
+		Tap("ConfirmMissionFailedButton");
 		Assert.Equal(Mission.None, MissionsController.CurrentMission);
-		Assert.True(On("MissionsIndicatorsPanel"));
+		Assert.True(Shown("MissionsIndicatorsPanel"));
 	}
 
 	// --- Turns at crossroads ---
@@ -552,8 +486,8 @@ public class MissionTests : System.IDisposable
 	[Fact]
 	public void Turns_WithTheRouteEarnACoin_AgainstItCostsOne()
 	{
-		Play(6, Mission.Police);
-		Offer("TaxiPanel");
+		Start(6, 0, Mission.Police);
+		Tap("TaxiPanel", "StartButton");
 		Touch();
 		// The route to the passenger turns east at (3,15).
 		var turn = ThroughCrossroad(3, 15);
@@ -574,7 +508,7 @@ public class MissionTests : System.IDisposable
 	[Fact]
 	public void Turns_WithoutAMission_CountNothing()
 	{
-		Play(6);
+		Start("Game", 6);
 		Touch();
 		var turn = ThroughCrossroad(3, 15);
 		Assert.Equal(new RoadCoordinates(3, 14), turn.next.coordinates);

@@ -15,7 +15,7 @@ public class RoadTests
 
 	public RoadTests()
 	{
-		Host.Reset();
+		Framework.Reset();
 		Add("Road1", 1, 1, Direction.E);
 		Add("Road1", 2, 1, Direction.E | Direction.W);
 		Add("Road1", 3, 1, Direction.E | Direction.W);

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using OBTAVEL;
 using OBTAVEL.Linker;
 using OBTAVEL.SceneManagement;
@@ -20,13 +19,9 @@ public class SceneLoaderTests : IDisposable
 
 	public SceneLoaderTests()
 	{
-		Host.Reset();
-		ResetLoader();
+		Framework.Reset();
 		foreach (var name in new[] { "InitScene", "Splash", "MainMenu", "Game" })
-		{
-			var scene = name;
-			Host.RegisterScene(scene, () => new GameObject(scene + "Root"));
-		}
+			Host.RegisterScene(name, () => new GameObject(name + "Root"));
 		// ManagerGoogle's ad-closed events are subscribed once, as at start.
 		if (!awoken) { SceneLoaderBase.StaticAwake(); awoken = true; }
 		Application.logMessageReceived += OnLog;
@@ -37,19 +32,6 @@ public class SceneLoaderTests : IDisposable
 	public void Dispose() { Application.logMessageReceived -= OnLog; }
 
 	void OnLog(string text, string trace, LogType type) { (type == LogType.Error ? errors : logs).Add(text); }
-
-	// The loader's static state outlives Host.Reset; a fresh settings object gets the defaults.
-	internal static void ResetLoader()
-	{
-		UnityEngine.Object.DestroyImmediate(OBTAVELSettings.settings);
-		typeof(SceneLoaderBase).GetProperty("transition_handler").SetValue(null, null);
-		((IList)typeof(SceneLoaderBase).GetField("loaddable_list", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		SceneLoaderBase.RemoveOffers<Offer>();
-		// Background loads a reset cut short must not hold later switches.
-		((IList)typeof(LoadableObject).GetField("running", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-	}
-
-	internal static string Active { get { return SceneManager.GetActiveScene().name; } }
 
 	static float FadeAlpha { get { return GameObject.Find("ServiceFade").GetComponent<Image>().color.a; } }
 
@@ -72,7 +54,7 @@ public class SceneLoaderTests : IDisposable
 		public string OfferScene() { return null; }
 	}
 
-	internal class Job : LoadableObject
+	class Job : LoadableObject
 	{
 		public readonly List<string> seen = new List<string>();
 		readonly int steps;
@@ -83,7 +65,7 @@ public class SceneLoaderTests : IDisposable
 		{
 			for (step = 0; step < steps; step++)
 			{
-				seen.Add(Active);
+				seen.Add(GameScene.Active);
 				yield return null;
 			}
 		}
@@ -98,13 +80,13 @@ public class SceneLoaderTests : IDisposable
 		var handler = SceneLoader.SwitchToScene(Scenes.MainMenu, TransitionMethod.Fade);
 		Host.Run(0.3f);
 		Assert.True(SceneLoaderBase.IsLoadingLevel());
-		Assert.Equal("InitScene", Active);
+		Assert.Equal("InitScene", GameScene.Active);
 		Assert.InRange(FadeAlpha, 0.2f, 0.9f);
 
 		Host.Run(2f);
 		SceneLoaderBase.OnScreenObscured -= count;
 		Assert.NotNull(handler);
-		Assert.Equal("MainMenu", Active);
+		Assert.Equal("MainMenu", GameScene.Active);
 		Assert.Equal(1, obscured);
 		Assert.Equal(0f, FadeAlpha);
 		Assert.False(SceneLoaderBase.IsLoadingLevel());
@@ -116,7 +98,7 @@ public class SceneLoaderTests : IDisposable
 		// Immediately: no fade object at all, the scene is there a few frames later.
 		SceneLoader.SwitchToScene(Scenes.Game, TransitionMethod.Immediately);
 		Host.Run(0.2f);
-		Assert.Equal("Game", Active);
+		Assert.Equal("Game", GameScene.Active);
 		Assert.False(SceneLoaderBase.IsLoadingLevel());
 		Assert.Null(GameObject.Find("ServiceFade"));
 
@@ -124,7 +106,7 @@ public class SceneLoaderTests : IDisposable
 		OBTAVELSettings.settings.transition_method = TransitionMethod.Immediately;
 		SceneLoaderBase.SwitchToScene("MainMenu");
 		Host.Run(0.2f);
-		Assert.Equal("MainMenu", Active);
+		Assert.Equal("MainMenu", GameScene.Active);
 		Assert.Null(GameObject.Find("ServiceFade"));
 
 		// No target, and a second switch while one runs, are refused.
@@ -133,7 +115,7 @@ public class SceneLoaderTests : IDisposable
 		Assert.Same(first, SceneLoaderBase.SwitchToScene("InitScene"));
 		Assert.Equal("Game", SceneLoaderBase.GetTargetSceneName());
 		Host.Run(1f);
-		Assert.Equal("Game", Active);
+		Assert.Equal("Game", GameScene.Active);
 		Assert.Contains(errors, e => e.Contains("Null scene"));
 		Assert.Contains(errors, e => e.Contains("still a transition"));
 	}
@@ -156,7 +138,7 @@ public class SceneLoaderTests : IDisposable
 		Assert.Contains("ManagerGoogle.ShowInterstitial: no ad shown", logs);
 		Assert.False(SceneLoaderBase.IsLoadingLevel());
 		Assert.Contains(errors, e => e.Contains("callback broke"));
-		Assert.Equal("InitScene", Active);
+		Assert.Equal("InitScene", GameScene.Active);
 	}
 
 	[Fact]
@@ -168,14 +150,14 @@ public class SceneLoaderTests : IDisposable
 		settings.transition_duration = 0.2f;
 		SceneLoaderBase.StaticAwake();
 		Host.Run(1f);
-		Assert.Equal("Splash", Active);
+		Assert.Equal("Splash", GameScene.Active);
 		Host.Run(2f);
-		Assert.Equal("MainMenu", Active);
+		Assert.Equal("MainMenu", GameScene.Active);
 
 		// Outside the init scene no splash starts.
 		SceneLoaderBase.StaticAwake();
 		Host.Run(1f);
-		Assert.Equal("MainMenu", Active);
+		Assert.Equal("MainMenu", GameScene.Active);
 	}
 
 	[Fact]
@@ -195,12 +177,12 @@ public class SceneLoaderTests : IDisposable
 		Assert.Single(ad.shown);
 		Assert.Empty(low.shown);
 		Assert.Empty(invalid.shown);
-		Assert.Equal("InitScene", Active);
+		Assert.Equal("InitScene", GameScene.Active);
 		Assert.Null(SceneLoaderBase.GetSuspendedSceneName());
 
 		ManagerGoogle.ShowInterstitial();
 		Host.Run(0.3f);
-		Assert.Equal("Game", Active);
+		Assert.Equal("Game", GameScene.Active);
 
 		// An offer shown without ads remembers where the player was going and goes on.
 		SceneLoaderBase.RemoveOffer(ad);
@@ -208,7 +190,7 @@ public class SceneLoaderTests : IDisposable
 		SceneLoaderBase.SwitchToScene("MainMenu", TransitionMethod.Immediately);
 		Host.Run(0.3f);
 		Assert.Equal("MainMenu", SceneLoaderBase.GetSuspendedSceneName());
-		Assert.Equal("MainMenu", Active);
+		Assert.Equal("MainMenu", GameScene.Active);
 		Assert.Same(low, SceneLoaderBase.FindOffer<Offer>());
 	}
 
@@ -236,7 +218,7 @@ public class SceneLoaderTests : IDisposable
 		Assert.True(ui_shown);
 		Assert.True(progress[progress.Count - 1] > 0);
 		Assert.Equal(progress, progress.OrderBy(p => p));
-		Assert.Equal("Game", Active);
+		Assert.Equal("Game", GameScene.Active);
 		Assert.False(SceneLoaderBase.IsResourcesAreWaiting());
 	}
 
@@ -267,10 +249,10 @@ public class SceneLoaderTests : IDisposable
 		}
 		Assert.Contains(messages, m => m.StartsWith("1.0/3.0 MB  Please wait"));
 		Assert.Null(GameObject.Find("ServiceMessage"));
-		Assert.Equal("InitScene", Active);
+		Assert.Equal("InitScene", GameScene.Active);
 		Host.Run(1f);
 		Assert.True(needed.isDone && joined.isDone);
-		Assert.Equal("Game", Active);
+		Assert.Equal("Game", GameScene.Active);
 
 		// Removing a waiting loadable outside a transition disposes it.
 		var removed = new Job("removed", 1);

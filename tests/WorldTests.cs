@@ -6,6 +6,7 @@ using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GameScene;
 using Object = UnityEngine.Object;
 
 // City and menu characters, speaker persons, operator speech, audio cues, highway traffic moves,
@@ -13,8 +14,6 @@ using Object = UnityEngine.Object;
 [Collection("engine")]
 public class WorldTests
 {
-	static void Start(string scene) { GameScene.Start(scene); }
-
 	static bool Playing(string name) { return AudioController.IsSoundPlaying(name); }
 
 	static AudioSource[] Sources(string clip) { return Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.clip.name == clip).ToArray(); }
@@ -96,7 +95,7 @@ public class WorldTests
 		go.SetActive(true);
 
 		// Without a camera it says so when it wakes, and turning fails.
-		Assert.Contains("Camera reference not set to an instance of an object Newcomer", GameScene.Log);
+		Assert.Contains("Camera reference not set to an instance of an object Newcomer", Log);
 		Assert.Throws<NullReferenceException>(() => character.UpdateRenderableObject());
 
 		// Given one, each update faces it.
@@ -130,10 +129,10 @@ public class WorldTests
 		var spine = c.animationController;
 
 		// To the third point flipped (secondFlip), back unflipped with a new random look and walk.
-		Assert.True(GameScene.RunUntil(() => t.position.x > 0.01f, 7));
+		Until(() => t.position.x > 0.01f, 7);
 		Assert.True(spine.skeleton.flipX);
 		var walk = spine.state.GetCurrent(0);
-		Assert.True(GameScene.RunUntil(() => t.position.x > 11.999f, 7));
+		Until(() => t.position.x > 11.999f, 7);
 		Host.Run(0.2f);
 		Assert.True(t.position.x < 12);
 		Assert.False(spine.skeleton.flipX);
@@ -149,9 +148,9 @@ public class WorldTests
 		Assert.True(t.position.x < p.x);
 
 		// Past the second point to the first flipped (not firstFlip), and back unflipped.
-		Assert.True(GameScene.RunUntil(() => t.position.x < -0.01f, 7));
+		Until(() => t.position.x < -0.01f, 7);
 		Assert.True(spine.skeleton.flipX);
-		Assert.True(GameScene.RunUntil(() => t.position.x < -11.999f, 7));
+		Until(() => t.position.x < -11.999f, 7);
 		Host.Run(0.2f);
 		Assert.True(t.position.x > -12);
 		Assert.False(spine.skeleton.flipX);
@@ -217,7 +216,7 @@ public class WorldTests
 	[Fact]
 	public void RandomSkeletonAnimation_Rules()
 	{
-		Host.Reset();
+		Framework.Reset();
 		// By default it picks once at start, then removes itself.
 		SkeletonAnimation once = Body(r => { }).GetSkeletonAnimation();
 		Host.Frame();
@@ -330,7 +329,7 @@ public class WorldTests
 		Start("Game");
 		SkeletonGraphic graphic = OperatorGraphic();
 		MissionsController.StartNewMission(Mission.Taxi, 0);
-		GameScene.Tap("StartButton");
+		Tap("StartButton");
 
 		// hp-1 (2 s), a pause of 0.1 s, hp-2 (2 s), a pause of 0.2 s: the portrait talks while a
 		// phrase is said.
@@ -350,7 +349,7 @@ public class WorldTests
 		string[] hurry = { "hp-3", "hp-4", "hp-5" };
 		Host.Run(4.7f);
 		Assert.DoesNotContain(hurry, Playing);
-		Assert.True(GameScene.RunUntil(() => hurry.Any(Playing), 0.5f));
+		Until(() => hurry.Any(Playing), 0.5f);
 	}
 
 	[Fact]
@@ -501,7 +500,7 @@ public class WorldTests
 	[Fact]
 	public void RepeatableMove_LandsOnTheEndThenStartsOver()
 	{
-		Host.Reset();
+		Framework.Reset();
 		var move = new GameObject("Car").AddComponent<RepeatableMove>();
 		Host.SetField(move, "_startPosition", Vector3.zero);
 		Host.SetField(move, "_endPosition", new Vector3(0, 0, 10));
@@ -549,7 +548,7 @@ public class WorldTests
 
 	static Text FpsText()
 	{
-		Host.Reset();
+		Framework.Reset();
 		var go = new GameObject("FpsCounter");
 		go.SetActive(false);
 		var counter = go.AddComponent<FpsCounter>();

@@ -56,10 +56,6 @@ public class CarController : MonoBehaviour
 	public Road currentRoad;
 	public Direction movingDirection = Direction.N;
 	/// <summary>
-	/// The way the car leaves currentRoad, chosen when it reached the road.
-	/// </summary>
-	public Direction nextDirection;
-	/// <summary>
 	/// The road axis the car keeps to: x while driving north or south, z while driving east or west.
 	/// </summary>
 	public float roadConstantValue;
@@ -76,8 +72,14 @@ public class CarController : MonoBehaviour
 	private bool criminalsCaptureZoneEnabled;
 
 	public GameObject CarModel { get; private set; }
-	public float CurrentMaxSpeedBoost { get; private set; }
 	public DriveMode CurrentDriveMode { get; private set; }
+
+	/// <summary>
+	/// The way the car leaves currentRoad: it turns that way on reaching the road.
+	/// </summary>
+	public Direction nextDirection { get { return movingDirection; } }
+
+	public float CurrentMaxSpeedBoost { get { return boostTimeLeft > 0 ? gasStationBoost : 0; } }
 
 	/// <summary>
 	/// The road the car drives to, or null before it has chosen.
@@ -104,11 +106,7 @@ public class CarController : MonoBehaviour
 	{
 		float dt = Time.deltaTime;
 		if (boostTimeLeft > 0)
-		{
 			boostTimeLeft -= dt;
-			if (boostTimeLeft <= 0)
-				CurrentMaxSpeedBoost = 0;
-		}
 
 		if (TouchController.IsTouchActive)
 			movingCoef = Mathf.MoveTowards(movingCoef, 1 + CurrentMaxSpeedBoost, acceleration * dt);
@@ -146,7 +144,6 @@ public class CarController : MonoBehaviour
 
 		if (road.isGasStation)
 		{
-			CurrentMaxSpeedBoost = gasStationBoost;
 			boostTimeLeft = gasStationBoostTime;
 			Game.AudioHandler.PlayCarGasSound();
 		}
@@ -179,7 +176,6 @@ public class CarController : MonoBehaviour
 		if (direction == Direction.None)
 			return false;
 
-		nextDirection = direction;
 		nextRoad = navigation[NavigationController.GetNextRoad(currentRoad.coordinates, direction)];
 		if (direction != movingDirection)
 		{
@@ -308,8 +304,7 @@ public class CarController : MonoBehaviour
 		MissionsController.State missionState = MissionsController.CurrentState;
 		if (missionState != MissionsController.State.PoliceCatchACriminalChasing && missionState != MissionsController.State.PoliceCatchACriminalHighwayCatching)
 			return;
-		CriminalsAutopilot criminals = CriminalsAutopilot.instance;
-		if (criminals.gameObject.activeInHierarchy && Vector3.Distance(criminals.transform.position, transformRef.position) <= criminalsCaptureDistance)
+		if (Vector3.Distance(CriminalsAutopilot.instance.transform.position, transformRef.position) <= criminalsCaptureDistance)
 		{
 			criminalsCaptureZoneEnabled = false;
 			MissionsController.instance.OnCriminalsCatched();

@@ -98,7 +98,7 @@ public class CoinsManager : MonoBehaviour
 		Pool coinsPool = PoolManager.GetPoolByName("Coins");
 		Road road = car.currentRoad;
 		Direction direction = car.movingDirection;
-		int placed = 0;
+		groupCoinsLeft = 0;
 
 		for (int i = 1; i <= rewardCoinsAmount; i++)
 		{
@@ -121,11 +121,10 @@ public class CoinsManager : MonoBehaviour
 			Coin coin = coinsPool.GetPooledObject(position, true).GetComponent<Coin>();
 			coin.SetAsGroupCoin();
 			coin.RoadReference = road;
-			placed++;
+			groupCoinsLeft++;
 		}
 
-		groupCoinsLeft = placed;
-		if (placed > 0)
+		if (groupCoinsLeft > 0)
 		{
 			coinsPanel.StartCoinsScaleAnimation(true);
 		}

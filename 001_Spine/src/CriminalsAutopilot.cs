@@ -44,18 +44,13 @@ public class CriminalsAutopilot : MonoBehaviour
 	private bool isThrowingBags;
 	private int bagsThrown;
 	private float chaseTimePassed;
-	private int shownSeconds;
-
-	private void Awake()
-	{
-		instance = this;
-	}
 
 	/// <summary>
 	/// Hides the car for a new mission; it is parked once the police car starts searching.
 	/// </summary>
 	public void InitializeCar(MissionsController.PoliceMissionType policeMissionType)
 	{
+		// Set here, not in Awake: the car may be inactive until it is parked.
 		instance = this;
 		missionType = policeMissionType;
 		DisableCar();
@@ -118,7 +113,6 @@ public class CriminalsAutopilot : MonoBehaviour
 		isThrowingBags = false;
 		bagsThrown = 0;
 		chaseTimePassed = 0;
-		shownSeconds = -1;
 		UIManager.instance.ShowTimerPanel();
 	}
 
@@ -160,10 +154,6 @@ public class CriminalsAutopilot : MonoBehaviour
 
 	private void UpdateChaseTimer(float dt)
 	{
-		MissionsController.State state = MissionsController.CurrentState;
-		if (MissionsController.CurrentMission != Mission.Police || (state != MissionsController.State.PoliceCatchACriminalChasing && state != MissionsController.State.PoliceCatchACriminalHighwayCatching))
-			return;
-
 		chaseTimePassed += dt;
 		int secondsLeft = Mathf.CeilToInt(chaseTime - chaseTimePassed);
 		if (secondsLeft <= 0)
@@ -171,9 +161,8 @@ public class CriminalsAutopilot : MonoBehaviour
 			isDriving = false;
 			MissionsController.instance.BreakPoliceMission();
 		}
-		else if (secondsLeft != shownSeconds)
+		else
 		{
-			shownSeconds = secondsLeft;
 			UIManager.instance.UpdateTimerPanel(secondsLeft);
 		}
 	}
@@ -220,7 +209,7 @@ public class CriminalsAutopilot : MonoBehaviour
 		if (!isThrowingBags || bagsThrown >= bagsToThrow)
 			return;
 
-		PoolManager.GetPoolByName("MoneyBag").GetPooledObject(currentRoad.transform.position.SetY(0.2f), true).GetComponent<MoneyBag>().roadReference = currentRoad;
+		SpawnController.instance.PlaceMoneyBag(currentRoad);
 		bagsThrown++;
 		if (bagsThrown == bagsToThrow)
 		{

@@ -195,15 +195,8 @@ public class NavigationController : MonoBehaviour
 	{
 		if (direction == Direction.None || !road.IsDirectionAllowed(direction))
 			return false;
-		Road next = GetRoad(GetNextRoad(road.coordinates, direction));
+		Road next = this[GetNextRoad(road.coordinates, direction)];
 		return next != null && next.IsDirectionAllowed(CarController.GetOppositeDirection(direction));
-	}
-
-	public Road GetRoad(RoadCoordinates coordinates)
-	{
-		if (coordinates.x < 0 || coordinates.y < 0 || coordinates.x >= roadObjectsMap.GetLength(0) || coordinates.y >= roadObjectsMap.GetLength(1))
-			return null;
-		return roadObjectsMap[coordinates.x, coordinates.y];
 	}
 
 	/// <summary>
@@ -254,7 +247,7 @@ public class NavigationController : MonoBehaviour
 			return;
 		}
 
-		if (previousRoad != null && previousRoad.isCrossRoad)
+		if (previousRoad.isCrossRoad)
 		{
 			int previousIndex = route.IndexOf(previousRoad);
 			if (previousIndex >= 0 && previousIndex + 1 < route.Count && route[previousIndex + 1] == road)
@@ -290,7 +283,7 @@ public class NavigationController : MonoBehaviour
 		}
 		else
 		{
-			Road behind = GetRoad(GetNextRoad(start.coordinates, CarController.GetOppositeDirection(car.movingDirection)));
+			Road behind = this[GetNextRoad(start.coordinates, CarController.GetOppositeDirection(car.movingDirection))];
 			path = Search(start, behind) ?? Search(start, null);
 		}
 		if (path != null)

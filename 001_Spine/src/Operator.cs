@@ -12,10 +12,6 @@ using Random = UnityEngine.Random;
 public class Operator : MonoBehaviour
 {
 	[SerializeField] private SkeletonGraphic operatorGraphic;
-	/// <summary>
-	/// Skin names for OperatorSkin Taxi, Police and FireRescue.
-	/// </summary>
-	[SerializeField] private string[] skinNames = { "TaxiOperator", "PoliceOperator", "FireRescueOperator" };
 
 	private Coroutine speechCoroutine;
 
@@ -41,7 +37,7 @@ public class Operator : MonoBehaviour
 		{
 			operatorGraphic.gameObject.SetActive(true);
 			if (skin != OperatorSkin.None)
-				operatorGraphic.Skeleton.SetSkin(skinNames[(int)skin]);
+				operatorGraphic.Skeleton.SetSkin(skin + "Operator");
 			SetIdle();
 		}
 		yield return sequence.PlaySequence(null, showOperator ? (Action)SetTalk : null, showOperator ? (Action)SetIdle : null, lowerMusic, coefficient);

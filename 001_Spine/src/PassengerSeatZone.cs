@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -7,8 +6,6 @@ using UnityEngine;
 /// </summary>
 public class PassengerSeatZone : MonoBehaviour
 {
-	private static readonly List<PassengerSeatZone> zones = new List<PassengerSeatZone>();
-
 	public Transform passengerSpot;
 
 	private Collider zoneCollider;
@@ -18,20 +15,13 @@ public class PassengerSeatZone : MonoBehaviour
 	{
 		zoneCollider = GetComponent<Collider>();
 		zoneCollider.enabled = false;
-		zones.Add(this);
-	}
-
-	private void OnDestroy()
-	{
-		zones.Remove(this);
 	}
 
 	public static void DisableAllZones()
 	{
-		foreach (PassengerSeatZone zone in zones)
+		foreach (PassengerSeatZone zone in FindObjectsOfType<PassengerSeatZone>())
 		{
-			if (zone != null)
-				zone.zoneCollider.enabled = false;
+			zone.zoneCollider.enabled = false;
 		}
 	}
 

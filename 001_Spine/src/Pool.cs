@@ -38,7 +38,7 @@ public class Pool
 	public GameObject GetPooledObject(Vector3 position, bool activate = true)
 	{
 		Fill();
-		GameObject pooledObject = pooledObjects.Find(o => o != null && !o.activeSelf);
+		GameObject pooledObject = pooledObjects.Find(o => !o.activeSelf);
 		if (pooledObject == null)
 		{
 			pooledObject = CreateObject();

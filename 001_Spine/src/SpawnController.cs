@@ -72,7 +72,6 @@ public class SpawnController : MonoBehaviour
 	public void GenerateCityMoneyBags(int amount)
 	{
 		RemoveAllMoneyBags();
-		Pool bagsPool = PoolManager.GetPoolByName("MoneyBag");
 		List<Road> bagRoads = new List<Road>();
 		for (int i = 0; i < amount; i++)
 		{
@@ -80,10 +79,18 @@ public class SpawnController : MonoBehaviour
 			{
 				if (road == CarController.instance.currentRoad)
 					return false;
-				bagsPool.GetPooledObject(road.transform.position.SetY(0.2f), true).GetComponent<MoneyBag>().roadReference = road;
+				PlaceMoneyBag(road);
 				return true;
 			});
 		}
+	}
+
+	/// <summary>
+	/// A money bag in the middle of the road's lane.
+	/// </summary>
+	public void PlaceMoneyBag(Road road)
+	{
+		PoolManager.GetPoolByName("MoneyBag").GetPooledObject(road.transform.position.SetY(0.2f), true).GetComponent<MoneyBag>().roadReference = road;
 	}
 
 	public void RemoveAllMoneyBags()
@@ -107,7 +114,7 @@ public class SpawnController : MonoBehaviour
 		for (int i = 0; i < placingAttempts; i++)
 		{
 			Road road = NavigationController.instance[NavigationController.instance.GetRandomRoadToStop()];
-			if (road != null && !usedRoads.Contains(road) && generate(road))
+			if (!usedRoads.Contains(road) && generate(road))
 			{
 				usedRoads.Add(road);
 				return true;

@@ -70,8 +70,6 @@ public class TaxiCharacter : MonoBehaviour
 	public void DevEnterCar(CharacterType characterType)
 	{
 		type = characterType;
-		if (carController == null)
-			carController = CarController.instance;
 		EnterCar();
 	}
 
@@ -132,8 +130,6 @@ public class TaxiCharacter : MonoBehaviour
 
 	private void SetAnimation(string animationName)
 	{
-		if (animationController.state == null)
-			animationController.Initialize(false);
 		animationController.state.SetAnimation(0, animationName, true);
 	}
 }

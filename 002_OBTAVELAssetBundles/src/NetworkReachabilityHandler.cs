@@ -31,9 +31,8 @@ namespace OBTAVEL
 
         public static string LangTextWaitNetworcConnection()
         {
-            if (Languages.GetLanguage() == Languages.Language.Russian)
-                return "Нет соединения с сетью. Ожидание подключения...";
-            return "No network connection. Waiting for connection...";
+            return WarningPanel.Lang("No network connection. Waiting for connection...",
+                                     "Нет соединения с сетью. Ожидание подключения...");
         }
     }
 }

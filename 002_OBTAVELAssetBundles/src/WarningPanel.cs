@@ -93,7 +93,7 @@ namespace OBTAVEL
                 action();
         }
 
-        static string Lang(string english, string russian)
+        internal static string Lang(string english, string russian)
         {
             return Languages.GetLanguage() == Languages.Language.Russian ? russian : english;
         }

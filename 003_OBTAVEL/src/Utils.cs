@@ -58,12 +58,12 @@ namespace OBTAVEL
         }
 
         /// <summary>
-        /// The enum value named (any case), else default_value; numbers are not names.
+        /// The enum value named (any case), else default_value.
         /// </summary>
         public static T ToEnum<T>(string value, T default_value) where T : struct
         {
             T result;
-            if (!string.IsNullOrEmpty(value) && !char.IsDigit(value[0]) && Enum.TryParse(value, true, out result) && Enum.IsDefined(typeof(T), result))
+            if (Enum.TryParse(value, true, out result) && Enum.IsDefined(typeof(T), result))
             {
                 return result;
             }

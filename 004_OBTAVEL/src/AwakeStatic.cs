@@ -25,16 +25,7 @@ namespace OBTAVEL
                     AwakeStaticAttribute attribute = method.GetCustomAttribute<AwakeStaticAttribute>();
                     if (attribute == null || done.Contains(type)) continue;
 
-                    try
-                    {
-                        method.Invoke(null, null);
-                    }
-                    catch (TargetInvocationException e)
-                    {
-                        // One failing awake is logged; the others still run.
-                        Debug.LogError("AwakeStatic: " + type.Name + "." + method.Name + " failed: " + e.InnerException);
-                    }
-
+                    method.Invoke(null, null);
                     if (attribute.auto_done) Done(type);
                 }
             }

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using OBTAVEL.SceneManagement;
+
 namespace OBTAVEL.Linker
 {
 	// The project's concrete kinds of the framework's abstract settings and components.
@@ -22,5 +25,17 @@ namespace OBTAVEL.Linker
 	{
 	}
 
-	// SleeplessSceneOffer is in SceneManagement/SleeplessSceneOffer.cs.
+	/// <summary>
+	/// The screen never sleeps while the Game scene runs.
+	/// </summary>
+	[InitializeSceneOffer]
+	public class SleeplessSceneOffer : SleeplessSceneBaseOffer
+	{
+		static readonly HashSet<string> scenes = new HashSet<string> { Scenes.Game.ToString() };
+
+		public override HashSet<string> ScenesList()
+		{
+			return scenes;
+		}
+	}
 }

@@ -25,19 +25,6 @@ namespace DG.Tweening
 
 		public static Sequence Sequence() { return Add(new Sequence()); }
 
-		// Kills the running tweens of a target; returns how many.
-		public static int Kill(object target, bool complete = false)
-		{
-			int count = 0;
-			foreach (var t in tweens.ToArray())
-				if (t.active && t.target == target)
-				{
-					t.Kill(complete);
-					count++;
-				}
-			return count;
-		}
-
 		internal static T Add<T>(T tween) where T : Tween
 		{
 			tweens.Add(tween);
@@ -48,7 +35,7 @@ namespace DG.Tweening
 		{
 			foreach (var t in tweens.ToArray())
 			{
-				if (!t.active || !t.playing || t.sequenced)
+				if (!t.active || !t.playing)
 					continue;
 				// A tween whose target was destroyed ends silently.
 				var o = t.target as Object;
@@ -86,10 +73,9 @@ namespace DG.Tweening
 		}
 
 		// loops -1 repeats forever.
-		public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween
+		public static T SetLoops<T>(this T t, int loops) where T : Tween
 		{
 			t.loops = loops;
-			t.loopType = loopType;
 			return t;
 		}
 
@@ -109,11 +95,11 @@ namespace DG.Tweening
 
 	public static class ShortcutExtensions
 	{
-		public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
+		public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
 		{
 			var from = Vector3.zero;
 			return Make(target, duration, () => from = target.position,
-				e => target.position = Snap(Vector3.LerpUnclamped(from, endValue, e), snapping));
+				e => target.position = Vector3.LerpUnclamped(from, endValue, e));
 		}
 
 		public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
@@ -184,9 +170,17 @@ namespace DG.Tweening
 			});
 		}
 
-		public static int DOKill(this Component target, bool complete = false)
+		// Kills the running tweens of the target; returns how many.
+		public static int DOKill(this Component target)
 		{
-			return DOTween.Kill(target, complete);
+			int count = 0;
+			foreach (var t in DOTween.tweens.ToArray())
+				if (ReferenceEquals(t.target, target))
+				{
+					t.Kill();
+					count++;
+				}
+			return count;
 		}
 
 		static Tweener Make(object target, float duration, Action startup, Action<float> setter)

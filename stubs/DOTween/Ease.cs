@@ -3,15 +3,7 @@ using System;
 
 namespace DG.Tweening
 {
-	// Linear, then In, Out and InOut of each family in that order (EaseCurve relies on it).
-	public enum Ease
-	{
-		Linear,
-		InSine, OutSine, InOutSine,
-		InQuad, OutQuad, InOutQuad,
-		InCubic, OutCubic, InOutCubic,
-		InBack, OutBack, InOutBack
-	}
+	public enum Ease { Linear, OutSine, OutQuad, OutCubic, InBack, OutBack }
 
 	static class EaseCurve
 	{
@@ -19,26 +11,17 @@ namespace DG.Tweening
 
 		internal static float Evaluate(Ease ease, float t)
 		{
-			if (ease == Ease.Linear)
-				return t;
-			int family = ((int)ease - 1) / 3;
-			switch (((int)ease - 1) % 3)
+			switch (ease)
 			{
-				case 0: return In(family, t);
-				case 1: return 1f - In(family, 1f - t);
-				default: return t < 0.5f ? In(family, 2f * t) / 2f : 1f - In(family, 2f - 2f * t) / 2f;
+				case Ease.OutSine: return (float)Math.Sin(t * Math.PI / 2);
+				case Ease.OutQuad: return 1f - (1f - t) * (1f - t);
+				case Ease.OutCubic: return 1f - (1f - t) * (1f - t) * (1f - t);
+				case Ease.InBack: return Back(t);
+				case Ease.OutBack: return 1f - Back(1f - t);
+				default: return t;
 			}
 		}
 
-		static float In(int family, float t)
-		{
-			switch (family)
-			{
-				case 0: return 1f - (float)Math.Cos(t * Math.PI / 2);
-				case 1: return t * t;
-				case 2: return t * t * t;
-				default: return t * t * ((Overshoot + 1f) * t - Overshoot);
-			}
-		}
+		static float Back(float t) { return t * t * ((Overshoot + 1f) * t - Overshoot); }
 	}
 }

@@ -7,11 +7,9 @@ namespace DG.Tweening
 {
 	public delegate void TweenCallback();
 
-	public enum LoopType { Restart, Yoyo }
-
 	public enum PathType { Linear, CatmullRom }
 
-	public enum PathMode { Ignore, Full3D, TopDown2D, Sidescroller2D }
+	public enum PathMode { Full3D }
 
 	public abstract class Tween
 	{
@@ -19,14 +17,11 @@ namespace DG.Tweening
 		internal float duration;
 		internal Ease ease = Ease.OutQuad;
 		internal int loops = 1;
-		internal LoopType loopType;
-		internal bool isIndependentUpdate, sequenced, started;
+		internal bool isIndependentUpdate, started;
 		internal bool playing = true, active = true;
 		// Time played so far, loops included.
 		internal float elapsed;
 		internal TweenCallback onComplete;
-
-		internal float FullDuration { get { return loops < 0 ? float.PositiveInfinity : duration * loops; } }
 
 		public bool IsActive() { return active; }
 
@@ -34,21 +29,17 @@ namespace DG.Tweening
 
 		public void Pause() { playing = false; }
 
-		public float Duration(bool includeLoops = true) { return includeLoops ? FullDuration : duration; }
+		// With its loops; endless loops last forever.
+		public float Duration() { return loops < 0 ? float.PositiveInfinity : duration * loops; }
 
 		public void Kill(bool complete = false)
 		{
 			if (!active)
 				return;
 			if (complete && loops >= 0)
-			{
-				Goto(FullDuration);
-				if (!active)
-					return;
-			}
-			active = false;
-			OnKill();
-			DOTween.tweens.Remove(this);
+				Goto(Duration());
+			else
+				End();
 		}
 
 		// Moves the tween to a point of its whole time; reaching the end completes it.
@@ -60,29 +51,21 @@ namespace DG.Tweening
 				OnStart();
 			}
 			elapsed = time;
-			bool done = time >= FullDuration || (duration <= 0f && loops < 0);
-			float local = duration;
-			if (done)
-			{
-				if (loopType == LoopType.Yoyo && loops > 0 && loops % 2 == 0)
-					local = 0f;
-			}
-			else if (duration > 0f)
-			{
-				int loop = (int)(time / duration);
-				local = time - loop * duration;
-				if (loopType == LoopType.Yoyo && loop % 2 == 1)
-					local = duration - local;
-			}
-			Apply(local);
+			bool done = time >= Duration();
+			Apply(done || duration <= 0f ? duration : time - (int)(time / duration) * duration);
 			if (done && active)
 			{
-				active = false;
-				OnKill();
-				DOTween.tweens.Remove(this);
+				End();
 				if (onComplete != null)
 					onComplete();
 			}
+		}
+
+		void End()
+		{
+			active = false;
+			OnKill();
+			DOTween.tweens.Remove(this);
 		}
 
 		internal virtual void OnStart() { }
@@ -120,20 +103,24 @@ namespace DG.Tweening
 		}
 	}
 
-	// Tweens and callbacks placed on one timeline; the sequence plays them (they no longer play
-	// on their own) and killing it kills them.
+	// Tweens and callbacks placed on one timeline, played linearly; the sequence plays its tweens
+	// (they no longer play on their own) and killing it kills them.
 	public sealed class Sequence : Tween
 	{
-		readonly List<KeyValuePair<float, Tween>> tweens = new List<KeyValuePair<float, Tween>>();
+		readonly List<Tween> tweens = new List<Tween>();
 		readonly List<KeyValuePair<float, TweenCallback>> callbacks = new List<KeyValuePair<float, TweenCallback>>();
-		float lastInsert, lastPosition = -1f;
+		float lastPosition = -1f;
 
-		internal Sequence()
+		internal Sequence() { }
+
+		// Nothing is appended before a joined tween here, so it plays from the start.
+		public Sequence Join(Tween t)
 		{
-			ease = Ease.Linear;
+			DOTween.tweens.Remove(t);
+			tweens.Add(t);
+			duration = Math.Max(duration, t.Duration());
+			return this;
 		}
-
-		public Sequence Join(Tween t) { return Put(lastInsert, t); }
 
 		public Sequence AppendCallback(TweenCallback callback)
 		{
@@ -147,25 +134,12 @@ namespace DG.Tweening
 			return this;
 		}
 
-		Sequence Put(float at, Tween t)
+		internal override void Apply(float position)
 		{
-			t.sequenced = true;
-			DOTween.tweens.Remove(t);
-			lastInsert = at;
-			tweens.Add(new KeyValuePair<float, Tween>(at, t));
-			duration = Math.Max(duration, at + t.Duration());
-			return this;
-		}
-
-		internal override void Apply(float local)
-		{
-			float position = duration > 0f ? duration * EaseCurve.Evaluate(ease, local / duration) : 0f;
-			if (position < lastPosition)
-				lastPosition = -1f;
-			foreach (var item in tweens.ToArray())
-				if (item.Value.active && position >= item.Key)
-					item.Value.Goto(Math.Min(position - item.Key, item.Value.FullDuration));
-			foreach (var item in callbacks.ToArray())
+			foreach (var t in tweens)
+				if (t.active)
+					t.Goto(Math.Min(position, t.Duration()));
+			foreach (var item in callbacks)
 				if (item.Key > lastPosition && item.Key <= position && active)
 					item.Value();
 			lastPosition = position;
@@ -173,8 +147,8 @@ namespace DG.Tweening
 
 		internal override void OnKill()
 		{
-			foreach (var item in tweens)
-				item.Value.Kill();
+			foreach (var t in tweens)
+				t.Kill();
 		}
 	}
 }

@@ -6,7 +6,7 @@ public class BaseFinger
 
 public class EasyTouch
 {
-	public enum GestureType { Tap, LongTap, Swipe, Cancel, None }
+	public enum GestureType { }
 
-	public enum SwipeDirection { None, Left, Right, Up, Down, Other }
+	public enum SwipeDirection { }
 }

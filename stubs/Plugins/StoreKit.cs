@@ -1,5 +1,2 @@
 // Stand-in for the iOS store plug-in's product, which the game's store delegates name.
-public class StoreKitProduct
-{
-	public string productIdentifier;
-}
+public class StoreKitProduct { }

@@ -7,27 +7,18 @@ namespace OBTAVEL
 {
 	public static class ManagerGoogle
 	{
-		public const float DefaultInterDelay = 30f;
-
 		// Seconds that must pass after an interstitial (or the start) before the next is due.
-		public static float interDelay = DefaultInterDelay;
+		const float InterDelay = 30f;
 		static float lastInterstitialTime;
 
 		public static event Action OnInterstitialClosed;
 		public static event Action OnRewardedClosed;
 
-		static ManagerGoogle()
-		{
-			Host.OnReset += () =>
-			{
-				interDelay = DefaultInterDelay;
-				lastInterstitialTime = 0f;
-			};
-		}
+		static ManagerGoogle() { Host.OnReset += () => lastInterstitialTime = 0f; }
 
 		public static bool IsInterDelayPassed()
 		{
-			return Time.realtimeSinceStartup - lastInterstitialTime >= interDelay;
+			return Time.realtimeSinceStartup - lastInterstitialTime >= InterDelay;
 		}
 
 		public static void ShowInterstitial()

@@ -1,31 +1,21 @@
 // Stand-in for the Spine runtime's data and animation state: skeleton data with skins and timed
 // animations (no bones or meshes), a skeleton wearing a skin, and tracks of animations that play
-// over time and report their start, end and completions.
+// over time and report their completions.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace Spine
 {
-	// A list whose array is open to callers; Items is kept exactly Count long.
-	public class ExposedList<T> : IEnumerable<T>
+	// A list whose array is open to callers; Items is exactly as long as the list.
+	public class ExposedList<T>
 	{
 		public T[] Items = new T[0];
-		public int Count;
 
 		public void Add(T item)
 		{
-			Array.Resize(ref Items, Count + 1);
-			Items[Count++] = item;
+			Array.Resize(ref Items, Items.Length + 1);
+			Items[Items.Length - 1] = item;
 		}
-
-		public IEnumerator<T> GetEnumerator()
-		{
-			for (int i = 0; i < Count; i++)
-				yield return Items[i];
-		}
-
-		IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 	}
 
 	public class Skin
@@ -33,10 +23,6 @@ namespace Spine
 		public string name;
 
 		public Skin(string name) { this.name = name; }
-
-		public string Name { get { return name; } }
-
-		public override string ToString() { return name; }
 	}
 
 	public class Animation
@@ -50,7 +36,6 @@ namespace Spine
 			this.duration = duration;
 		}
 
-		public string Name { get { return name; } }
 		public float Duration { get { return duration; } }
 	}
 
@@ -63,29 +48,26 @@ namespace Spine
 
 		public Skin FindSkin(string skinName)
 		{
-			foreach (var skin in skins)
-				if (skin.name == skinName)
-					return skin;
-			return null;
+			return Array.Find(skins.Items, skin => skin.name == skinName);
 		}
 
 		public Animation FindAnimation(string animationName)
 		{
-			foreach (var animation in animations)
-				if (animation.name == animationName)
-					return animation;
-			return null;
+			return Array.Find(animations.Items, animation => animation.name == animationName);
 		}
 	}
 
+	// A new skeleton wears the default skin.
 	public class Skeleton
 	{
 		public SkeletonData data;
 		public bool flipX;
 
-		public Skeleton(SkeletonData data) { this.data = data; }
-
-		public SkeletonData Data { get { return data; } }
+		public Skeleton(SkeletonData data)
+		{
+			this.data = data;
+			Skin = data.defaultSkin;
+		}
 
 		public Skin Skin { get; set; }
 
@@ -117,11 +99,6 @@ namespace Spine
 		public int TrackIndex { get; private set; }
 		public float TrackTime { get; set; }
 		public bool Loop { get; set; }
-		public float TimeScale { get; set; } = 1f;
-		public float MixDuration { get; set; }
-		public float AnimationEnd { get { return animation.duration; } }
-
-		public override string ToString() { return animation.name; }
 	}
 
 	public class AnimationState
@@ -133,7 +110,7 @@ namespace Spine
 		readonly SkeletonData data;
 		readonly List<TrackEntry> tracks = new List<TrackEntry>();
 
-		public event TrackEntryDelegate Start, End, Complete;
+		public event TrackEntryDelegate Complete;
 
 		public AnimationState(SkeletonData data) { this.data = data; }
 
@@ -145,36 +122,20 @@ namespace Spine
 			return SetAnimation(trackIndex, animation, loop);
 		}
 
-		// Replaces the track's entry (its End is raised) with a new one starting at time 0.
-		public TrackEntry SetAnimation(int trackIndex, Animation animation, bool loop)
+		// Replaces the track's entry with a new one starting at time 0.
+		TrackEntry SetAnimation(int trackIndex, Animation animation, bool loop)
 		{
-			ClearTrack(trackIndex);
 			while (tracks.Count <= trackIndex)
 				tracks.Add(null);
-			var entry = new TrackEntry(trackIndex, animation, loop);
-			tracks[trackIndex] = entry;
-			if (Start != null)
-				Start(entry);
-			return entry;
+			return tracks[trackIndex] = new TrackEntry(trackIndex, animation, loop);
 		}
 
 		// An empty animation that leaves the track once mixDuration has passed.
 		public TrackEntry SetEmptyAnimation(int trackIndex, float mixDuration)
 		{
 			var entry = SetAnimation(trackIndex, Empty, false);
-			entry.MixDuration = mixDuration;
 			entry.trackEnd = mixDuration;
 			return entry;
-		}
-
-		public void ClearTrack(int trackIndex)
-		{
-			var entry = GetCurrent(trackIndex);
-			if (entry == null)
-				return;
-			tracks[trackIndex] = null;
-			if (End != null)
-				End(entry);
 		}
 
 		public TrackEntry GetCurrent(int trackIndex)
@@ -193,8 +154,8 @@ namespace Spine
 				bool first = !entry.updated;
 				entry.updated = true;
 				float before = entry.TrackTime;
-				entry.TrackTime += delta * entry.TimeScale;
-				float end = entry.AnimationEnd;
+				entry.TrackTime += delta;
+				float end = entry.animation.duration;
 				int completions;
 				if (entry.Loop && end > 0f)
 					completions = (int)(Math.Floor(entry.TrackTime / end) - Math.Floor(before / end));
@@ -204,7 +165,7 @@ namespace Spine
 					if (Complete != null)
 						Complete(entry);
 				if (tracks[entry.TrackIndex] == entry && entry.TrackTime >= entry.trackEnd)
-					ClearTrack(entry.TrackIndex);
+					tracks[entry.TrackIndex] = null;
 			}
 		}
 
@@ -218,29 +179,9 @@ namespace Spine
 		}
 	}
 
-	public class EventData
-	{
-		public EventData(string name) { Name = name; }
+	// The type of an animation's keyed events; none are raised here.
+	public class Event { }
 
-		public string Name { get; private set; }
-	}
-
-	// A keyed event of an animation's timeline.
-	public class Event
-	{
-		public Event(float time, EventData data)
-		{
-			Time = time;
-			Data = data;
-		}
-
-		public EventData Data { get; private set; }
-		public float Time { get; private set; }
-	}
-
-	// A texture page of an atlas; TextureLoader sets what renders it.
-	public class AtlasPage
-	{
-		public string name;
-	}
+	// The type of an atlas's texture pages, which a TextureLoader loads.
+	public class AtlasPage { }
 }

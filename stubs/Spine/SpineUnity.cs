@@ -27,40 +27,20 @@ namespace Spine.Unity
 			return this;
 		}
 
-		public SkeletonData GetSkeletonData(bool quiet) { return data; }
-
-		// A skeleton wearing the named skin (the default skin for "default" or none), or null
-		// without an asset (the component then stays without a skeleton until initialized again).
-		internal static Skeleton NewSkeleton(SkeletonDataAsset asset, string skinName)
+		// A skeleton of the asset, or null without an asset (the component then stays without a
+		// skeleton until initialized again).
+		internal static Skeleton NewSkeleton(SkeletonDataAsset asset)
 		{
-			if (asset == null)
-				return null;
-			var skeleton = new Skeleton(asset.GetSkeletonData(false));
-			if (string.IsNullOrEmpty(skinName) || skinName == "default")
-				skeleton.SetSkin(skeleton.data.defaultSkin);
-			else
-				skeleton.SetSkin(skinName);
-			return skeleton;
+			return asset == null ? null : new Skeleton(asset.data);
 		}
 	}
 
 	public class SkeletonRenderer : MonoBehaviour
 	{
 		public SkeletonDataAsset skeletonDataAsset;
-		public string initialSkinName = "default";
 		[NonSerialized] public Skeleton skeleton;
-		[NonSerialized] public bool valid;
 
-		public Skeleton Skeleton
-		{
-			get
-			{
-				Initialize(false);
-				return skeleton;
-			}
-		}
-
-		protected virtual void Awake()
+		void Awake()
 		{
 			Initialize(false);
 		}
@@ -68,10 +48,8 @@ namespace Spine.Unity
 		// Builds the skeleton from the asset unless already built (overwrite rebuilds it).
 		public virtual void Initialize(bool overwrite)
 		{
-			if (valid && !overwrite)
-				return;
-			skeleton = SkeletonDataAsset.NewSkeleton(skeletonDataAsset, initialSkinName);
-			valid = skeleton != null;
+			if (skeleton == null || overwrite)
+				skeleton = SkeletonDataAsset.NewSkeleton(skeletonDataAsset);
 		}
 	}
 
@@ -80,61 +58,37 @@ namespace Spine.Unity
 		[NonSerialized] public AnimationState state;
 		[SerializeField] private string _animationName;
 		public bool loop;
-		public float timeScale = 1f;
 
-		public AnimationState AnimationState
-		{
-			get
-			{
-				Initialize(false);
-				return state;
-			}
-		}
-
-		// Track 0's animation; setting it plays that animation there (loop as set).
+		// Track 0's animation.
 		public string AnimationName
 		{
 			get
 			{
-				var entry = valid ? state.GetCurrent(0) : null;
+				var entry = state == null ? null : state.GetCurrent(0);
 				return entry == null ? null : entry.animation.name;
-			}
-			set
-			{
-				_animationName = value;
-				if (!valid)
-					return;
-				if (string.IsNullOrEmpty(value))
-					state.ClearTrack(0);
-				else
-					state.SetAnimation(0, value, loop);
 			}
 		}
 
 		public override void Initialize(bool overwrite)
 		{
-			if (valid && !overwrite)
+			if (skeleton != null && !overwrite)
 				return;
 			base.Initialize(overwrite);
-			state = valid ? new AnimationState(skeleton.data) : null;
-			if (valid && !string.IsNullOrEmpty(_animationName))
+			state = skeleton == null ? null : new AnimationState(skeleton.data);
+			if (state != null && !string.IsNullOrEmpty(_animationName))
 				state.SetAnimation(0, _animationName, loop);
 		}
 
 		void Update()
 		{
-			if (valid)
-				state.Update(Time.deltaTime * timeScale);
+			if (state != null)
+				state.Update(Time.deltaTime);
 		}
 	}
 
 	public class SkeletonGraphic : MaskableGraphic
 	{
 		public SkeletonDataAsset skeletonDataAsset;
-		public string initialSkinName = "default";
-		public string startingAnimation;
-		public bool startingLoop;
-		public float timeScale = 1f;
 		[NonSerialized] private Skeleton skeleton;
 		[NonSerialized] private AnimationState state;
 
@@ -142,7 +96,7 @@ namespace Spine.Unity
 		{
 			get
 			{
-				Initialize(false);
+				Initialize();
 				return skeleton;
 			}
 		}
@@ -151,30 +105,24 @@ namespace Spine.Unity
 		{
 			get
 			{
-				Initialize(false);
+				Initialize();
 				return state;
 			}
 		}
 
-		protected virtual void Awake()
+		// Builds the skeleton and its animation state from the asset on first use.
+		void Initialize()
 		{
-			Initialize(false);
-		}
-
-		public void Initialize(bool overwrite)
-		{
-			if (skeleton != null && !overwrite)
+			if (skeleton != null)
 				return;
-			skeleton = SkeletonDataAsset.NewSkeleton(skeletonDataAsset, initialSkinName);
+			skeleton = SkeletonDataAsset.NewSkeleton(skeletonDataAsset);
 			state = skeleton == null ? null : new AnimationState(skeleton.data);
-			if (state != null && !string.IsNullOrEmpty(startingAnimation))
-				state.SetAnimation(0, startingAnimation, startingLoop);
 		}
 
 		void Update()
 		{
 			if (state != null)
-				state.Update(Time.deltaTime * timeScale);
+				state.Update(Time.deltaTime);
 		}
 	}
 

@@ -1,6 +1,6 @@
 // Stand-in for Unity's Animator, RuntimeAnimatorController, AnimationClip, AnimatorStateInfo and
 // StateMachineBehaviour: named states with clip lengths, advanced each frame, moved by triggers,
-// by Play and by exit-time transitions; state machine behaviours hear states entered and left.
+// by Play and by exit-time transitions; state machine behaviours hear when a state is left.
 using System;
 using System.Collections.Generic;
 
@@ -13,7 +13,6 @@ namespace UnityEngine
 
 	public abstract class StateMachineBehaviour : ScriptableObject
 	{
-		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 	}
 
@@ -89,23 +88,19 @@ namespace UnityEngine
 	{
 		private readonly int _fullPathHash, _shortNameHash;
 		private readonly float _normalizedTime, _length;
-		private readonly bool _loop;
 
-		internal AnimatorStateInfo(int fullPathHash, int shortNameHash, float normalizedTime, float length, bool loop)
+		internal AnimatorStateInfo(int fullPathHash, int shortNameHash, float normalizedTime, float length)
 		{
 			_fullPathHash = fullPathHash;
 			_shortNameHash = shortNameHash;
 			_normalizedTime = normalizedTime;
 			_length = length;
-			_loop = loop;
 		}
 
 		public int fullPathHash { get { return _fullPathHash; } }
-		public int shortNameHash { get { return _shortNameHash; } }
 		/// <summary>Plays of the clip so far: 1 at the end of the first, growing past it.</summary>
 		public float normalizedTime { get { return _normalizedTime; } }
 		public float length { get { return _length; } }
-		public bool loop { get { return _loop; } }
 
 		public bool IsName(string name)
 		{
@@ -123,7 +118,6 @@ namespace UnityEngine
 		}
 
 		public RuntimeAnimatorController runtimeAnimatorController;
-		public float speed = 1f;
 
 		// Runtime state: reset when the animator is disabled, as Unity rebinds it on enable.
 		[NonSerialized] private Dictionary<int, Layer> _layers;
@@ -173,23 +167,19 @@ namespace UnityEngine
 				return new AnimatorStateInfo();
 			float length = layer.state.clip.length;
 			return new AnimatorStateInfo(FullPathHash(index, layer.state.name), StringToHash(layer.state.name),
-				length > 0f ? layer.time / length : 1f, length, layer.state.loop);
+				length > 0f ? layer.time / length : 1f, length);
 		}
 
 		private void Enter(int index, Layer layer, RuntimeAnimatorController.State state, float time)
 		{
-			RuntimeAnimatorController.State old = layer.state;
-			if (old != null)
+			if (layer.state != null)
 			{
 				AnimatorStateInfo oldInfo = Info(index, layer);
-				foreach (StateMachineBehaviour b in old.behaviours)
+				foreach (StateMachineBehaviour b in layer.state.behaviours)
 					b.OnStateExit(this, oldInfo, index);
 			}
 			layer.state = state;
 			layer.time = time;
-			AnimatorStateInfo info = Info(index, layer);
-			foreach (StateMachineBehaviour b in state.behaviours)
-				b.OnStateEnter(this, info, index);
 		}
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -222,11 +212,6 @@ namespace UnityEngine
 				Enter(index, current, state, time);
 		}
 
-		public void SetTrigger(string name)
-		{
-			SetTrigger(StringToHash(name));
-		}
-
 		public void SetTrigger(int id)
 		{
 			Parameters[id] = 1;
@@ -249,7 +234,7 @@ namespace UnityEngine
 			if (runtimeAnimatorController == null)
 				return;
 			GetLayer(0);
-			float dt = Time.deltaTime * speed;
+			float dt = Time.deltaTime;
 			foreach (KeyValuePair<int, Layer> pair in new List<KeyValuePair<int, Layer>>(_layers))
 			{
 				Layer layer = pair.Value;

@@ -16,7 +16,7 @@ namespace UnityEngine
 	{
 		readonly List<Object> assets = new List<Object>();
 
-		public static AssetBundle LoadFromFile(string path, uint crc = 0, ulong offset = 0)
+		public static AssetBundle LoadFromFile(string path)
 		{
 			if (!File.Exists(path))
 			{
@@ -29,9 +29,9 @@ namespace UnityEngine
 			return bundle;
 		}
 
-		public static AssetBundleCreateRequest LoadFromFileAsync(string path, uint crc = 0, ulong offset = 0)
+		public static AssetBundleCreateRequest LoadFromFileAsync(string path)
 		{
-			return new AssetBundleCreateRequest { load = () => LoadFromFile(path, crc, offset) };
+			return new AssetBundleCreateRequest { load = () => LoadFromFile(path) };
 		}
 
 		// True when the text starts with a bundle header; safe to call off the main thread.
@@ -127,8 +127,6 @@ namespace UnityEngine
 			allAssets = load();
 			SetDone();
 		}
-
-		public Object asset { get { return allAssets != null && allAssets.Length > 0 ? allAssets[0] : null; } }
 	}
 
 	public class AssetBundleManifest : Object
@@ -191,9 +189,6 @@ namespace UnityEngine
 		{
 			return HashCode.Combine(u0, u1, u2, u3);
 		}
-
-		public static bool operator ==(Hash128 a, Hash128 b) { return a.Equals(b); }
-		public static bool operator !=(Hash128 a, Hash128 b) { return !a.Equals(b); }
 	}
 
 	// Downloaded bundles are kept as files CachePath/NAME/HASH, NAME being the file name of the url.

@@ -8,10 +8,7 @@ namespace UnityEngine
 	public sealed class HideInInspector : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Field, Inherited = true)]
-	public abstract class PropertyAttribute : Attribute
-	{
-		public int order { get; set; }
-	}
+	public abstract class PropertyAttribute : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public class HeaderAttribute : PropertyAttribute
@@ -24,7 +21,6 @@ namespace UnityEngine
 	public class SpaceAttribute : PropertyAttribute
 	{
 		public readonly float height;
-		public SpaceAttribute() : this(8f) { }
 		public SpaceAttribute(float height) { this.height = height; }
 	}
 

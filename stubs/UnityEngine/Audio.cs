@@ -8,12 +8,11 @@ namespace UnityEngine
 	{
 		public int samples { get; private set; }
 		public int frequency { get; private set; }
-		public int channels { get; private set; }
 		public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
 
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
 		{
-			return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+			return new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
 		}
 	}
 
@@ -54,7 +53,6 @@ namespace UnityEngine
 		public int timeSamples
 		{
 			get { return _clip != null ? (int)(time * _clip.frequency) : 0; }
-			set { time = _clip != null && _clip.frequency > 0 ? (float)value / _clip.frequency : 0f; }
 		}
 
 		// Plays from the current time; a source that is already playing starts over.

@@ -9,7 +9,7 @@ namespace UnityEngine
 		private static readonly List<Camera> cameras = new List<Camera>();
 
 		/// <summary>Screen pixels per world unit.</summary>
-		public float pixelsPerUnit = 20f;
+		private const float PixelsPerUnit = 20f;
 
 		static Camera()
 		{
@@ -22,7 +22,7 @@ namespace UnityEngine
 			get
 			{
 				foreach (Camera camera in cameras)
-					if (camera != null && camera.isActiveAndEnabled && camera.CompareTag("MainCamera"))
+					if (camera != null && camera.isActiveAndEnabled && camera.tag == "MainCamera")
 						return camera;
 				return null;
 			}
@@ -30,8 +30,7 @@ namespace UnityEngine
 
 		void Awake()
 		{
-			if (!cameras.Contains(this))
-				cameras.Add(this);
+			cameras.Add(this);
 		}
 
 		void OnDestroy()
@@ -43,8 +42,8 @@ namespace UnityEngine
 		public Vector3 WorldToScreenPoint(Vector3 position)
 		{
 			Vector3 eye = transform.position;
-			return new Vector3((position.x - eye.x) * pixelsPerUnit + Screen.width / 2f,
-				(position.z - eye.z) * pixelsPerUnit + Screen.height / 2f,
+			return new Vector3((position.x - eye.x) * PixelsPerUnit + Screen.width / 2f,
+				(position.z - eye.z) * PixelsPerUnit + Screen.height / 2f,
 				eye.y - position.y);
 		}
 	}

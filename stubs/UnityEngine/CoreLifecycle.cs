@@ -12,7 +12,7 @@ namespace UnityEngine
 		const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 		static readonly Dictionary<(Type, string), MethodInfo> cache = new Dictionary<(Type, string), MethodInfo>();
 
-		internal static MethodInfo Find(Type type, string method)
+		static MethodInfo Find(Type type, string method)
 		{
 			if (cache.TryGetValue((type, method), out var found)) return found;
 			for (var t = type; t != null && t != typeof(Object); t = t.BaseType)
@@ -24,10 +24,10 @@ namespace UnityEngine
 			return found;
 		}
 
-		internal static bool Call(object target, string method, object arg = null)
+		internal static void Call(object target, string method, object arg = null)
 		{
 			var m = Find(target.GetType(), method);
-			if (m == null) return false;
+			if (m == null) return;
 			try
 			{
 				var args = m.GetParameters().Length == 0 ? null : new[] { arg };
@@ -39,7 +39,6 @@ namespace UnityEngine
 			{
 				Debug.LogException(e.InnerException);
 			}
-			return true;
 		}
 
 		internal static void Awaken(Component c)
@@ -110,7 +109,6 @@ namespace UnityEngine
 	{
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal MonoBehaviour owner;
-		internal IEnumerator root;
 		internal bool done;
 		internal object waiting;
 		internal float resume_at;
@@ -139,28 +137,14 @@ namespace UnityEngine
 		public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
 	}
 
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return !predicate(); } }
-	}
-
 	public class AsyncOperation : YieldInstruction
 	{
-		Action<AsyncOperation> on_completed;
-
 		public AsyncOperation() { Host.operations.Add(this); }
 
 		public bool isDone { get; private set; }
 		public float progress { get; internal set; }
-		public int priority { get; set; }
 
-		public event Action<AsyncOperation> completed
-		{
-			add { if (isDone) value(this); else on_completed += value; }
-			remove { on_completed -= value; }
-		}
+		public event Action<AsyncOperation> completed;
 
 		internal void SetDone()
 		{
@@ -168,9 +152,7 @@ namespace UnityEngine
 			isDone = true;
 			progress = 1f;
 			Host.operations.Remove(this);
-			var handlers = on_completed;
-			on_completed = null;
-			handlers?.Invoke(this);
+			completed?.Invoke(this);
 		}
 
 		internal virtual void Tick() { }
@@ -182,7 +164,7 @@ namespace UnityEngine
 
 		internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
 		{
-			var co = new Coroutine { owner = owner, root = routine };
+			var co = new Coroutine { owner = owner };
 			co.stack.Push(routine);
 			running.Add(co);
 			Step(co);
@@ -194,11 +176,6 @@ namespace UnityEngine
 			if (co == null) return;
 			co.done = true;
 			running.Remove(co);
-		}
-
-		internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-		{
-			foreach (var co in running.Where(c => c.owner == (object)owner && c.root == routine).ToArray()) Stop(co);
 		}
 
 		internal static void StopAll(MonoBehaviour owner)
@@ -233,7 +210,7 @@ namespace UnityEngine
 					co.stack.Push(nested);
 					continue;
 				}
-				co.waiting = current ?? co;
+				co.waiting = current;
 				if (current is WaitForSeconds ws) co.resume_at = Time.time + ws.seconds;
 				return;
 			}
@@ -244,7 +221,6 @@ namespace UnityEngine
 			var w = co.waiting;
 			if (w is WaitForEndOfFrame) return end_of_frame;
 			if (end_of_frame) return false;
-			if (w == co) return true;
 			if (w is WaitForSeconds) return Time.time >= co.resume_at;
 			if (w is CustomYieldInstruction c) return !c.keepWaiting;
 			if (w is Coroutine other) return other.done;
@@ -268,16 +244,10 @@ namespace UnityEngine
 		const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 		static readonly Assembly engine = typeof(Object).Assembly;
 
-		internal static Object Clone(Object original, Transform parent, bool world_space, bool defer_activation = false)
+		internal static Object Clone(Object original, Transform parent, bool defer_activation = false)
 		{
 			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-			if (source == null)
-			{
-				var copy = original.ShallowCopy();
-				copy.name = original.name + "(Clone)";
-				return copy;
-			}
+			GameObject source = original as GameObject ?? ((Component)original).gameObject;
 			var map = new Dictionary<object, object>();
 			var root = Structure(source, map);
 			root.name = source.name + "(Clone)";
@@ -287,7 +257,6 @@ namespace UnityEngine
 			{
 				root.transform.parent_ref = parent;
 				parent.children.Add(root.transform);
-				if (world_space) root.transform.position = source.transform.position;
 			}
 			if (!defer_activation) Activate(root);
 			return (Object)map[original];
@@ -328,11 +297,8 @@ namespace UnityEngine
 				bool engine_type = type.Assembly == engine;
 				foreach (var f in type.GetFields(Flags))
 				{
-					if (f.IsInitOnly || f.IsLiteral || f.Name == "children" || f.Name == "parent_ref" || f.Name == "game_object") continue;
-					if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-					if (engine_type && (f.DeclaringType == typeof(Component) || f.DeclaringType == typeof(Behaviour))) continue;
+					if (f.IsInitOnly || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
 					if (!engine_type && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-					if (f.IsNotSerialized) continue;
 					var value = f.GetValue(from);
 					if (Convert(value, f.FieldType, map, engine_type, 0, out var converted)) f.SetValue(to, converted);
 				}
@@ -342,7 +308,7 @@ namespace UnityEngine
 		static bool Convert(object value, Type type, Dictionary<object, object> map, bool engine_type, int depth, out object result)
 		{
 			result = value;
-			if (value == null || value is string || type.IsPrimitive || type.IsEnum || type.IsValueType) return true;
+			if (value == null || value is string || type.IsValueType) return true;
 			if (value is Object o) { result = map.TryGetValue(o, out var mapped) ? mapped : o; return true; }
 			if (depth > 8) return false;
 			if (value is Array array)

@@ -44,20 +44,17 @@ namespace UnityEngine
 			if (go != null) go.transform.root.gameObject.kept = true;
 		}
 
-		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null, false); }
-		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent, false); }
-		public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object { return (T)Cloner.Clone(original, parent, instantiateInWorldSpace); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return Instantiate(original, position, rotation, null); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+		public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null); }
+		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent); }
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
-			T clone = (T)Cloner.Clone(original, parent, false, true);
+			T clone = (T)Cloner.Clone(original, null, true);
 			var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
 			t.position = position;
 			t.rotation = rotation;
 			Cloner.Activate(t.gameObject);
 			return clone;
 		}
-		public static Object Instantiate(Object original) { return Cloner.Clone(original, null, false); }
 
 		public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 
@@ -67,13 +64,10 @@ namespace UnityEngine
 			foreach (var go in Host.objects.ToArray())
 			{
 				if (!go.activeInHierarchy) continue;
-				if (go is T g) found.Add(g);
 				foreach (var c in go.components) if (c is T tc && !c.destroyed) found.Add(tc);
 			}
 			return found.ToArray();
 		}
-
-		internal Object ShallowCopy() { return (Object)MemberwiseClone(); }
 	}
 
 	public sealed class GameObject : Object
@@ -176,8 +170,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public bool CompareTag(string tag) { return this.tag == tag; }
-
 		public void SendMessage(string methodName, object value = null)
 		{
 			foreach (var c in components.ToArray())
@@ -192,21 +184,19 @@ namespace UnityEngine
 
 	public class Component : Object
 	{
-		internal bool awoken, started, enable_called;
-		GameObject game_object;
+		[NonSerialized] internal bool awoken, started, enable_called;
+		[NonSerialized] GameObject game_object;
 
 		public GameObject gameObject { get { return game_object; } internal set { game_object = value; } }
 		public Transform transform { get { return game_object.transform; } }
 		public override string name { get { return game_object?.name; } set { game_object.name = value; } }
-		public string tag { get { return game_object.tag; } set { game_object.tag = value; } }
+		public string tag { get { return game_object.tag; } }
 
-		public bool CompareTag(string tag) { return game_object.CompareTag(tag); }
 		public T GetComponent<T>() { return game_object.GetComponent<T>(); }
 		public T[] GetComponents<T>() { return game_object.GetComponents<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return game_object.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return game_object.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return game_object.GetComponentInParent<T>(); }
-		public void SendMessage(string methodName, object value = null) { game_object.SendMessage(methodName, value); }
 
 		internal virtual bool Runs { get { return true; } }
 	}
@@ -245,15 +235,6 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(Coroutine routine) { Coroutines.Stop(routine); }
-		public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
 		public void StopAllCoroutines() { Coroutines.StopAll(this); }
-
-		public void Invoke(string methodName, float time) { StartCoroutine(InvokeLater(methodName, time)); }
-
-		IEnumerator InvokeLater(string methodName, float time)
-		{
-			yield return new WaitForSeconds(time);
-			Lifecycle.Call(this, methodName, null);
-		}
 	}
 }

@@ -15,17 +15,15 @@ namespace UnityEngine
 		public static bool isDebugBuild { get { return true; } }
 
 		public static void Log(object message) { Write(LogType.Log, message); }
-		public static void Log(object message, Object context) { Write(LogType.Log, message); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message); }
 		public static void LogError(object message) { Write(LogType.Error, message); }
-		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
 
 		static void Write(LogType type, object message)
 		{
 			string text = message == null ? "Null" : message.ToString();
 			Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
-			Application.Raise(text, type == LogType.Exception ? message.ToString() : "", type);
+			Application.Raise(text, type == LogType.Exception ? text : "", type);
 		}
 	}
 
@@ -73,11 +71,9 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		static event LogCallback log_received;
-
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 
-		public static event LogCallback logMessageReceived { add { log_received += value; } remove { log_received -= value; } }
+		public static event LogCallback logMessageReceived;
 
 		public static RuntimePlatform platform { get { return Host.Platform; } }
 		public static NetworkReachability internetReachability { get { return Host.InternetReachability; } }
@@ -102,30 +98,17 @@ namespace UnityEngine
 			Host.QuitRequested = true;
 		}
 
-		internal static void Raise(string condition, string trace, LogType type) { log_received?.Invoke(condition, trace, type); }
+		internal static void Raise(string condition, string trace, LogType type) { logMessageReceived?.Invoke(condition, trace, type); }
 	}
 
 	public static class Resources
 	{
 		public static T Load<T>(string path) where T : Object { return Host.resources.TryGetValue(path, out var asset) ? asset as T : null; }
-
-		public static AsyncOperation UnloadUnusedAssets()
-		{
-			var op = new AsyncOperation();
-			op.SetDone();
-			return op;
-		}
 	}
 
 	public class ScriptableObject : Object
 	{
 		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-
-		public static ScriptableObject CreateInstance(string className)
-		{
-			var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(t => t != null);
-			return type == null ? null : CreateInstance(type);
-		}
 
 		public static ScriptableObject CreateInstance(Type type)
 		{
@@ -148,7 +131,6 @@ namespace UnityEngine.SceneManagement
 
 		public string name { get; }
 		public int buildIndex { get; }
-		public bool isLoaded { get { return name != null && name == SceneManager.GetActiveScene().name; } }
 		public bool IsValid() { return name != null; }
 	}
 
@@ -164,7 +146,6 @@ namespace UnityEngine.SceneManagement
 			int index = Host.scenes.FindIndex(s => s.name == name);
 			return index < 0 ? default(Scene) : new Scene(name, index);
 		}
-
 
 		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { LoadSceneAsync(sceneName, mode); }
 		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { LoadSceneAsync(sceneBuildIndex, mode); }

@@ -1,15 +1,14 @@
 // Stand-in for Unity's Transform and RectTransform: a parent chain with local position,
 // rotation and scale.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum Space { World, Self }
-
 	public class Transform : Component, IEnumerable
 	{
-		internal Transform parent_ref;
+		[NonSerialized] internal Transform parent_ref;
 		internal readonly List<Transform> children = new List<Transform>();
 		Vector3 local_position;
 		Quaternion local_rotation = Quaternion.identity;
@@ -53,7 +52,6 @@ namespace UnityEngine
 
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
 
 		static Vector3 Mul(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
 		static Vector3 Div(Vector3 a, Vector3 b)
@@ -73,7 +71,7 @@ namespace UnityEngine
 			return Div(Quaternion.Inverse(local_rotation) * (p - local_position), local_scale);
 		}
 
-		public Transform parent { get { return parent_ref; } set { SetParent(value, true); } }
+		public Transform parent { get { return parent_ref; } }
 
 		public Transform root
 		{
@@ -107,27 +105,20 @@ namespace UnityEngine
 			if (was != now) Lifecycle.ActivationChanged(gameObject, now);
 		}
 
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+		public void LookAt(Transform target)
 		{
-			Vector3 direction = worldPosition - position;
-			if (direction != Vector3.zero) rotation = Quaternion.LookRotation(direction, worldUp);
+			Vector3 direction = target.position - position;
+			if (direction != Vector3.zero) rotation = Quaternion.LookRotation(direction, Vector3.up);
 		}
 
-		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-		{
-			if (relativeTo == Space.Self) local_rotation = local_rotation * Quaternion.Euler(eulers);
-			else rotation = Quaternion.Euler(eulers) * rotation;
-		}
-		public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle)); }
+		public void Rotate(Vector3 eulers) { local_rotation = local_rotation * Quaternion.Euler(eulers); }
 
 		public Transform Find(string n)
 		{
 			Transform t = this;
 			foreach (var part in n.Split('/'))
 			{
-				t = t.children.Find(c => c.gameObject.name == part && !c.destroyed);
+				t = t.children.Find(c => c.gameObject.name == part);
 				if (t == null) return null;
 			}
 			return t;

@@ -1,5 +1,4 @@
 // Stand-in for Unity's UnityEvent and UnityAction: listeners added in code, invoked in order.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -7,30 +6,24 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
-	public abstract class UnityEventBase
+	public class UnityEvent
 	{
-		internal readonly List<Delegate> calls = new List<Delegate>();
+		readonly List<UnityAction> calls = new List<UnityAction>();
 
-		internal void Add(Delegate call) { calls.Add(call); }
-		internal void Remove(Delegate call) { calls.RemoveAll(c => c.Equals(call)); }
-	}
+		public void AddListener(UnityAction call) { calls.Add(call); }
 
-	public class UnityEvent : UnityEventBase
-	{
-		public void AddListener(UnityAction call) { Add(call); }
-		public void RemoveListener(UnityAction call) { Remove(call); }
-
-		// Listeners added or removed while invoking take effect from the next Invoke.
+		// Listeners added while invoking take effect from the next Invoke.
 		public void Invoke()
 		{
 			foreach (UnityAction call in calls.ToArray()) call();
 		}
 	}
 
-	public class UnityEvent<T0> : UnityEventBase
+	public class UnityEvent<T0>
 	{
-		public void AddListener(UnityAction<T0> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
+		readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
+
+		public void AddListener(UnityAction<T0> call) { calls.Add(call); }
 
 		public void Invoke(T0 arg0)
 		{

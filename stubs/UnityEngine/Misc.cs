@@ -15,8 +15,8 @@ namespace UnityEngine
 	{
 		static Screen() { Host.OnReset += () => sleepTimeout = SleepTimeout.SystemSetting; }
 
-		public static int width { get; internal set; } = 1080;
-		public static int height { get; internal set; } = 1920;
+		public static int width { get; } = 1080;
+		public static int height { get; } = 1920;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 	}
 
@@ -32,11 +32,7 @@ namespace UnityEngine
 		public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth = 1f) { }
 	}
 
-	public class TextMesh : Component
-	{
-		public string text { get; set; } = "";
-		public Color color { get; set; } = Color.white;
-	}
+	public class TextMesh : Component { }
 
 	// The device's Java side: every class resolves, and a static call is written to the log.
 	public class AndroidJavaClass

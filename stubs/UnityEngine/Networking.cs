@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.Networking: UnityWebRequest (a real HTTP GET with HttpClient on a
 // background task, its result taken on the main thread when the core ticks the operation), UnityWebRequestAssetBundle (downloads a
-// bundle into the Caching folder, or loads the cached version without network), DownloadHandlers.
+// bundle into the Caching folder, or loads the cached version without network), DownloadHandlerAssetBundle.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,16 +16,13 @@ namespace UnityEngine.Networking
 	{
 		static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
-		public string url;
-		public string method = "GET";
-		public int timeout;	// seconds, 0 = none
-		public DownloadHandler downloadHandler;
+		readonly string url;
+		internal readonly DownloadHandlerAssetBundle handler;
 		public long responseCode { get; private set; }
 		public string error { get; private set; }
 		public bool isNetworkError { get; private set; }
 		public bool isHttpError { get; private set; }
 		public bool isDone { get; private set; }
-		public ulong downloadedBytes { get { return (ulong)Interlocked.Read(ref received); } }
 
 		// Written by the background task; the finished result is read on the main thread.
 		long received, expected = -1;
@@ -37,26 +34,10 @@ namespace UnityEngine.Networking
 		CancellationTokenSource cancel;
 		UnityWebRequestAsyncOperation operation;
 
-		public UnityWebRequest(string url, string method = "GET")
+		internal UnityWebRequest(string url, DownloadHandlerAssetBundle handler)
 		{
 			this.url = url;
-			this.method = method;
-		}
-
-		public static UnityWebRequest Get(string uri)
-		{
-			return new UnityWebRequest(uri) { downloadHandler = new DownloadHandler() };
-		}
-
-		public float downloadProgress
-		{
-			get
-			{
-				if (isDone)
-					return 1f;
-				long total = Interlocked.Read(ref expected);
-				return total > 0 ? Math.Min(1f, (float)downloadedBytes / total) : 0f;
-			}
+			this.handler = handler;
 		}
 
 		public UnityWebRequestAsyncOperation SendWebRequest()
@@ -64,17 +45,14 @@ namespace UnityEngine.Networking
 			if (operation != null)
 				return operation;
 			operation = new UnityWebRequestAsyncOperation(this);
-			DownloadHandlerAssetBundle bundleHandler = downloadHandler as DownloadHandlerAssetBundle;
-			if (bundleHandler != null && bundleHandler.hash.isValid && Caching.IsVersionCached(url, bundleHandler.hash))
+			if (handler.hash.isValid && Caching.IsVersionCached(url, handler.hash))
 			{
-				bundleHandler.file = Caching.FileFor(url, bundleHandler.hash);
+				handler.file = Caching.FileFor(url, handler.hash);
 				finished = true;
 			}
 			else
 			{
 				cancel = new CancellationTokenSource();
-				if (timeout > 0)
-					cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
 				Task.Run(() => Download(cancel.Token));
 			}
 			return operation;
@@ -84,8 +62,7 @@ namespace UnityEngine.Networking
 		{
 			try
 			{
-				using (HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(method), url))
-				using (HttpResponseMessage response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token))
+				using (HttpResponseMessage response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, token))
 				{
 					status = (long)response.StatusCode;
 					Dictionary<string, string> all = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -106,13 +83,13 @@ namespace UnityEngine.Networking
 					}
 					if (status >= 400)
 						failure = "HTTP/1.1 " + status + " " + response.ReasonPhrase;
-					else if (downloadHandler != null)
-						downloadHandler.Receive(body.ToArray(), url);
+					else
+						handler.Receive(body.ToArray(), url);
 				}
 			}
 			catch (OperationCanceledException)
 			{
-				failure = cancel.IsCancellationRequested && timeout > 0 ? "Request timeout" : "Request aborted";
+				failure = "Request aborted";
 				networkFailure = true;
 			}
 			catch (Exception e)
@@ -126,7 +103,8 @@ namespace UnityEngine.Networking
 		// Each frame on the main thread (the core ticks the operation): progress, and the result once in.
 		internal void Poll()
 		{
-			operation.progress = downloadProgress;
+			long total = Interlocked.Read(ref expected);
+			operation.progress = total > 0 ? Math.Min(1f, (float)Interlocked.Read(ref received) / total) : 0f;
 			if (finished)
 				Finish();
 		}
@@ -186,40 +164,28 @@ namespace UnityEngine.Networking
 
 	public static class UnityWebRequestAssetBundle
 	{
-		public static UnityWebRequest GetAssetBundle(string uri, Hash128 hash, uint crc = 0)
+		public static UnityWebRequest GetAssetBundle(string uri, Hash128 hash)
 		{
-			return new UnityWebRequest(uri) { downloadHandler = new DownloadHandlerAssetBundle(hash) };
+			return new UnityWebRequest(uri, new DownloadHandlerAssetBundle(hash));
 		}
 	}
 
-	public class DownloadHandler
-	{
-		public byte[] data { get; private set; }
-		public string text { get { return data == null ? null : Encoding.UTF8.GetString(data); } }
-
-		// Called on the download task with the whole body of a successful response.
-		internal virtual void Receive(byte[] body, string url)
-		{
-			data = body;
-		}
-	}
-
-	public class DownloadHandlerAssetBundle : DownloadHandler
+	public class DownloadHandlerAssetBundle
 	{
 		internal readonly Hash128 hash;
 		internal string file;	// the cached copy when there is one
-		AssetBundle bundle;
-		bool loaded;
+		byte[] data;
 
-		public DownloadHandlerAssetBundle(Hash128 hash)
+		internal DownloadHandlerAssetBundle(Hash128 hash)
 		{
 			this.hash = hash;
 		}
 
-		// A valid bundle is stored in the cache under its hash (when the hash is set).
-		internal override void Receive(byte[] body, string url)
+		// Called on the download task with the whole body of a successful response; a valid bundle
+		// is stored in the cache under its hash (when the hash is set).
+		internal void Receive(byte[] body, string url)
 		{
-			base.Receive(body, url);
+			data = body;
 			if (!hash.isValid || !AssetBundle.IsBundleText(Lines(body)))
 				return;
 			string path = Caching.FileFor(url, hash);
@@ -233,26 +199,13 @@ namespace UnityEngine.Networking
 			return Encoding.UTF8.GetString(body).Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
 		}
 
-		// Made on first request, on the main thread; null when the data is no bundle.
-		public AssetBundle assetBundle
-		{
-			get
-			{
-				if (!loaded && (file != null || data != null))
-				{
-					loaded = true;
-					bundle = file != null ? AssetBundle.LoadFromFile(file) : AssetBundle.Parse(Lines(data));
-				}
-				return bundle;
-			}
-		}
-
+		// Made on the main thread; null when the data is no bundle.
 		public static AssetBundle GetContent(UnityWebRequest www)
 		{
-			DownloadHandlerAssetBundle handler = www.downloadHandler as DownloadHandlerAssetBundle;
-			if (handler == null)
-				throw new NotSupportedException("GetContent needs a request made by UnityWebRequestAssetBundle.GetAssetBundle");
-			return handler.assetBundle;
+			DownloadHandlerAssetBundle handler = www.handler;
+			if (handler.file != null)
+				return AssetBundle.LoadFromFile(handler.file);
+			return handler.data != null ? AssetBundle.Parse(Lines(handler.data)) : null;
 		}
 	}
 }

@@ -11,11 +11,6 @@ namespace UnityEngine
 		public bool isTrigger;
 		public float radius = 0.5f;
 
-		static Collider()
-		{
-			Physics.Hook();
-		}
-
 		internal bool IsLive
 		{
 			get { return this != null && enabled && gameObject.activeInHierarchy; }
@@ -23,8 +18,7 @@ namespace UnityEngine
 
 		void Awake()
 		{
-			if (!Physics.colliders.Contains(this))
-				Physics.colliders.Add(this);
+			Physics.colliders.Add(this);
 		}
 
 		void OnDestroy()
@@ -35,36 +29,24 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public const int AllLayers = -1;
-
 		internal static readonly List<Collider> colliders = new List<Collider>();
 		// Pairs overlapping at the last check, in the order they started.
 		private static readonly List<KeyValuePair<Collider, Collider>> touching = new List<KeyValuePair<Collider, Collider>>();
-		private static bool hooked;
 
-		internal static void Hook()
+		static Physics()
 		{
-			if (hooked)
-				return;
-			hooked = true;
 			Host.BeforeUpdate += DetectTriggers;
 			Host.OnReset += () => { colliders.Clear(); touching.Clear(); };
 		}
 
 		public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents)
 		{
-			return OverlapBox(center, halfExtents, Quaternion.identity, AllLayers);
-		}
-
-		public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers)
-		{
-			Quaternion toBox = Quaternion.Inverse(orientation);
 			var found = new List<Collider>();
 			foreach (Collider c in colliders)
 			{
-				if (!c.IsLive || (layerMask & (1 << c.gameObject.layer)) == 0)
+				if (!c.IsLive)
 					continue;
-				Vector3 local = toBox * (c.transform.position - center);
+				Vector3 local = c.transform.position - center;
 				Vector3 closest = new Vector3(Mathf.Clamp(local.x, -halfExtents.x, halfExtents.x),
 					Mathf.Clamp(local.y, -halfExtents.y, halfExtents.y),
 					Mathf.Clamp(local.z, -halfExtents.z, halfExtents.z));

@@ -25,13 +25,7 @@ namespace UnityEngine.Playables
 		void ProcessFrame(Playable playable, FrameData info, object playerData);
 	}
 
-	public interface IPlayableAsset
-	{
-		double duration { get; }
-		Playable CreatePlayable(PlayableGraph graph, GameObject owner);
-	}
-
-	public abstract class PlayableAsset : ScriptableObject, IPlayableAsset
+	public abstract class PlayableAsset : ScriptableObject
 	{
 		/// <summary>Unbounded unless the asset knows its length.</summary>
 		public virtual double duration
@@ -102,16 +96,11 @@ namespace UnityEngine.Playables
 			_playable = playable;
 		}
 
-		public static ScriptPlayable<T> Create(PlayableGraph graph, int inputCount = 0)
-		{
-			return Create(graph, new T(), inputCount);
-		}
-
 		/// <summary>The behaviour is a clone of the template when the template can be cloned.</summary>
 		public static ScriptPlayable<T> Create(PlayableGraph graph, T template, int inputCount = 0)
 		{
 			ICloneable cloneable = template as ICloneable;
-			T behaviour = cloneable != null ? (T)cloneable.Clone() : template ?? new T();
+			T behaviour = cloneable != null ? (T)cloneable.Clone() : template;
 			var playable = new ScriptPlayable<T>(new Playable(behaviour));
 			behaviour.OnPlayableCreate(playable);
 			return playable;
@@ -129,8 +118,6 @@ namespace UnityEngine.Playables
 
 		public static explicit operator ScriptPlayable<T>(Playable playable)
 		{
-			if (!playable.IsNull() && !(playable.Behaviour is T))
-				throw new InvalidCastException("The playable does not hold a " + typeof(T).Name);
 			return new ScriptPlayable<T>(playable);
 		}
 	}

@@ -29,8 +29,7 @@ namespace UnityEngine
 
 		void Awake()
 		{
-			if (!renderers.Contains(this))
-				renderers.Add(this);
+			renderers.Add(this);
 		}
 
 		void OnDestroy()

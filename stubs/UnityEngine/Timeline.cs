@@ -47,10 +47,7 @@ namespace UnityEngine.Timeline
 
 	public class TimelineClip
 	{
-		public const double kDefaultClipDurationInSeconds = 5;
-
 		public string displayName;
-		public double duration = kDefaultClipDurationInSeconds;
 		/// <summary>Seconds skipped at the clip's beginning.</summary>
 		public double clipIn;
 		/// <summary>The speed multiplier.</summary>
@@ -62,18 +59,14 @@ namespace UnityEngine.Timeline
 	{
 		protected List<TimelineClip> m_Clips = new List<TimelineClip>();
 
-		/// <summary>Adds a clip holding a new asset of type T, as long as the asset says.</summary>
-		public TimelineClip CreateClip<T>() where T : ScriptableObject, IPlayableAsset
+		/// <summary>Adds a clip holding a new asset of type T.</summary>
+		public TimelineClip CreateClip<T>() where T : PlayableAsset
 		{
-			T asset = ScriptableObject.CreateInstance<T>();
-			double length = asset.duration;
 			var clip = new TimelineClip
 			{
-				asset = asset,
+				asset = ScriptableObject.CreateInstance<T>(),
 				displayName = typeof(T).Name
 			};
-			if (length > 0 && !double.IsInfinity(length))
-				clip.duration = length;
 			m_Clips.Add(clip);
 			return clip;
 		}

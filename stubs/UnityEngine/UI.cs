@@ -19,8 +19,6 @@ namespace UnityEngine.UI
 		{
 			get { return transform as RectTransform ?? (RectTransform)gameObject.AddComponent(typeof(RectTransform)); }
 		}
-
-		public virtual void SetNativeSize() { }
 	}
 
 	public abstract class MaskableGraphic : Graphic { }
@@ -36,7 +34,7 @@ namespace UnityEngine.UI
 		public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
 
 		// The size becomes the shown sprite's size in pixels.
-		public override void SetNativeSize()
+		public void SetNativeSize()
 		{
 			Sprite shown = overrideSprite;
 			if (shown == null) return;
@@ -62,8 +60,6 @@ namespace UnityEngine.UI
 
 		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
 		public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
-
-		public virtual bool IsInteractable() { return m_Interactable; }
 	}
 
 	public class Button : Selectable, IPointerClickHandler
@@ -76,7 +72,7 @@ namespace UnityEngine.UI
 
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
-			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
+			if (!interactable) return;
 			m_OnClick.Invoke();
 		}
 	}
@@ -89,7 +85,7 @@ namespace UnityEngine.UI
 		[SerializeField] private ToggleGroup m_Group;
 		public ToggleEvent onValueChanged = new ToggleEvent();
 
-		public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
+		public bool isOn { get { return m_IsOn; } set { Set(value); } }
 
 		public ToggleGroup group
 		{
@@ -98,7 +94,7 @@ namespace UnityEngine.UI
 			{
 				if (m_Group != null) m_Group.UnregisterToggle(this);
 				m_Group = value;
-				if (value != null && IsActive())
+				if (value != null && isActiveAndEnabled)
 				{
 					value.RegisterToggle(this);
 					if (m_IsOn) value.NotifyToggleOn(this);
@@ -106,20 +102,18 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
-
-		void Set(bool value, bool sendCallback)
+		void Set(bool value)
 		{
 			if (m_IsOn == value) return;
 			m_IsOn = value;
 			// In a group that needs one toggle on, the last one on cannot be switched off.
-			if (m_Group != null && m_Group.isActiveAndEnabled && IsActive() &&
+			if (m_Group != null && m_Group.isActiveAndEnabled && isActiveAndEnabled &&
 				(m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)))
 			{
 				m_IsOn = true;
-				m_Group.NotifyToggleOn(this, sendCallback);
+				m_Group.NotifyToggleOn(this);
 			}
-			if (sendCallback) onValueChanged.Invoke(m_IsOn);
+			onValueChanged.Invoke(m_IsOn);
 		}
 
 		protected virtual void OnEnable() { if (m_Group != null) m_Group.RegisterToggle(this); }
@@ -127,7 +121,7 @@ namespace UnityEngine.UI
 
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
-			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
+			if (!interactable) return;
 			isOn = !isOn;
 		}
 	}
@@ -144,14 +138,10 @@ namespace UnityEngine.UI
 		public bool AnyTogglesOn() { return toggles.Exists(t => t.isOn); }
 
 		// Switches every other toggle of the group off.
-		public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+		public void NotifyToggleOn(Toggle toggle)
 		{
 			foreach (var t in toggles.ToArray())
-			{
-				if (t == toggle) continue;
-				if (sendCallback) t.isOn = false;
-				else t.SetIsOnWithoutNotify(false);
-			}
+				if (t != toggle) t.isOn = false;
 		}
 
 		// At start a group that needs one toggle on keeps exactly one on.
@@ -163,47 +153,26 @@ namespace UnityEngine.UI
 		}
 	}
 
+	// The value stays within the slider's default range, 0 to 1.
 	public class Slider : Selectable
 	{
-		public class SliderEvent : UnityEvent<float> { }
-
-		[SerializeField] private float m_MinValue;
-		[SerializeField] private float m_MaxValue = 1f;
 		[SerializeField] private float m_Value;
-		public SliderEvent onValueChanged = new SliderEvent();
 
-		public virtual float value { get { return m_Value; } set { Set(value); } }
-
-		void Set(float input)
-		{
-			float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
-			if (m_Value == v) return;
-			m_Value = v;
-			onValueChanged.Invoke(v);
-		}
+		public float value { get { return m_Value; } set { m_Value = Mathf.Clamp01(value); } }
 	}
 
-	// Scroll position from the content's offset in the viewport (content anchored top left).
+	// Scroll position from the content's offset in the scroll rect (content anchored top left).
 	public class ScrollRect : UIBehaviour
 	{
 		[SerializeField] private RectTransform m_Content;
-		[SerializeField] private RectTransform m_Viewport;
 		[SerializeField] private bool m_Horizontal = true;
 		[SerializeField] private bool m_Vertical = true;
 
 		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
 		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
 		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
 
-		Rect ViewRect
-		{
-			get
-			{
-				RectTransform view = m_Viewport != null ? m_Viewport : transform as RectTransform;
-				return view != null ? view.rect : new Rect();
-			}
-		}
+		Rect ViewRect { get { return ((RectTransform)transform).rect; } }
 
 		// 0 = left edge shown, 1 = right edge shown.
 		public float horizontalNormalizedPosition

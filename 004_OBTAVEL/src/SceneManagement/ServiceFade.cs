@@ -45,7 +45,6 @@ namespace OBTAVEL
 			color.a = image.color.a;
 			image.color = color;
 			image.enabled = true;
-			image.DOKill();
 			image.DOFade(alpha, duration).SetUpdate(true).OnComplete(() =>
 			{
 				image.enabled = alpha > 0;
