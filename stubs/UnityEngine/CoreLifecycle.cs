@@ -112,6 +112,7 @@ namespace UnityEngine
 		internal bool done;
 		internal object waiting;
 		internal float resume_at;
+		internal int yielded_frame;
 	}
 
 	public sealed class WaitForSeconds : YieldInstruction
@@ -211,6 +212,7 @@ namespace UnityEngine
 					continue;
 				}
 				co.waiting = current;
+				co.yielded_frame = Time.frameCount;
 				if (current is WaitForSeconds ws) co.resume_at = Time.time + ws.seconds;
 				return;
 			}
@@ -220,7 +222,7 @@ namespace UnityEngine
 		{
 			var w = co.waiting;
 			if (w is WaitForEndOfFrame) return end_of_frame;
-			if (end_of_frame) return false;
+			if (end_of_frame || co.yielded_frame == Time.frameCount) return false;
 			if (w is WaitForSeconds) return Time.time >= co.resume_at;
 			if (w is CustomYieldInstruction c) return !c.keepWaiting;
 			if (w is Coroutine other) return other.done;
