@@ -13,7 +13,7 @@ namespace Example
 	/// (the build's first scene, then the splash to the scene asked for) and runs the commands read
 	/// from standard input; the game's own log lines are the output.
 	/// </summary>
-	static class Program
+	public static class Program
 	{
 		static readonly Vector3 centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
 		static readonly string[] panels = { "MissionsIndicatorsPanel", "StartMissionPanel", "PurchasePanel", "PausePanel", "TimerPanel",
@@ -89,7 +89,7 @@ namespace Example
 		/// A finger put down (lifted first if it was held), moved 160 px sideways over four frames and
 		/// lifted; a held touch is put back.
 		/// </summary>
-		static void Swipe(bool right)
+		public static void Swipe(bool right)
 		{
 			bool held = Input.GetMouseButton(0);
 			if (held)

@@ -59,23 +59,6 @@ static class GameScene
 
 	public static void Touch() { Host.PointerDown(centre); }
 
-	// The finger lifted, put down, moved 160 px sideways over four frames, lifted and held again.
-	public static void Swipe(bool right)
-	{
-		Host.PointerUp();
-		Host.Frame();
-		Touch();
-		Host.Frame();
-		for (int i = 1; i <= 4; i++)
-		{
-			Host.PointerMove(centre + new Vector3((right ? 40 : -40) * i, 0));
-			Host.Frame();
-		}
-		Host.PointerUp();
-		Host.Frame();
-		Touch();
-	}
-
 	// Frames until the condition holds, at most the seconds given; it must hold by then.
 	public static void Until(System.Func<bool> condition, float seconds)
 	{

@@ -497,7 +497,7 @@ public class MissionTests
 		// With the passenger on board the route turns south at (9,15); a left swipe goes north.
 		Until(() => Car.currentRoad.coordinates == new RoadCoordinates(8, 15), 20);
 		Assert.Equal(State.TaxiMovingToFinishCity, MissionsController.CurrentState);
-		Swipe(false);
+		Example.Program.Swipe(false);
 		turn = ThroughCrossroad(9, 15);
 		Assert.Equal(new RoadCoordinates(9, 14), turn.next.coordinates);
 		Assert.Equal(turn.before - 1, turn.after);
