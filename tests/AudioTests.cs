@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Loader;
 using OBTAVEL;
 using OBTAVEL.Audio;
 using OBTAVEL.Playables;
@@ -43,9 +44,12 @@ public class AudioTests
 		Host.Run(0.9f);
 		Assert.True(AudioController.IsSoundPlaying("a"));
 		Host.Run(0.3f);
+		Assert.False(AudioController.IsSoundPlaying("b")); // the pause before it
+		Host.Run(0.5f);
 		Assert.False(AudioController.IsSoundPlaying("a"));
+		Assert.True(AudioController.IsSoundPlaying("b"));
 		Assert.Equal(0, completed);
-		Host.Run(1f);
+		Host.Run(0.6f);
 		Assert.Equal(1, completed);
 		Assert.False(queue.IsPlaying());
 	}
@@ -316,6 +320,13 @@ public class AudioTests
 			Vibration.Vibrate(50);
 			Assert.DoesNotContain(Framework.Log, l => l.StartsWith("AndroidJavaClass"));
 			Assert.Equal(new[] { true, false, true }, changes);
+
+			// A new run (the game's assembly loaded afresh) reads the saved choice: still off.
+			Vibration.SetEnabled(false, true);
+			Host.Platform = RuntimePlatform.Android;
+			var newRun = new AssemblyLoadContext("new run", true).LoadFromAssemblyPath(typeof(Vibration).Assembly.Location);
+			newRun.GetType(typeof(Vibration).FullName).GetMethod("Vibrate").Invoke(null, new object[] { 50L });
+			Assert.DoesNotContain(Framework.Log, l => l.StartsWith("AndroidJavaClass"));
 		}
 		finally
 		{

@@ -257,6 +257,7 @@ public class GameFlowTests
 		Start();
 		Tap("PauseButton");
 		Assert.True(Shown("PausePanel"));
+		Assert.Equal(0, Time.timeScale);
 		Touch();
 		Host.Run(1);
 		Assert.Equal(0, Car.movingCoef);

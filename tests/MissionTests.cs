@@ -1,4 +1,6 @@
 using System.Linq;
+using OBTAVEL;
+using OBTAVEL.Audio;
 using UnityEngine;
 using Xunit;
 using static GameScene;
@@ -127,6 +129,7 @@ public class MissionTests
 		Tap("TaxiPanel", "StartButton");
 		Assert.True(RoadAt(3, 1).IsDirectionAllowed(Direction.W));
 		Until(() => Shown("MissionFailedPanel"), 3);
+		Assert.DoesNotContain(Object.FindObjectsOfType<PassengerSeatZone>(), zone => zone.GetComponent<Collider>().enabled);
 		Assert.Equal(Direction.None, RoadAt(1, 1).allowedDirections);
 		Assert.Equal(Direction.None, RoadAt(2, 1).allowedDirections);
 		Assert.False(RoadAt(3, 1).IsDirectionAllowed(Direction.W));
@@ -207,7 +210,7 @@ public class MissionTests
 	[Fact]
 	public void Highway_EnteredForADropOff_LeftAfterTheCompletePanel()
 	{
-		Start(10, 0, Mission.Police);
+		Start(30, 0, Mission.Police);
 		Tap("TaxiPanel", "StartButton");
 		Touch();
 		Until(() => MissionsController.CurrentState == State.TaxiMovingToFinishHighway, 40);
@@ -352,11 +355,12 @@ public class MissionTests
 	[Fact]
 	public void Police_ChaseTimeRunsOut_MissionFails()
 	{
-		Start("Game", 11);
+		Start("Game", 6);
 		Tap("PolicePanel", "StartButton");
+		Assert.Equal(PoliceMissionType.CriminalsCatch, MissionsController.CurrentPoliceMissionType);
 		Touch();
 		Until(() => MissionsController.CurrentState == State.PoliceCatchACriminalChasing, 30);
-		// The police car stops; the thieves drive away.
+		// The police car stops; the criminals flee and never come its way.
 		Host.PointerUp();
 		Host.Run(1.1f);
 		Assert.Equal("0:59", Text("TimerText"));
@@ -497,10 +501,15 @@ public class MissionTests
 		// With the passenger on board the route turns south at (9,15); a left swipe goes north.
 		Until(() => Car.currentRoad.coordinates == new RoadCoordinates(8, 15), 20);
 		Assert.Equal(State.TaxiMovingToFinishCity, MissionsController.CurrentState);
+		// Stopped until the passenger has had his say; then the operator tells off the wrong turn.
+		Host.PointerUp();
+		Until(() => !AudioController.GetGroup(StreamGroup.VOICE).IsSoundPlayingAny(), 10);
+		Touch();
 		Example.Program.Swipe(false);
 		turn = ThroughCrossroad(9, 15);
 		Assert.Equal(new RoadCoordinates(9, 14), turn.next.coordinates);
 		Assert.Equal(turn.before - 1, turn.after);
+		Assert.Contains(new[] { "hp-6", "hp-7", "hp-8" }, AudioController.GetGroup(StreamGroup.VOICE).IsSoundPlaying);
 		// A new route is found from there.
 		Assert.NotEqual(Direction.None, Navigation.GetNavigationDirection(Car.currentRoad));
 	}
@@ -514,5 +523,11 @@ public class MissionTests
 		Assert.Equal(new RoadCoordinates(3, 14), turn.next.coordinates);
 		Assert.Equal(turn.before, turn.after);
 		Assert.Equal(Direction.None, Navigation.GetNavigationDirection(Car.currentRoad));
+
+		// A right swipe heading east, then the bend at (9,1): the car turns right against its
+		// heading at the next crossroad, west at (9,8).
+		Until(() => Car.currentRoad.coordinates == new RoadCoordinates(5, 1), 20);
+		Example.Program.Swipe(true);
+		Assert.Equal(new RoadCoordinates(8, 8), ThroughCrossroad(9, 8).next.coordinates);
 	}
 }

@@ -1,4 +1,5 @@
 using OBTAVEL;
+using Tutorial;
 using UnityEngine;
 
 /// <summary>
@@ -66,7 +67,10 @@ public class CarController : MonoBehaviour
 	public State state;
 
 	private Road nextRoad;
-	private Direction turnRequest;
+	/// <summary>
+	/// The last swipe, kept as left or right until a crossroad turns it into a direction.
+	/// </summary>
+	private TutorialController.TurnDirection? turnRequest;
 	private float boostTimeLeft;
 	private float cityHeight;
 	private bool criminalsCaptureZoneEnabled;
@@ -164,8 +168,9 @@ public class CarController : MonoBehaviour
 		Direction preferred;
 		if (currentRoad.isCrossRoad)
 		{
-			preferred = turnRequest != back && navigation.IsOpen(currentRoad, turnRequest) ? turnRequest : navigation.GetNavigationDirection(currentRoad);
-			turnRequest = Direction.None;
+			Direction turn = turnRequest == null ? Direction.None : turnRequest == TutorialController.TurnDirection.Right ? GetRightDirection(movingDirection) : GetRightDirection(back);
+			preferred = navigation.IsOpen(currentRoad, turn) ? turn : navigation.GetNavigationDirection(currentRoad);
+			turnRequest = null;
 		}
 		else
 		{
@@ -194,12 +199,12 @@ public class CarController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A horizontal swipe: the turn is taken at the next crossroad if it is open there.
+	/// A horizontal swipe: the turn is taken at the next crossroad, against the heading there, if
+	/// it is open.
 	/// </summary>
 	public void SetNextTurn(bool right)
 	{
-		Direction rightDirection = GetRightDirection(movingDirection);
-		turnRequest = right ? rightDirection : GetOppositeDirection(rightDirection);
+		turnRequest = right ? TutorialController.TurnDirection.Right : TutorialController.TurnDirection.Left;
 	}
 
 	#endregion

@@ -55,8 +55,10 @@ public class CoinsManager : MonoBehaviour
 	private void OnCoinsChanged()
 	{
 		coinsPanel.UpdateCoinsText(Coins);
-		// Mission panels are coloured by whether the coins cover their price.
-		UIManager.instance.UpdateMissionsPanel();
+		// Mission panels are coloured by whether the coins cover their price; during a mission they
+		// are left alone, since a refreshed panel replays its tip over the mission's voice.
+		if (MissionsController.CurrentMission == Mission.None)
+			UIManager.instance.UpdateMissionsPanel();
 	}
 
 	public void BuyCoins(ProductProperties product)

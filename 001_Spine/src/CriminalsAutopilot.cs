@@ -4,8 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// The criminals' car of the police mission. It waits, parked on a random road, for the police
-/// car; then it drives away along the route through the city while a chase timer runs. Car thieves
-/// and robbers are caught on the highway; bank robbers throw money bags and escape.
+/// car; then it flees through the city, away from the police car, while a chase timer runs. Car
+/// thieves and robbers are caught on the highway; bank robbers throw money bags and escape.
 /// </summary>
 public class CriminalsAutopilot : MonoBehaviour
 {
@@ -93,8 +93,8 @@ public class CriminalsAutopilot : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The police car has come: the criminals start from its road, one road ahead on its route,
-	/// and the chase timer starts.
+	/// The police car has come: the criminals start one road on from its road, fleeing, and the
+	/// chase timer starts.
 	/// </summary>
 	public void EnableNavigation(Road policeCarRoad, Direction policeCarDirection)
 	{
@@ -186,12 +186,13 @@ public class CriminalsAutopilot : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The route's way while on it, else straight, else any open way; back only at a dead end.
+	/// Fleeing: at a crossroad the open way whose next road lies farthest from the police car,
+	/// elsewhere straight on, else any open way; back only at a dead end.
 	/// </summary>
 	private bool ChooseNextRoad()
 	{
 		NavigationController navigation = NavigationController.instance;
-		Direction direction = navigation.GetWayOn(currentRoad, movingDirection, navigation.GetNavigationDirection(currentRoad));
+		Direction direction = navigation.GetWayOn(currentRoad, movingDirection, currentRoad.isCrossRoad ? GetWayAwayFromPolice() : Direction.None);
 		if (direction == Direction.None)
 			return false;
 
@@ -199,6 +200,26 @@ public class CriminalsAutopilot : MonoBehaviour
 		transform.eulerAngles = new Vector3(0, CarController.GetAngle(direction), 0);
 		nextRoad = navigation[NavigationController.GetNextRoad(currentRoad.coordinates, direction)];
 		return true;
+	}
+
+	private Direction GetWayAwayFromPolice()
+	{
+		NavigationController navigation = NavigationController.instance;
+		Vector3 policePosition = CarController.instance.transformRef.position;
+		Direction away = Direction.None;
+		float farthest = -1;
+		foreach (Direction direction in new[] { Direction.N, Direction.E, Direction.S, Direction.W })
+		{
+			if (direction == CarController.GetOppositeDirection(movingDirection) || !navigation.IsOpen(currentRoad, direction))
+				continue;
+			float distance = Vector3.Distance(navigation[NavigationController.GetNextRoad(currentRoad.coordinates, direction)].transform.position, policePosition);
+			if (distance > farthest)
+			{
+				farthest = distance;
+				away = direction;
+			}
+		}
+		return away;
 	}
 
 	/// <summary>

@@ -18,6 +18,12 @@ public class HighwayController : MonoBehaviour
 	[SerializeField] private List<PassengerSeatZone> passengerZones = new List<PassengerSeatZone>();
 	[SerializeField] private List<Transform> policeRaidPoints = new List<Transform>();
 
+	/// <summary>
+	/// A stop placed while the car was in the city; it opens when the car reaches the highway.
+	/// </summary>
+	private PassengerSeatZone placedZone;
+	private bool placedZoneTakes;
+
 	private void Awake()
 	{
 		instance = this;
@@ -29,10 +35,14 @@ public class HighwayController : MonoBehaviour
 		CameraController.instance.CameraMode = CameraMode.Highway;
 		HighwayTraficControler.instance.SetTraficEnableState(true, false);
 		Game.AudioHandler.PlayHighwayAmbient();
+		// Only the taxi mission that placed the stop opens it: a broken one leaves it placed.
+		if (placedZone != null && MissionsController.CurrentMission == Mission.Taxi)
+			placedZone.Activate(placedZoneTakes);
+		placedZone = null;
 	}
 
 	/// <summary>
-	/// Opens a random stop for picking a passenger up and returns where the passenger stands.
+	/// Places a random stop for picking a passenger up and returns where the passenger stands.
 	/// </summary>
 	public Transform PlacePassenger()
 	{
@@ -40,17 +50,29 @@ public class HighwayController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Opens a random stop for dropping the passenger off and returns its spot.
+	/// Places a random stop for dropping the passenger off and returns its spot.
 	/// </summary>
 	public Transform PlacePassengerFinish()
 	{
 		return ActivateRandomZone(false);
 	}
 
+	/// <summary>
+	/// The stop is live only while the car is on the highway: at once when it is there, else once
+	/// it reaches it.
+	/// </summary>
 	private Transform ActivateRandomZone(bool takeAPassanger)
 	{
 		PassengerSeatZone zone = passengerZones[Random.Range(0, passengerZones.Count)];
-		zone.Activate(takeAPassanger);
+		if (CarController.instance.CurrentDriveMode == CarController.DriveMode.Highway)
+		{
+			zone.Activate(takeAPassanger);
+		}
+		else
+		{
+			placedZone = zone;
+			placedZoneTakes = takeAPassanger;
+		}
 		return zone.passengerSpot;
 	}
 

@@ -609,6 +609,7 @@ public class UIManager : MonoBehaviour
     public void PauseButton()
     {
         pausePanel.SetActive(true);
+        PauseManager.SetPause(true);
         TouchController.Active = false;
     }
 

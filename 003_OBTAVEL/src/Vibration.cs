@@ -14,10 +14,11 @@ namespace OBTAVEL
 
         private const int code_invalid = -5;//Invalid state!
         /// <summary>
-        /// Starts enabled; becomes code_invalid for good once the native class fails to load, after
-        /// which SetEnabled can no longer turn vibration back on.
+        /// Starts unknown, so the first native call reads the saved choice; becomes code_invalid for
+        /// good once the native class fails to load, after which SetEnabled can no longer turn
+        /// vibration back on.
         /// </summary>
-        private static int valid_state = 1;
+        private static int valid_state = code_unknown;
 
         const int code_unknown = -1;
         const int code_disabled = 0;

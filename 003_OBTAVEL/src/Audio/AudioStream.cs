@@ -144,6 +144,7 @@ namespace OBTAVEL.Audio
 			{
 				if (clips[i])
 				{
+					if (intervals != null && intervals.Length > i && intervals[i] > 0) yield return new WaitForSeconds(intervals[i]);
 					src.clip = clips[i];
 					src.Play();
 
