@@ -16,6 +16,7 @@ namespace Example
 	public static class Program
 	{
 		static readonly Vector3 centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
+		const string Usage = "usage: Example [InitScene|MainMenu|Game]";
 		static readonly string[] panels = { "MissionsIndicatorsPanel", "StartMissionPanel", "PurchasePanel", "PausePanel", "TimerPanel",
 			"WaterGatheringPanel", "MoneyBagsGatheringPanel", "MissionCompletePanel", "MissionFailedPanel" };
 
@@ -28,13 +29,22 @@ namespace Example
 			Scenes.Register();
 			if (!SceneManager.GetSceneByName(scene).IsValid())
 			{
-				Console.Error.WriteLine("usage: Example [InitScene|MainMenu|Game]");
+				Console.Error.WriteLine(Usage);
 				return 1;
 			}
 			Scenes.Start(scene);
+			Commands(Console.In);
+			return 0;
+		}
 
+		/// <summary>
+		/// Runs the commands read until quit or the input's end, then writes the save as Unity does
+		/// when the application quits.
+		/// </summary>
+		public static void Commands(TextReader input)
+		{
 			string line;
-			while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
+			while (!Host.QuitRequested && (line = input.ReadLine()) != null)
 			{
 				var words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
 				if (words.Length == 0 || words[0].StartsWith("#"))
@@ -42,7 +52,7 @@ namespace Example
 				Console.WriteLine("> " + line.Trim());
 				Run(words);
 			}
-			return 0;
+			PlayerPrefs.Save();
 		}
 
 		static void Run(string[] words)
@@ -51,7 +61,9 @@ namespace Example
 			switch (words[0])
 			{
 				case "wait":
-					Host.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+					if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
+						goto default;
+					Host.Run(seconds);
 					break;
 				case "touch":
 					Host.PointerDown(centre);
@@ -60,6 +72,8 @@ namespace Example
 					Host.PointerUp();
 					break;
 				case "swipe":
+					if (arg != "left" && arg != "right")
+						goto default;
 					Swipe(arg == "right");
 					break;
 				case "tap":
@@ -70,6 +84,11 @@ namespace Example
 						Host.Click(target);
 					break;
 				case "load":
+					if (!SceneManager.GetSceneByName(arg).IsValid())
+					{
+						Console.WriteLine(Usage);
+						break;
+					}
 					SceneLoaderBase.SwitchToScene(arg);
 					Scenes.Settle(arg);
 					break;

@@ -21,7 +21,10 @@ namespace Example
 			var t = ui.transform;
 			ui.coinsManager = coins;
 			ui.carControllerTransform = car.transform;
+			// The panels the pick-ups fly to stand at their spots on the screen-sized canvas (1080 x
+			// 1920, origin bottom left): coins top right, water and bags top centre.
 			var coinsPanel = Fill(UI("CoinsPanel", t, typeof(CoinsPanel)).GetComponent<CoinsPanel>());
+			coinsPanel.transform.position = new Vector3(900, 1820);
 			Host.SetField(ui, "_coinsPanel", coinsPanel);
 			Host.SetField(coins, "coinsPanel", coinsPanel);
 
@@ -87,10 +90,12 @@ namespace Example
 			ui.speedometerArrow = ui.arrow1Object.rectTransform;
 
 			var water = ui.waterGatheringPanel = UI("WaterGatheringPanel", t);
+			water.transform.position = new Vector3(540, 1700);
 			ui.waterGatheringSlider = UI("WaterGatheringSlider", water.transform, typeof(Slider)).GetComponent<Slider>();
 			ui.waterDropImage = UI("WaterDropImage", water.transform, typeof(Image)).GetComponent<Image>();
 			ui.outOfWaterObject = Inactive(UI("OutOfWater", water.transform, typeof(Image)));
 			var bags = ui.moneyBagsGatheringPanel = UI("MoneyBagsGatheringPanel", t);
+			bags.transform.position = new Vector3(540, 1700);
 			ui.moneyGatheringText = UI("MoneyGatheringText", bags.transform, typeof(Text)).GetComponent<Text>();
 			ui.pickedBagsTarget = (RectTransform)UI("PickedBagsTarget", bags.transform).transform;
 
@@ -115,10 +120,10 @@ namespace Example
 		}
 
 		/// <summary>
-		/// The menu: walking characters, the three speaker persons and the language panel (the flag
-		/// button slides the panel of language toggles out).
+		/// The menu: walking characters, the three speaker persons, the play button (to the game) and
+		/// the language panel (the flag button slides the panel of language toggles out).
 		/// </summary>
-		static void MainMenu()
+		public static void MainMenu()
 		{
 			Obj("Main Camera", null, new Vector3(0, 5, -20), typeof(Camera), typeof(AudioListener)).tag = "MainCamera";
 			var skeleton = Skeleton(new[] { "Man", "Woman", "Son", "Daughter" }, ("walk_1_main", 1), ("walk_2_main", 1), ("walkWithBag", 1), ("Idle", 2));
@@ -153,6 +158,7 @@ namespace Example
 			}
 
 			var canvas = UI("Canvas", null).transform;
+			Button("PlayButton", canvas, () => SceneLoader.SwitchToScene(OBTAVEL.Scenes.Game));
 			var sliding = UI("SlidingPanel", canvas, typeof(OBTAVEL.Linker.SlidingPanel)).GetComponent<OBTAVEL.Linker.SlidingPanel>();
 			sliding.slide_direction = new Vector2(0, -1);
 			sliding.scroller = UI("Scroller", sliding.transform, typeof(ScrollRect)).GetComponent<ScrollRect>();

@@ -53,20 +53,23 @@ namespace Example
 
 		/// <summary>
 		/// Points the framework's bundle settings at the placeholder sound bundles in the example's
-		/// data folder: "English.locale" holds the voice lines, "Englishnonlanguage.locale" the rest.
+		/// data folder, or in CITY_DRIVER_BUNDLES (a folder or an http(s) address serving it):
+		/// "English.locale" and "Russian.locale" hold the voice lines, "Englishnonlanguage.locale"
+		/// the rest. The framework's debug log shows each load (a file, a download or the cache).
 		/// Call before the engine boots.
 		/// </summary>
 		public static void UsePlaceholderSounds()
 		{
-			string folder = Path.Combine(AppContext.BaseDirectory, "data");
+			string folder = Environment.GetEnvironmentVariable("CITY_DRIVER_BUNDLES") ?? Path.Combine(AppContext.BaseDirectory, "data");
 			var data = ScriptableObject.CreateInstance<OBTAVEL.Linker.AssetBundlesSettingsData>();
+			data.debug_mode = true;
 			data.bundles = new[]
 			{
 				new ManagedBundle(new PathInfo(folder, ".locale")) { localized = true },
 				new ManagedBundle(new PathInfo(folder, "nonlanguage.locale"))
 			};
 			Host.RegisterResource("AssetBundlesSettings", data);
-			OBTAVELSettings.settings.available_languages = new[] { Languages.Language.English };
+			OBTAVELSettings.settings.available_languages = new[] { Languages.Language.English, Languages.Language.Russian };
 		}
 
 		/// <summary>

@@ -358,5 +358,12 @@ public class AudioTests
 		handler.enabled = false;
 		Host.Click(button);
 		Assert.Equal(11, clicks);
+
+		// A button whose onClick hides its own object still sounds.
+		var hiding = new GameObject("hiding").AddComponent<UnityEngine.UI.Button>();
+		hiding.onClick.AddListener(() => hiding.gameObject.SetActive(false));
+		hiding.gameObject.AddComponent<ButtonClickSound>();
+		Host.Click(hiding.gameObject);
+		Assert.True(AudioController.IsSoundPlaying("click"));
 	}
 }

@@ -204,29 +204,6 @@ public class GameFlowTests
 	// --- The mission complete panel ---
 
 	[Fact]
-	public void MissionComplete_ContinueGoesThroughATransitionToTheNextOffer()
-	{
-		Start(1, 0, Mission.Police);
-		Tap("TaxiPanel", "StartButton");
-		Touch();
-		Until(() => Shown("MissionCompletePanel"), 60);
-		Host.PointerUp();
-		Assert.True(GameSettings.IsTaxiMissionCompleted);
-
-		Log.Clear();
-		Tap("ContinueButton");
-		Assert.False(Shown("MissionCompletePanel"));
-		Assert.Equal(1, Successes);
-		Host.Run(0.5f);
-		Assert.True(SceneLoaderBase.IsLoadingLevel());
-		Assert.Equal(Mission.Taxi, MissionsController.CurrentMission);
-		Until(() => MissionsController.CurrentMission == Mission.None, 6);
-		Assert.Contains(Ad, Log);
-		Assert.DoesNotContain(Rating, Log);
-		Assert.True(Shown("MissionsIndicatorsPanel") && Offered(Missions.fireFightPanel));
-	}
-
-	[Fact]
 	public void MissionComplete_RatingDialogueInsteadOfTheTransitionOnThe3rdAnd6thClose()
 	{
 		Start();
@@ -334,7 +311,7 @@ public class GameFlowTests
 	}
 
 	[Fact]
-	public void Hud_TaxiRide_TimerCountsDownToThePickup_DropOffFadesToTheCompletePanel()
+	public void Hud_TaxiRide_TimerCountsDownToThePickup_DropOffFadesToTheCompletePanel_ContinueLeadsToTheNextOffer()
 	{
 		Start(1, 0, Mission.Police);
 		Tap("TaxiPanel", "StartButton");
@@ -360,6 +337,21 @@ public class GameFlowTests
 		Assert.True(fader.color.a > 0.9f);
 		Until(() => !fader.gameObject.activeSelf, 1);
 		Assert.Equal(0, fader.color.a, 2);
+		Host.PointerUp();
+		Assert.True(GameSettings.IsTaxiMissionCompleted);
+
+		// Continue: a transition with an interstitial, then the next offer.
+		Log.Clear();
+		Tap("ContinueButton");
+		Assert.False(Shown("MissionCompletePanel"));
+		Assert.Equal(1, Successes);
+		Host.Run(0.5f);
+		Assert.True(SceneLoaderBase.IsLoadingLevel());
+		Assert.Equal(Mission.Taxi, MissionsController.CurrentMission);
+		Until(() => MissionsController.CurrentMission == Mission.None, 6);
+		Assert.Contains(Ad, Log);
+		Assert.DoesNotContain(Rating, Log);
+		Assert.True(Shown("MissionsIndicatorsPanel") && Offered(Missions.fireFightPanel));
 	}
 
 	[Fact]
@@ -381,43 +373,6 @@ public class GameFlowTests
 		var drop = Live("WaterDropUI").Single();
 		Until(() => !drop.activeSelf, 1.5f);
 		Assert.True(Vector3.Distance(Ui.waterDropImage.rectTransform.position, drop.transform.position) < 0.01f);
-	}
-
-	[Fact]
-	public void Hud_Police_CutsceneHidesIt_ChaseTimerAndProgress_BagsFlyToTheirCounter()
-	{
-		Start();
-		Tap("PolicePanel", "StartButton");
-		Host.Run(1);
-		Assert.False(Shown("Speedometer") || Shown("CoinsPanel"));
-		Until(() => Shown("Speedometer"), 10);
-		Assert.True(Shown("CoinsPanel") && Ui.arrow3Object.gameObject.activeSelf);
-		Assert.Equal("PoliceSpeedometerBackSprite", Ui.speedometerBackImage.sprite.name);
-		Assert.Equal(MissionsController.PoliceMissionType.MoneyGathering, MissionsController.CurrentPoliceMissionType);
-
-		// The chase: its timer sits below the bag counter's place; the progress bar follows the
-		// distance to the criminals.
-		Touch();
-		Until(() => MissionsController.CurrentState == MissionsController.State.PoliceCatchACriminalChasing, 40);
-		var timer = GameObject.Find("TimerPanel");
-		Assert.Equal("1:00", Text("TimerText"));
-		Assert.Equal(new Vector3(-187, -543), timer.transform.localPosition);
-		Assert.Equal("CriminalCarTimerSprite", timer.GetComponent<Image>().sprite.name);
-		var progress = typeof(UIManager).GetField("progressBarCurrentState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-		Host.Run(2);
-		Assert.True((float)progress.GetValue(Ui) > 0);
-
-		// The bags thrown: the counter replaces the timer and counts each bag when it lands.
-		Until(() => Shown("MoneyBagsGatheringPanel"), 20);
-		Assert.False(timer.activeSelf);
-		Assert.Equal("0 / 10", Ui.moneyGatheringText.text);
-		Until(() => Live("MoneyBagUI").Any(), 10);
-		var bag = Live("MoneyBagUI")[0];
-		Assert.Equal("0 / 10", Ui.moneyGatheringText.text);
-		Until(() => !bag.activeSelf, 1.5f);
-		Assert.True(Vector3.Distance(Ui.pickedBagsTarget.position, bag.transform.position) < 0.01f);
-		Assert.Matches("^[1-9] / 10$", Ui.moneyGatheringText.text);
-		Until(() => AudioController.IsSoundPlaying("money_sound"), 1);
 	}
 
 	// --- Coins, chests, obstacles ---

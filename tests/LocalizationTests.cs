@@ -66,6 +66,11 @@ public class LocalizationTests
 		Assert.True(LocalizationManager.storage.IsLanguageReady());
 		Assert.Equal(2f, LocalizationManager.GetSound("hello").length, 3);
 		Assert.Equal(Language.Russian, Languages.GetOverrideLanguage(Language.English));
+
+		// A choice the example quits on before the next frame is saved by the quit.
+		Languages.SetLanguage(Language.English);
+		Example.Program.Commands(new StringReader("quit"));
+		Assert.Contains("OBTAVEL_Language\ts\tEnglish", File.ReadAllLines(Path.Combine(Application.persistentDataPath, "playerprefs.txt")));
 	}
 
 	[Fact]
@@ -163,6 +168,7 @@ public class LocalizationTests
 	[Fact]
 	public void LangTogglesSwitchTheLanguageOnlyWhenThePlayerTurnsOneOn()
 	{
+		Framework.Start(Path.Combine(System.AppContext.BaseDirectory, "data"));
 		var group = new GameObject("langs").AddComponent<ToggleGroup>();
 		var en = LangToggle(Language.English, group);
 		var ru = LangToggle(Language.Russian, group);
@@ -174,6 +180,8 @@ public class LocalizationTests
 		Host.Click(ru.gameObject);
 		Assert.Equal(Language.Russian, Languages.GetLanguage());
 		Assert.False(en.GetComponent<Toggle>().isOn);
+		Host.Run(0.5f); // the example's Russian voice lines
+		Assert.Equal(2.5f, LocalizationManager.GetSound("hp-1").length, 3);
 	}
 
 	[Fact]

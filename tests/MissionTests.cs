@@ -63,7 +63,7 @@ public class MissionTests
 	}
 
 	[Fact]
-	public void Taxi_HighwayPassengerIsTakenToTheCity()
+	public void Taxi_HighwayPassengerBoardsAtAStopAndIsTakenToTheCity()
 	{
 		Start(9, 0, Mission.Police);
 		Tap("TaxiPanel", "StartButton");
@@ -71,26 +71,65 @@ public class MissionTests
 		// A highway pick-up gets 90 s; the passenger waits at a stop on the highway.
 		Assert.Equal(State.TaxiMovingToStartHighway, MissionsController.CurrentState);
 		Assert.Equal("1:30", Text("TimerText"));
-		Transform spot = Missions.currentTaxiCharacter.transform.parent;
+		TaxiCharacter passenger = Missions.currentTaxiCharacter;
+		Transform spot = passenger.transform.parent;
 		Assert.Equal("PassengerSpot", spot.name);
 		Assert.Same(spot, Missions.taxiDestinationPointer.transform.parent);
 
 		Touch();
 		Until(() => Car.CurrentDriveMode == CarController.DriveMode.Highway, 20);
 		Assert.Equal(State.TaxiMovingToStartHighway, MissionsController.CurrentState);
-		Until(() => Log.Contains("Get passenger on highway"), 20);
+		Until(() => CameraController.instance.CameraMode == CameraMode.TaxiCutscene, 30);
+
+		// Boarding: the car stops, input, HUD, city characters and traffic are off.
+		Assert.Equal(CarController.DriveMode.Highway, Car.CurrentDriveMode);
+		Vector3 stop = Car.transformRef.position;
+		Assert.False(TouchController.Active);
+		Assert.False(Shown("Speedometer"));
+		Assert.False(Shown("CoinsPanel"));
+		Assert.False(Shown("Characters"));
+		Assert.False(Shown("TraficCar0"));
+		float away = Vector3.Distance(passenger.transform.position, stop);
+		Host.Run(0.5f);
+		Assert.True(Vector3.Distance(stop, Car.transformRef.position) < 0.5f);
+		Assert.True(Vector3.Distance(passenger.transform.position, stop) < away);
+		float carX = Car.transformRef.position.x;
+
+		// Seated: the passenger rides hidden in the car, which moves into the lane.
+		Until(() => !passenger.gameObject.activeSelf, 3);
+		Assert.Same(Car.transform, passenger.transform.parent);
+		Assert.Equal(CameraMode.Highway, CameraController.instance.CameraMode);
+		Assert.Equal(carX - 2.7f, Car.transformRef.position.x, 3);
+		Assert.True(TouchController.Active);
+		Assert.True(Shown("Speedometer"));
+		Assert.True(Shown("CoinsPanel"));
+		Assert.True(Shown("TraficCar0"));
+
 		// From the highway the drop-off is always in the city.
+		Assert.Contains("Get passenger on highway", Log);
 		Assert.Contains("set finish point: True", Log);
 		Assert.Equal(State.TaxiMovingToFinishCity, MissionsController.CurrentState);
 		Host.Run(1.1f);
 		Assert.False(Shown("TimerPanel"));
-
 		Until(() => Car.CurrentDriveMode == CarController.DriveMode.City, 5);
-		Until(() => Shown("MissionCompletePanel"), 30);
+
+		// Leaving at the drop-off: out of the car to its right, then the fade ends on the
+		// complete panel and the passenger goes back to the pool.
+		Until(() => passenger.gameObject.activeSelf, 40);
+		Assert.Equal(MissionsController.State.TaxiMovingToFinishCity, MissionsController.CurrentState);
+		Assert.Equal(CameraMode.TaxiCutscene, CameraController.instance.CameraMode);
+		Vector3 right = Car.transformRef.position + Car.transformRef.right * 4;
+		Until(() => Shown("Fader"), 3);
+		Assert.True(Vector3.Distance(right.SetY(0), passenger.transform.position.SetY(0)) < 1);
+		Assert.False(Shown("MissionCompletePanel"));
+		Until(() => Shown("MissionCompletePanel"), 1);
 		Assert.Equal(Missions.taxiDestinationPointer.transform.position, Car.currentRoad.transform.position);
 		Assert.True(GameSettings.IsTaxiMissionCompleted);
+		Assert.Equal(CameraMode.City, CameraController.instance.CameraMode);
+		Assert.True(Shown("Characters"));
+		Until(() => !passenger.gameObject.activeSelf, 2);
+		Assert.Same(Missions._taxiCharacterContainer, passenger.transform.parent);
 	}
-
 	[Fact]
 	public void Taxi_CountdownRunsOutBeforeThePickUp_MissionFails()
 	{
@@ -154,55 +193,6 @@ public class MissionTests
 		Until(() => Car.CurrentDriveMode == CarController.DriveMode.City, 4);
 		Assert.Equal(new RoadCoordinates(1, 36), Car.currentRoad.coordinates);
 		Assert.True(Shown("MissionsIndicatorsPanel"));
-	}
-
-	[Fact]
-	public void TaxiCutscenes_PassengerBoardsOnTheHighwayAndLeavesInTheCity()
-	{
-		Start(4, 0, Mission.Police);
-		Tap("TaxiPanel", "StartButton");
-		TaxiCharacter passenger = Missions.currentTaxiCharacter;
-		Touch();
-		Until(() => CameraController.instance.CameraMode == CameraMode.TaxiCutscene, 30);
-
-		// Boarding: the car stops, input, HUD, city characters and traffic are off.
-		Assert.Equal(CarController.DriveMode.Highway, Car.CurrentDriveMode);
-		Vector3 stop = Car.transformRef.position;
-		Assert.False(TouchController.Active);
-		Assert.False(Shown("Speedometer"));
-		Assert.False(Shown("CoinsPanel"));
-		Assert.False(Shown("Characters"));
-		Assert.False(Shown("TraficCar0"));
-		float away = Vector3.Distance(passenger.transform.position, stop);
-		Host.Run(0.5f);
-		Assert.True(Vector3.Distance(stop, Car.transformRef.position) < 0.5f);
-		Assert.True(Vector3.Distance(passenger.transform.position, stop) < away);
-		float carX = Car.transformRef.position.x;
-
-		// Seated: the passenger rides hidden in the car, which moves into the lane.
-		Until(() => !passenger.gameObject.activeSelf, 3);
-		Assert.Same(Car.transform, passenger.transform.parent);
-		Assert.Equal(CameraMode.Highway, CameraController.instance.CameraMode);
-		Assert.Equal(carX - 2.7f, Car.transformRef.position.x, 3);
-		Assert.True(TouchController.Active);
-		Assert.True(Shown("Speedometer"));
-		Assert.True(Shown("CoinsPanel"));
-		Assert.True(Shown("TraficCar0"));
-
-		// Leaving at the drop-off: out of the car to its right, then the fade ends on the
-		// complete panel and the passenger goes back to the pool.
-		Until(() => passenger.gameObject.activeSelf, 40);
-		Assert.Equal(MissionsController.State.TaxiMovingToFinishCity, MissionsController.CurrentState);
-		Assert.Equal(CameraMode.TaxiCutscene, CameraController.instance.CameraMode);
-		Vector3 right = Car.transformRef.position + Car.transformRef.right * 4;
-		Until(() => Shown("Fader"), 3);
-		Assert.True(Vector3.Distance(right.SetY(0), passenger.transform.position.SetY(0)) < 1);
-		Assert.False(Shown("MissionCompletePanel"));
-		Until(() => Shown("MissionCompletePanel"), 1);
-		Assert.Equal(CameraMode.City, CameraController.instance.CameraMode);
-		Assert.True(Shown("Characters"));
-		Until(() => !passenger.gameObject.activeSelf, 2);
-		Assert.Same(Missions._taxiCharacterContainer, passenger.transform.parent);
 	}
 
 	// --- Highway ---
@@ -321,18 +311,44 @@ public class MissionTests
 	}
 
 	[Fact]
-	public void Police_MoneyGathering_BagsThrownByTheRobbersAreGathered()
+	public void Police_MoneyGathering_BagsThrownByTheRobbersFlyToTheirCounterAndAreGathered()
 	{
 		Start("Game", 9);
+		UIManager ui = Missions.uiManager;
 		Tap("PolicePanel", "StartButton");
 		Assert.Equal(PoliceMissionType.MoneyGathering, MissionsController.CurrentPoliceMissionType);
+		// The start scene hides the HUD; it comes back with the police speedometer.
+		Host.Run(1);
+		Assert.False(Shown("Speedometer") || Shown("CoinsPanel"));
+		Until(() => Shown("Speedometer"), 10);
+		Assert.True(Shown("CoinsPanel") && ui.arrow3Object.gameObject.activeSelf);
+		Assert.Equal("PoliceSpeedometerBackSprite", ui.speedometerBackImage.sprite.name);
+
+		// The chase: its timer sits below the bag counter's place; the progress bar follows the
+		// distance to the criminals.
 		Touch();
 		Until(() => MissionsController.CurrentState == State.PoliceCatchACriminalChasing, 40);
+		var timer = GameObject.Find("TimerPanel");
+		Assert.Equal("1:00", Text("TimerText"));
+		Assert.Equal(new Vector3(-187, -543), timer.transform.localPosition);
+		Assert.Equal("CriminalCarTimerSprite", timer.GetComponent<UnityEngine.UI.Image>().sprite.name);
+		var progress = typeof(UIManager).GetField("progressBarCurrentState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		Host.Run(2);
+		Assert.True((float)progress.GetValue(ui) > 0);
 
 		// A few seconds into the chase the robbers throw bags; the bag counter takes the timer's place.
 		Until(() => Shown("MoneyBagsGatheringPanel"), 10);
 		Assert.Equal("0 / 10", Text("MoneyGatheringText"));
 		Assert.False(Shown("TimerPanel"));
+
+		// Each bag picked flies to the counter, which counts it when it lands.
+		Until(() => Live("MoneyBagUI").Any(), 10);
+		var bag = Live("MoneyBagUI")[0];
+		Assert.Equal("0 / 10", ui.moneyGatheringText.text);
+		Until(() => !bag.activeSelf, 1.5f);
+		Assert.True(Vector3.Distance(ui.pickedBagsTarget.position, bag.transform.position) < 0.01f);
+		Assert.Matches("^[1-9] / 10$", ui.moneyGatheringText.text);
+		Until(() => AudioController.IsSoundPlaying("money_sound"), 1);
 
 		// They escape: the rest of the ten bags lie about the city.
 		Until(() => MissionsController.CurrentState == State.PoliceGatheringMoneyBags, 10);

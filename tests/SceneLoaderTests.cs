@@ -158,6 +158,12 @@ public class SceneLoaderTests : IDisposable
 		SceneLoaderBase.StaticAwake();
 		Host.Run(1f);
 		Assert.Equal("MainMenu", GameScene.Active);
+
+		// The example's menu: its play button leads to the game.
+		Example.Scenes.MainMenu();
+		GameObject.Find("PlayButton").GetComponent<Button>().onClick.Invoke();
+		Host.Run(1f);
+		Assert.Equal("Game", GameScene.Active);
 	}
 
 	[Fact]

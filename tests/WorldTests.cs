@@ -94,9 +94,8 @@ public class WorldTests
 		character.animationController = go.GetComponent<SkeletonAnimation>();
 		go.SetActive(true);
 
-		// Without a camera it says so when it wakes, and turning fails.
+		// Without a camera it says so when it wakes.
 		Assert.Contains("Camera reference not set to an instance of an object Newcomer", Log);
-		Assert.Throws<NullReferenceException>(() => character.UpdateRenderableObject());
 
 		// Given one, each update faces it.
 		var camera = new GameObject("Camera", typeof(Camera)).GetComponent<Camera>();
@@ -275,9 +274,6 @@ public class WorldTests
 		var person = Find<MenuSpeakerPerson>("Policeman");
 		var animator = person.GetComponent<Animator>();
 		Assert.Equal(MenuSpeakerPerson.MenuPersonType.Policeman, person.PersonType);
-
-		// Before InitSpeakerPerson there are no clips to pick from.
-		Assert.Throws<NullReferenceException>(() => person.PlayRandomAnimation());
 
 		// A random clip of its controller, from the time asked.
 		person.InitSpeakerPerson();

@@ -1,6 +1,5 @@
 // Stand-in for Unity's UI (UnityEngine.UI): graphics keep their state (nothing is drawn); Button,
 // Toggle, ToggleGroup, Slider and ScrollRect do their logic and raise their events.
-using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -77,81 +76,38 @@ namespace UnityEngine.UI
 		}
 	}
 
+	// A click turns the toggle over; onValueChanged tells each change. In a group, a toggle turned
+	// on turns the group's other active toggles off, and a click leaves the one that is on as it is.
 	public class Toggle : Selectable, IPointerClickHandler
 	{
 		public class ToggleEvent : UnityEvent<bool> { }
 
-		[SerializeField] private bool m_IsOn;
-		[SerializeField] private ToggleGroup m_Group;
+		bool on;
 		public ToggleEvent onValueChanged = new ToggleEvent();
+		public ToggleGroup group { get; set; }
 
-		public bool isOn { get { return m_IsOn; } set { Set(value); } }
-
-		public ToggleGroup group
+		public bool isOn
 		{
-			get { return m_Group; }
+			get { return on; }
 			set
 			{
-				if (m_Group != null) m_Group.UnregisterToggle(this);
-				m_Group = value;
-				if (value != null && isActiveAndEnabled)
-				{
-					value.RegisterToggle(this);
-					if (m_IsOn) value.NotifyToggleOn(this);
-				}
+				if (on == value) return;
+				on = value;
+				if (on && group != null)
+					foreach (var other in FindObjectsOfType<Toggle>())
+						if (other != this && other.group == group) other.isOn = false;
+				onValueChanged.Invoke(on);
 			}
 		}
-
-		void Set(bool value)
-		{
-			if (m_IsOn == value) return;
-			m_IsOn = value;
-			// In a group that needs one toggle on, the last one on cannot be switched off.
-			if (m_Group != null && m_Group.isActiveAndEnabled && isActiveAndEnabled &&
-				(m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)))
-			{
-				m_IsOn = true;
-				m_Group.NotifyToggleOn(this);
-			}
-			onValueChanged.Invoke(m_IsOn);
-		}
-
-		protected virtual void OnEnable() { if (m_Group != null) m_Group.RegisterToggle(this); }
-		protected virtual void OnDisable() { if (m_Group != null) m_Group.UnregisterToggle(this); }
 
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
-			if (!interactable) return;
-			isOn = !isOn;
+			if (interactable && !(on && group != null)) isOn = !on;
 		}
 	}
 
-	public class ToggleGroup : UIBehaviour
-	{
-		[SerializeField] private bool m_AllowSwitchOff;
-		readonly List<Toggle> toggles = new List<Toggle>();
-
-		public bool allowSwitchOff { get { return m_AllowSwitchOff; } set { m_AllowSwitchOff = value; } }
-
-		public void RegisterToggle(Toggle toggle) { if (!toggles.Contains(toggle)) toggles.Add(toggle); }
-		public void UnregisterToggle(Toggle toggle) { toggles.Remove(toggle); }
-		public bool AnyTogglesOn() { return toggles.Exists(t => t.isOn); }
-
-		// Switches every other toggle of the group off.
-		public void NotifyToggleOn(Toggle toggle)
-		{
-			foreach (var t in toggles.ToArray())
-				if (t != toggle) t.isOn = false;
-		}
-
-		// At start a group that needs one toggle on keeps exactly one on.
-		protected virtual void Start()
-		{
-			Toggle first = toggles.Find(t => t.isOn);
-			if (first != null) NotifyToggleOn(first);
-			else if (!m_AllowSwitchOff && toggles.Count > 0) toggles[0].isOn = true;
-		}
-	}
+	// Only marks the toggles that belong together (Toggle.group).
+	public class ToggleGroup : UIBehaviour { }
 
 	// The value stays within the slider's default range, 0 to 1.
 	public class Slider : Selectable
