@@ -208,7 +208,7 @@ public class CriminalsAutopilot : MonoBehaviour
 		Vector3 policePosition = CarController.instance.transformRef.position;
 		Direction away = Direction.None;
 		float farthest = -1;
-		foreach (Direction direction in new[] { Direction.N, Direction.E, Direction.S, Direction.W })
+		foreach (Direction direction in NavigationController.directions)
 		{
 			if (direction == CarController.GetOppositeDirection(movingDirection) || !navigation.IsOpen(currentRoad, direction))
 				continue;

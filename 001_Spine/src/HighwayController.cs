@@ -22,7 +22,6 @@ public class HighwayController : MonoBehaviour
 	/// A stop placed while the car was in the city; it opens when the car reaches the highway.
 	/// </summary>
 	private PassengerSeatZone placedZone;
-	private bool placedZoneTakes;
 
 	private void Awake()
 	{
@@ -37,7 +36,7 @@ public class HighwayController : MonoBehaviour
 		Game.AudioHandler.PlayHighwayAmbient();
 		// Only the taxi mission that placed the stop opens it: a broken one leaves it placed.
 		if (placedZone != null && MissionsController.CurrentMission == Mission.Taxi)
-			placedZone.Activate(placedZoneTakes);
+			placedZone.Open();
 		placedZone = null;
 	}
 
@@ -46,7 +45,7 @@ public class HighwayController : MonoBehaviour
 	/// </summary>
 	public Transform PlacePassenger()
 	{
-		return ActivateRandomZone(true);
+		return PlaceRandomZone(true);
 	}
 
 	/// <summary>
@@ -54,25 +53,21 @@ public class HighwayController : MonoBehaviour
 	/// </summary>
 	public Transform PlacePassengerFinish()
 	{
-		return ActivateRandomZone(false);
+		return PlaceRandomZone(false);
 	}
 
 	/// <summary>
 	/// The stop is live only while the car is on the highway: at once when it is there, else once
 	/// it reaches it.
 	/// </summary>
-	private Transform ActivateRandomZone(bool takeAPassanger)
+	private Transform PlaceRandomZone(bool takeAPassanger)
 	{
 		PassengerSeatZone zone = passengerZones[Random.Range(0, passengerZones.Count)];
+		zone.Place(takeAPassanger);
 		if (CarController.instance.CurrentDriveMode == CarController.DriveMode.Highway)
-		{
-			zone.Activate(takeAPassanger);
-		}
+			zone.Open();
 		else
-		{
 			placedZone = zone;
-			placedZoneTakes = takeAPassanger;
-		}
 		return zone.passengerSpot;
 	}
 

@@ -24,7 +24,7 @@ public class NavigationController : MonoBehaviour
 
 	[SerializeField] private GameObject parkingCarModel;
 
-	private static readonly Direction[] directions = { Direction.N, Direction.E, Direction.S, Direction.W };
+	internal static readonly Direction[] directions = { Direction.N, Direction.E, Direction.S, Direction.W };
 
 	private readonly List<Road> stoppableRoads = new List<Road>();
 	private readonly List<Road> route = new List<Road>();

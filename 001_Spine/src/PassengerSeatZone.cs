@@ -25,9 +25,16 @@ public class PassengerSeatZone : MonoBehaviour
 		}
 	}
 
-	public void Activate(bool takeAPassanger)
+	/// <summary>
+	/// Whether the car entering it takes a passenger or drops one; it does so once opened.
+	/// </summary>
+	public void Place(bool takeAPassanger)
 	{
 		takeAPassenger = takeAPassanger;
+	}
+
+	public void Open()
+	{
 		zoneCollider.enabled = true;
 	}
 
