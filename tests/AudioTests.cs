@@ -327,6 +327,10 @@ public class AudioTests
 			var newRun = new AssemblyLoadContext("new run", true).LoadFromAssemblyPath(typeof(Vibration).Assembly.Location);
 			newRun.GetType(typeof(Vibration).FullName).GetMethod("Vibrate").Invoke(null, new object[] { 50L });
 			Assert.DoesNotContain(Framework.Log, l => l.StartsWith("AndroidJavaClass"));
+			// A new run whose save says on reports it before any vibrate call.
+			Vibration.SetEnabled(true, true);
+			newRun = new AssemblyLoadContext("new run on", true).LoadFromAssemblyPath(typeof(Vibration).Assembly.Location);
+			Assert.True((bool)newRun.GetType(typeof(Vibration).FullName).GetMethod("IsEnabled").Invoke(null, null));
 		}
 		finally
 		{

@@ -14,9 +14,9 @@ namespace OBTAVEL
 
         private const int code_invalid = -5;//Invalid state!
         /// <summary>
-        /// Starts unknown, so the first native call reads the saved choice; becomes code_invalid for
-        /// good once the native class fails to load, after which SetEnabled can no longer turn
-        /// vibration back on.
+        /// Starts unknown, so the first IsEnabled or native call reads the saved choice; becomes
+        /// code_invalid for good once the native class fails to load, after which SetEnabled can no
+        /// longer turn vibration back on.
         /// </summary>
         private static int valid_state = code_unknown;
 
@@ -52,6 +52,7 @@ namespace OBTAVEL
         /// </summary>
         public static bool IsEnabled()
         {
+            ReadSavedState();
             return valid_state == code_enabled;
         }
 
@@ -88,11 +89,16 @@ namespace OBTAVEL
             return platform == RuntimePlatform.Android;
         }
 
+        private static void ReadSavedState()
+        {
+            // The saved choice is read lazily on the first IsEnabled or native call, and only while
+            // the state is still unknown; a missing key counts as enabled.
+            if (valid_state == code_unknown) valid_state = PlayerPrefs.GetInt(settings_enabled, code_enabled);
+        }
+
         private static void CallNative (string nameMethod, params object[] args)
         {
-            // The saved choice is read lazily on the first native call, and only while the state
-            // is still unknown; a missing key counts as enabled.
-            if (valid_state == code_unknown) valid_state = PlayerPrefs.GetInt(settings_enabled, code_enabled);
+            ReadSavedState();
 
             // Disabled or invalid state skips the native call entirely, so Vibrate, VibratePattern
             // and Cancel all do nothing.
