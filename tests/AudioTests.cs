@@ -324,13 +324,12 @@ public class AudioTests
 			// A new run (the game's assembly loaded afresh) reads the saved choice: still off.
 			Vibration.SetEnabled(false, true);
 			Host.Platform = RuntimePlatform.Android;
-			var newRun = new AssemblyLoadContext("new run", true).LoadFromAssemblyPath(typeof(Vibration).Assembly.Location);
-			newRun.GetType(typeof(Vibration).FullName).GetMethod("Vibrate").Invoke(null, new object[] { 50L });
+			Type NewRunVibration() => new AssemblyLoadContext("new run", true).LoadFromAssemblyPath(typeof(Vibration).Assembly.Location).GetType(typeof(Vibration).FullName);
+			NewRunVibration().GetMethod("Vibrate").Invoke(null, new object[] { 50L });
 			Assert.DoesNotContain(Framework.Log, l => l.StartsWith("AndroidJavaClass"));
 			// A new run whose save says on reports it before any vibrate call.
 			Vibration.SetEnabled(true, true);
-			newRun = new AssemblyLoadContext("new run on", true).LoadFromAssemblyPath(typeof(Vibration).Assembly.Location);
-			Assert.True((bool)newRun.GetType(typeof(Vibration).FullName).GetMethod("IsEnabled").Invoke(null, null));
+			Assert.True((bool)NewRunVibration().GetMethod("IsEnabled").Invoke(null, null));
 		}
 		finally
 		{
