@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using OBTAVEL;
 using OBTAVEL.AssetBundles;
@@ -131,6 +132,10 @@ public class LocalizationTests
 		Assert.Equal(4, rows[1].Count);
 		Assert.Equal(2, rows[2].Count);
 		Assert.Empty(CSVReader.Read("key,count"));
+		var culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a comma is its decimal separator
+		try { Assert.Equal(2.5f, CSVReader.Read("key,rate\nhello,2.5")[0]["rate"]); }
+		finally { CultureInfo.CurrentCulture = culture; }
 	}
 
 	[Fact]

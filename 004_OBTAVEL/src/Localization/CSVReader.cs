@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 using UnityEngine;
@@ -50,7 +51,7 @@ namespace OBTAVEL.Localization
 					else
 					{
 						float f_value;
-						if (float.TryParse (value, out f_value))
+						if (float.TryParse (value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out f_value))
 							finalvalue = f_value;
 					}
 					

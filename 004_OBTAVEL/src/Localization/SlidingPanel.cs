@@ -85,7 +85,7 @@ namespace OBTAVEL.Localization
 				seq.Join(Rotator.DOLocalRotate(sliderShown ? new Vector3(0, 0, 180f) : Vector3.zero, sliderDeuration));
 			
 			if (Slider != null)
-				Slider.DOLocalMove(GetSlidingTarget(sliderShown, Slider), sliderDeuration, true).SetEase(Ease.OutSine);
+				seq.Join(Slider.DOLocalMove(GetSlidingTarget(sliderShown, Slider), sliderDeuration, true).SetEase(Ease.OutSine));
 			
 			seq.AppendCallback(()=>
 			                   {
