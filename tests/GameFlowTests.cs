@@ -394,6 +394,18 @@ public class GameFlowTests
 	}
 
 	[Fact]
+	public void Pickups_ACoinPickedBeforeItsStartGoesAndShowsItsParticle()
+	{
+		Start();
+		var before = Live("Coins");
+		CoinsManager.instance.GenerateCoinsInFrontOfCar();
+		var coin = Live("Coins").Except(before).First();
+		coin.GetComponent<Coin>().PickUp(true);
+		Assert.False(coin.activeSelf);
+		Assert.Single(Live("CoinPickUpParticle"));
+	}
+
+	[Fact]
 	public void Pickups_Rules_Spawn_Chest_Obstacle_RewardCoins()
 	{
 		Start();

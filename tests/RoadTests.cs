@@ -150,10 +150,10 @@ public class RoadTests
 		Assert.False(road.IsDirectionAllowed(Direction.E | Direction.W));
 		Assert.Equal(new RoadCoordinates(0, 1), road.GetNextOnlyDirection(Direction.W));
 
-		// Toggling leaves the table as it was.
+		// Toggling rebuilds it too: west alone leaves the west slot empty, so slot 0 answers.
 		R(2, 1).ToggleDirection(Direction.E);
 		Assert.False(R(2, 1).IsDirectionAllowed(Direction.E));
-		Assert.Equal(new RoadCoordinates(3, 1), R(2, 1).GetNextOnlyDirection(Direction.W));
+		Assert.Equal(new RoadCoordinates(1, 1), R(2, 1).GetNextOnlyDirection(Direction.W));
 
 		road.UnsetDirection(Direction.W);
 		Assert.False(road.isPathable);
@@ -300,6 +300,8 @@ public class RoadTests
 		Assert.False(Triple.Yes.Equals((Triple)null));
 		Assert.False(Triple.Yes.Equals((object)true));
 		Assert.True(Triple.Unsure != Triple.Yes);
+		Assert.Contains(Triple.Yes, new HashSet<Triple> { Triple.Yes });
+		Assert.Equal(Triple.No.GetHashCode(), new Triple(true) { no = true }.GetHashCode());
 	}
 
 	// --- RoadTrigger ---

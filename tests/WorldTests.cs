@@ -242,6 +242,14 @@ public class WorldTests
 		Assert.Equal(manual.GetSkeletonAnimation().skeleton.Skin.name, skin);
 		Assert.NotEqual("default", skin);
 		Assert.NotNull(manual.GetSkeletonAnimation().AnimationName);
+		// Spare slots past the skins' count are never picked.
+		Array.Resize(ref manual.GetSkeletonAnimation().skeleton.data.skins.Items, 8);
+		for (int i = 0; i < 20; i++)
+		{
+			manual.Run();
+			Assert.NotNull(manual.GetSkeletonAnimation().skeleton.Skin);
+			Assert.NotEqual("", manual.RunAndGetName());
+		}
 		Host.SetField(manual, "m_RandomizeSkins", false);
 		Assert.Equal("", manual.RunAndGetName());
 	}

@@ -6,7 +6,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Mission choice panel. Every instance adds itself to a shared static list on Awake.
+/// Mission choice panel. Every instance adds itself to a shared static list on Awake and leaves it
+/// on destroy.
 /// </summary>
 public class CarPanel : MonoBehaviour {
 
@@ -31,6 +32,10 @@ public class CarPanel : MonoBehaviour {
 
 	void Awake() {
 		allPanelsRefs.Add(this);
+	}
+
+	void OnDestroy() {
+		allPanelsRefs.Remove(this);
 	}
 
 	public void OnMissionAvailable() {

@@ -48,7 +48,7 @@ public class Chest : MonoBehaviour, IPickable
             // Parented to the car so it travels with it while the open animation plays.
             transform.SetParent(CarController.instance.transformRef);
             animatorRef.SetTrigger(pickUpParameter);
-            CoinsManager.instance.AddSomeCoins(20);
+            CoinsManager.instance.AddSomeCoins(coinsAmount);
             SpawnController.instance.OnChestPickedUp(roadReference);
             Game.AudioHandler.PlayCoinsSpendSound();
             StartCoroutine(PickUpController());

@@ -76,12 +76,14 @@ public class Coin : MonoBehaviour, IPickable
     {
         if (pickedByPlayer)
         {
-            // Covers a pickup that happens before Start has fetched the pool.
+            // Covers a pickup that happens before Start has fetched the pools.
             if (uiCoinsPool == null)
                 uiCoinsPool = PoolManager.GetPoolByName("CoinsUI");
             // The single coin is credited only when the UI coin reaches the counter.
             uiCoinsPool.GetPooledObject(Camera.main.WorldToScreenPoint(coinModelRef.position), true).GetComponent<CoinUI>().MoveToCoinsUI(() => { CoinsManager.instance.AddSomeCoins(1); Game.AudioHandler.PlayCoinSound2(); });
         }
+        if (coinsPickUpParticle == null)
+            coinsPickUpParticle = PoolManager.GetPoolByName("CoinPickUpParticle");
         coinsPickUpParticle.GetPooledObject(transform.position, true);
         // Group coins are not reported to SpawnController here.
         if(type == CoinType.Single)

@@ -60,6 +60,7 @@ public class MissionCompletePanel : MonoBehaviour {
 	}
 	public void HidePanel() {
 		gameObject.SetActive(false);
+		_panel.DOKill();
 		_canShinigRotate = false;
 
 		OnPanelHidden?.Invoke();

@@ -62,7 +62,7 @@ public class RandomSkeletonAnimation : MonoBehaviour
             // ignored, the loop never ends.
             do
             {
-                selectedSkin = skins[Random.Range(0, skins.Length)];
+                selectedSkin = skins[Random.Range(0, skeletonAnimation.skeleton.data.skins.Count)];
             } while (System.Array.FindIndex(m_IgnoredSkins, (x) => x == selectedSkin.name) != -1);
 
 			skeletonAnimation.skeleton.SetSkin(selectedSkin);
@@ -105,7 +105,7 @@ public class RandomSkeletonAnimation : MonoBehaviour
 
             do
             {
-                selectedSkin = skins[Random.Range(0, skins.Length)];
+                selectedSkin = skins[Random.Range(0, skeletonAnimation.skeleton.data.skins.Count)];
             } while (System.Array.FindIndex(m_IgnoredSkins, (x) => x == selectedSkin.name) != -1);
 
             skeletonAnimation.skeleton.SetSkin(selectedSkin);

@@ -227,8 +227,9 @@ public class Road : MonoBehaviour
 
     public void ToggleDirection(Direction directionToToggle)
     {
-        // Unlike SetDirection and UnsetDirection, this does not rebuild the next-road table.
+        // Like SetDirection and UnsetDirection, this rebuilds the next-road table.
         allowedDirections ^= directionToToggle;
+        InitTypes();
     }
 
     /// <summary>

@@ -124,7 +124,7 @@ public sealed class Triple
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();    
+        return (m_yes ? 1 : 0) | (m_no ? 2 : 0) | (m_unsure ? 4 : 0);
     }
 
     /// <summary>

@@ -8,6 +8,7 @@ public class TurnOffParticle : MonoBehaviour
 {
     private ParticleSystem particle;
     private float particleDuration = 1;
+    private Tween hideCall;
 
     private void Awake()
     {
@@ -18,6 +19,11 @@ public class TurnOffParticle : MonoBehaviour
 
     private void OnEnable()
     {
-        DOVirtual.DelayedCall(particleDuration, () => gameObject.SetActive(false));
+        hideCall = DOVirtual.DelayedCall(particleDuration, () => gameObject.SetActive(false));
+    }
+
+    private void OnDisable()
+    {
+        hideCall.Kill();
     }
 }

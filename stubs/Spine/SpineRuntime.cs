@@ -6,15 +6,18 @@ using System.Collections.Generic;
 
 namespace Spine
 {
-	// A list whose array is open to callers; Items is exactly as long as the list.
+	// A list whose array is open to callers; Add keeps Items exactly as long as the list, while the
+	// runtime's own array may hold spare slots past Count.
 	public class ExposedList<T>
 	{
 		public T[] Items = new T[0];
+		public int Count;
 
 		public void Add(T item)
 		{
 			Array.Resize(ref Items, Items.Length + 1);
 			Items[Items.Length - 1] = item;
+			Count++;
 		}
 	}
 
