@@ -52,6 +52,13 @@ public class AudioTests
 		Host.Run(0.6f);
 		Assert.Equal(1, completed);
 		Assert.False(queue.IsPlaying());
+		var culture = System.Globalization.CultureInfo.CurrentCulture;
+		try
+		{
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			Assert.InRange(AudioController.Play(new[] { "a", "||0.5", "b" }).Start().Length(), 2f, 2.2f);
+		}
+		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 	}
 
 	[Fact]
@@ -61,8 +68,9 @@ public class AudioTests
 		Assert.False(AudioController.Play((AudioClip)null).OnComplete(() => completed++).Start().IsPlaying());
 		Assert.False(AudioController.Play(new AudioClip[0]).OnComplete(() => completed++).Start().IsPlaying());
 		Assert.False(AudioController.Play(new[] { "||1", "nope" }).OnComplete(() => completed++).Start().IsPlaying());
+		Assert.False(AudioController.Play(new AudioClip[] { null }).OnComplete(() => completed++).Start().IsPlaying());
 		Assert.Equal(0f, AudioController.PlaySound("nope", StreamGroup.FX, 1, false));
-		Assert.Equal(3, completed);
+		Assert.Equal(4, completed);
 		Assert.Equal(3, Framework.Log.Count(l => l.StartsWith("AudioController: ")));
 	}
 
@@ -196,7 +204,9 @@ public class AudioTests
 		PlayingSound a = AudioController.Play("a").Start();
 		a.Pitch(2f);
 		Assert.Equal(0.5f, a.TimeLeft(), 3);
-		Host.Run(0.6f);
+		Host.Run(0.2f);
+		Assert.InRange(a.TimeLeft(), 0.25f, 0.35f);
+		Host.Run(0.4f);
 		Assert.False(a.IsPlaying());
 		Assert.Equal(0f, a.TimeLeft());
 		Assert.Null(a.Clip());
@@ -210,6 +220,12 @@ public class AudioTests
 		Assert.True(b.IsPlaying());
 		Assert.Equal(1f, Framework.Sources(StreamGroup.FX).Single().volume);
 		Assert.Contains(Framework.Log, l => l.Contains("already completed"));
+		AudioController.Play("b").Start();
+		Assert.Equal(1f, AudioController.GetGroup(StreamGroup.FX).GetPlayingNames()["b"], 3);
+		int chained = 0;
+		b.OnComplete(() => AudioController.Play("a").OnComplete(() => chained++).Start()); // takes b's stream
+		Host.Run(4.2f);
+		Assert.Equal(1, chained);
 	}
 
 	[Fact]
@@ -296,6 +312,9 @@ public class AudioTests
 		asset.CreatePlayable(PlayableGraph.Create(), null);
 		Assert.Equal(1.15f, asset.audio.stream.Pitch(), 3);
 		Assert.Equal(3 / 1.15, asset.duration, 2);
+		Languages.SetLanguage(Languages.Language.English); // the standard one, at pitch 1.15
+		asset.CreatePlayable(PlayableGraph.Create(), null);
+		Assert.Equal(asset.standard_duration, asset.duration, 3);
 	}
 
 	[Fact]

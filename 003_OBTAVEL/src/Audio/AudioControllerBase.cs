@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 namespace OBTAVEL.Audio
@@ -108,7 +109,7 @@ namespace OBTAVEL.Audio
                 if (snd_names[i].StartsWith(PAUSE))
                 {
                     float pause_time = 0;
-                    if (float.TryParse(snd_names[i].Substring(2), out pause_time))
+                    if (float.TryParse(snd_names[i].Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out pause_time))
                         cur_pause += pause_time;
                 }
                 else

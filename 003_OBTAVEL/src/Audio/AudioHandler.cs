@@ -52,10 +52,10 @@ namespace OBTAVEL.Audio
             // ends.
             complete_action += AllowRestart;
 
-            if (audio_clips == null || audio_clips.Length == 0)
+            if (audio_clips == null || audio_clips.Length == 0 || (audio_clips.Length == 1 && !audio_clips[0]))
             {
-                // With no clips the completion callbacks still run at once, so code waiting on
-                // them is not left hanging.
+                // With no clips, or only a null one, the completion callbacks still run at once, so
+                // code waiting on them is not left hanging.
                 if (complete_action != null) complete_action();
                 return playingSound = new PlayingSound();
             }

@@ -169,9 +169,9 @@ namespace OBTAVEL.Audio
 					return 0f;
 				}
 
-				// This divides the whole clip length by pitch but subtracts unscaled src.time. For
-				// example, a 4 s clip at pitch 2 with time 1 gives 1 s.
-				return src.clip.length / src.pitch - src.time;	//timeleft in sec
+				// The part of the clip after src.time, divided by pitch. For example, a 4 s clip at
+				// pitch 2 with time 1 gives 1.5 s.
+				return (src.clip.length - src.time) / src.pitch;	//timeleft in sec
 			}
 		}
 
@@ -466,12 +466,13 @@ namespace OBTAVEL.Audio
 					src.Stop();
 					src.clip = null;
 
-					// OnComplete is cleared only after it is invoked. Handlers may detach
-					// themselves during the call, as PlayingSound.Dispose does.
-					if (OnComplete != null)
+					// OnComplete is cleared before it is invoked, so a sound that a handler
+					// starts on this pooled stream keeps its own callback.
+					Action on_complete = OnComplete;
+					OnComplete = null;
+					if (on_complete != null)
 					{
-						OnComplete();
-						OnComplete = null;
+						on_complete();
 					}
 				}
 			}

@@ -82,7 +82,7 @@ namespace OBTAVEL.Audio
 				{
 					// This divides out the group multiplier to report each stream's own volume. A
 					// volume or multiplier of zero makes the division by zero.
-					result.Add(sources[i].clip.name, sources[i].volume / VolumeMultiplierForStreams());
+					result[sources[i].clip.name] = sources[i].volume / VolumeMultiplierForStreams();
 				}
 			}
 			return result;

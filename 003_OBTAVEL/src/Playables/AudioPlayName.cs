@@ -50,11 +50,11 @@ namespace OBTAVEL.Playables
                 // as the reference for other languages.
                 if (LocalizationManager.GetLanguage() == OBTAVELSettings.settings.audio_standard_lang || standard_duration < 0.1f)
                 {
-                    total_duration = CalculateDuration(clip);
+                    total_duration = CalculateDuration(clip) / Mathf.Abs(audio.stream.pitch);
 
                     // The reference is the real playback time, e.g. a 3 s clip at pitch 1.5 gives
                     // 2 s.
-                    standard_duration = total_duration / Mathf.Abs(audio.stream.pitch);
+                    standard_duration = total_duration;
                 }
                 else
                 {
