@@ -48,7 +48,7 @@ public class GameUnitTests
 	public void AudioCue_Rules()
 	{
 		Sounds(1, "hp-34", "hp-35", "person_descents_ladder", "fire_person_rescued1", "fire_person_rescued2", "fire_person_rescued3",
-			"kmv-1", "kmv-2", "kmv-3", "kmv-4", "kmv-11");
+			"kmv-1", "kmv-2", "kmv-3", "kmv-4", "kmv-11", "police_siren_long");
 		Make<Game.AudioHandler>();
 
 		// The turn tip is said for its side, and skipped while another voice line plays.
@@ -72,6 +72,11 @@ public class GameUnitTests
 		Assert.False(Playing("kmv-11"));
 		Host.Run(1.1f);
 		Assert.True(Playing("kmv-11"));
+
+		// Stopping the siren stops the long one too.
+		Game.AudioHandler.PlayPoliceSiren();
+		Game.AudioHandler.StopPoliceSiren();
+		Assert.False(Playing("police_siren_long"));
 	}
 
 	// --- Operator phrase sequences ---
@@ -207,6 +212,28 @@ public class GameUnitTests
 		manager.Play(TapThenSwipe(), 0f, true, target, 3f);
 		Host.Run(0.5f);
 		Assert.InRange(finger.transform.position.x, 2f, 3f);
+		// Its steps then advance on their animations' ends.
+		Host.Run(2f);
+		Assert.Equal("Tap", FingerAnimation());
+
+		// A new Play drops the previous run's path.
+		manager.Play(TapThenSwipe(), 1f);
+		Host.Run(1.2f);
+		manager.Play(TapThenSwipe(), 1f);
+		Host.Run(0.5f);
+		Assert.Equal("Tap", FingerAnimation());
+
+		// Played again, each step advances once.
+		manager.Play(new[] { new TutorialItem(FingerAnimations.Tap, Vector3.zero), new TutorialItem(FingerAnimations.Tap, Vector3.one) }, 1f);
+		Host.Run(1.1f);
+		Assert.True(finger.gameObject.activeSelf);
+
+		// Kept shown in a long delay, a looping step waits it out once, and Stop cancels it.
+		manager.Play(new[] { new TutorialItem(FingerAnimations.Tap, Vector3.zero) }, 2.5f, false);
+		Host.Run(3.2f);
+		manager.Stop();
+		Host.Run(3f);
+		Assert.False(finger.gameObject.activeSelf);
 
 		// A null item plays nothing.
 		manager.Stop();

@@ -446,10 +446,10 @@ public class WorldTests
 	public void AudioCues_Rules()
 	{
 		Start("Game");
-		// Mission music is laid over the music playing; the highway music's pitch can be set.
+		// Mission music replaces the music playing; the highway music's pitch can be set.
 		Game.AudioHandler.PlayBackgroundMusic();
 		Game.AudioHandler.PlayMissionMusic();
-		Assert.True(Playing("Loop 11 song") && Playing("Loop 22 song"));
+		Assert.True(!Playing("Loop 11 song") && Playing("Loop 22 song"));
 		Game.AudioHandler.PlayHighwayMusic();
 		Game.AudioHandler.SetMusicPitch(1.3f);
 		Assert.Equal(1.3f, Sources("Racing 4").Single().pitch);

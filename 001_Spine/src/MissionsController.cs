@@ -996,7 +996,7 @@ public class MissionsController : MonoBehaviour
 			Transform cutSceneRaidPoint = HighwayController.instance.GetClosestPoliceRaidPoint(CriminalsAutopilot.instance.transform.position);
 			policeCutsceneController.SetRaidBlockerPosition(cutSceneRaidPoint);
 		}
-		yield return policeCutsceneController.PlayFinishCutScene(policeMissionType, 0f);
+		yield return policeCutsceneController.PlayFinishCutScene(policeMissionType, delay);
 
 		if (isOnHighWay)
 		{

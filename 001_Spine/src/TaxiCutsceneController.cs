@@ -116,7 +116,7 @@ public class TaxiCutsceneController : MonoBehaviour {
 					CarController.GetRightDirection(_carController.movingDirection));
 				if (_carController.movingDirection == Direction.E ||
 					_carController.movingDirection == Direction.W) {
-					rotation.AddToY(-180);
+					rotation = rotation.AddToY(-180);
 				}
 			}
 			_taxiCharacter.transform.DORotate(rotation, 0.5f);

@@ -67,8 +67,8 @@ namespace Game
 
         public static void PlayMissionMusic()
         {
-            // The group is not released here, so any playing music keeps going alongside this
-            // loop.
+            // Releasing the music group first stops the previous track layering under this loop.
+            AudioController.Release(StreamGroup.MUSIC);
             AudioController.PlaySound("Loop 22 song", StreamGroup.MUSIC, 1, true);
             AudioController.SetStreamsVolume(StreamGroup.MUSIC, PlayerPrefs.GetFloat("TempMusicVolume"));
         }
@@ -118,6 +118,7 @@ namespace Game
         public static void StopPoliceSiren()
         {
             AudioController.StopSound("police_siren_loop");
+            AudioController.StopSound("police_siren_long");
         }
 
         #endregion
@@ -497,8 +498,11 @@ namespace Game
 
         public static void StartScreaming()
         {
-            // Calling this twice overwrites the stored handle, so StopScreaming then stops only
-            // the newest loop.
+            // A loop already running is stopped first, so StopScreaming always ends the only one.
+            if (instance.screamingCoroutine != null)
+            {
+                instance.StopCoroutine(instance.screamingCoroutine);
+            }
             instance.screamingCoroutine = instance.StartCoroutine(instance.ScreamingCoroutine());
         }
 

@@ -10,8 +10,9 @@ namespace Tutorial
 
     /// <summary>
     /// Plays the items in order and then repeats from the first after m_Delay. A step with a path
-    /// advances when its DOPath tween finishes; a step without one advances when Spine reports its
-    /// animation complete, so a looping animation moves on after one loop.
+    /// advances when its DOPath tween finishes; a step without one, or any step while paths are
+    /// skipped, advances when Spine reports its animation complete, so a looping animation moves
+    /// on after one loop.
     /// </summary>
     public class TutorialController
     {
@@ -49,7 +50,14 @@ namespace Tutorial
             {
                 m_Finger.Initialize(false);
             }
+            m_Finger.state.Complete -= OnFingerComplete;
             m_Finger.state.Complete += OnFingerComplete;
+            // The previous run's path tween and cycle delay would advance this run's steps.
+            m_Finger.transform.DOKill();
+            if (m_Cycle != null && m_Cycle.IsActive())
+            {
+                m_Cycle.Kill();
+            }
             m_AnimationList = new List<TutorialItem>();
             m_IsMove = _IsMove;
             m_Delay = _Delay;
@@ -71,13 +79,13 @@ namespace Tutorial
 
         private void OnFingerComplete(TrackEntry trackEntry)
         {
-            // Completions while the finger is hidden, as during the delay between cycles, are
+            // Completions while the finger is hidden or the delay between cycles runs are
             // ignored.
-            if (m_Finger.gameObject.activeInHierarchy)
+            if (m_Finger.gameObject.activeInHierarchy && (m_Cycle == null || !m_Cycle.IsActive()))
             {
-                // Only the current step's animation counts, and only for steps without a path,
-                // since path steps advance from the tween instead.
-                if (trackEntry.animation.name == m_AnimationList[m_CurrentStep].m_AnimationName.ToString() && (m_AnimationList[m_CurrentStep].m_Path == null || m_AnimationList[m_CurrentStep].m_Path.Length == 0))
+                // Only the current step's animation counts, and only for steps without a path or
+                // with paths skipped, since path steps advance from the tween instead.
+                if (trackEntry.animation.name == m_AnimationList[m_CurrentStep].m_AnimationName.ToString() && (m_IsMove || m_AnimationList[m_CurrentStep].m_Path == null || m_AnimationList[m_CurrentStep].m_Path.Length == 0))
                 {
                     m_CurrentStep++;
                     if (m_CurrentStep == m_AnimationList.Count)
