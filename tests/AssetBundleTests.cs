@@ -149,13 +149,13 @@ public class AssetBundleTests : IDisposable
 	}
 
 	[Fact]
-	public void ManagedBundle_LoadsOnlyWithALoader_ReusesLoaded_LoadsAssets_Unloads()
+	public void ManagedBundle_Loads_ReusesLoaded_LoadsAssets_Unloads()
 	{
 		var bundle = BundlesManager.GetBundle(BundlesManager.nonLocalizedBundle);
 		Assert.Equal("nonlanguage.locale", bundle.name);
 		bundle.LoadAsync();
-		Host.Run(0.3f);
-		Assert.Empty(Requests);
+		RunUntil(() => bundle.isLoaded);
+		bundle.Unload(true);
 
 		AssetBundle first = null, second = null;
 		bundle.OnComplete(b => first = b).LoadAsync();
@@ -233,18 +233,18 @@ public class AssetBundleTests : IDisposable
 	}
 
 	[Fact]
-	public void Download_404_NullOrRetryThenTryLaterDialogue()
+	public void Download_404_NullOrUpdateDialogue_BrokenRetriedThenTryLaterDialogue()
 	{
 		var results = new List<AssetBundle>();
-		new LoadAssetBundle(url + "/Missing.locale").AllowRestartAfterError(false).OnComplete(results.Add).LoadAsync();
+		new LoadAssetBundle(url + "/Missing.locale").AllowUpdateApp(false).OnComplete(results.Add).LoadAsync();
 		RunUntil(() => results.Count == 1);
 		Assert.Null(results[0]);
-		Assert.Contains(Framework.Log, l => l.Contains("Code:404"));
 		Assert.False(WarningPanel.IsShown);
 
-		// With restart allowed the first error is logged and retried 3 s later; the second one
-		// asks to try later, and accepting quits.
-		var loader = new LoadAssetBundle(url + "/Missing.locale");
+		// A download that is no bundle is logged and retried 3 s later; the second one asks to
+		// try later, and accepting quits.
+		Serve("Broken.locale", "broken");
+		var loader = new LoadAssetBundle(url + "/Broken.locale");
 		loader.OnComplete(results.Add).LoadAsync();
 		RunUntil(() => Requests.Length == 2);
 		Host.Run(1f);
@@ -257,6 +257,13 @@ public class AssetBundleTests : IDisposable
 		loader.Dispose();
 		for (int i = 0; i < 110; i++) Host.Frame();
 		Assert.Equal(3, Requests.Length);
+
+		// With the dialogue allowed a missing version asks to update the application, once.
+		new LoadAssetBundle(url + "/Missing.locale").OnComplete(results.Add).LoadAsync();
+		RunUntil(() => WarningPanel.IsShown);
+		for (int i = 0; i < 110; i++) Host.Frame();
+		Assert.StartsWith("A new version", GameObject.Find("Message").GetComponent<UnityEngine.UI.Text>().text);
+		Assert.Equal(4, Requests.Length);
 		Assert.Single(results);
 	}
 

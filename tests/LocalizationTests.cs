@@ -92,6 +92,29 @@ public class LocalizationTests
 	}
 
 	[Fact]
+	public void OnlyTheLanguageBundleMakesItReady_AFailedSwitchKeepsTheLoadedOne_AFreedOneLoadsAgain()
+	{
+		Framework.Start(Bundles(("Englishnonlanguage.locale", "clip click 0.2")));
+		Host.Run(0.5f);
+		Assert.NotNull(LocalizationManager.GetSound("click"));
+		Assert.False(LocalizationManager.storage.IsLanguageReady());
+
+		Framework.Start(Bundles(("English.locale", "clip hello 1"), ("Englishnonlanguage.locale", "clip click 0.2")));
+		Host.Run(0.5f);
+		var storage = (LocalizationBundles)LocalizationManager.storage;
+		Languages.SetLanguage(Language.Russian);
+		Host.Run(0.5f);
+		Assert.Equal(Language.English, Languages.GetLanguage());
+		Assert.True(storage.IsLanguageReady());
+
+		storage.LanguageBundleFreeMemory();
+		Languages.SetLanguage(Language.English);
+		Host.Run(0.5f);
+		Assert.True(storage.IsLanguageReady());
+		Assert.Equal(1f, LocalizationManager.GetSound("hello").length, 3);
+	}
+
+	[Fact]
 	public void SoundsComeFromTheLanguageThenCommonSoundsThenResources()
 	{
 		LocalizationStorage storage = LocalizationManager.storage;

@@ -227,10 +227,10 @@ namespace OBTAVEL.AssetBundles
         }
         bool IsNeedLoadBundleAgain()
         {
-            // Without a loader no load is started, so Load, LoadAsync, LoadForNextScene and
-            // LoadOnZeroScene do nothing and Load returns the current bundle, which may be null.
+            // Without a loader a loaded bundle is reused as it is, and anything else starts a load
+            // through a new loader.
             if (loader == null)
-                return false;
+                return !isLoaded;
             
             // If the loaded bundle already has the current name, it is reused: subscribers still
             // receive OnLoadDone with it, and no second load starts.

@@ -192,8 +192,7 @@ namespace OBTAVEL.AssetBundles
                     // Blocks here until loading is allowed, but only when a download is needed. A
                     // cached version is served offline.
                     yield return NetworkReachabilityHandler.WaitAllowLoading(StillWaitReachable);
-                    // Subscribed only for real downloads and removed only on success or 404. On
-                    // other exits it stays attached.
+                    // Subscribed only for real downloads and removed when the download ends.
                     ApplicationEventAgent.OnPause += ApplicationPauseAgent_Event;
 
                     AnalyticsManager.LogEvent(AnalyticsEvents.ErrorLog, "Download Started: AssetBundle");
@@ -231,7 +230,7 @@ namespace OBTAVEL.AssetBundles
                             break;
                         }
 
-                        if (webRequest.isNetworkError || webRequest.isHttpError)
+                        if ((webRequest.isNetworkError || webRequest.isHttpError) && webRequest.responseCode != 404)
                         {
                             // In the editor and desktop players, or when restart is not allowed,
                             // any error ends with a null result and no dialogue.
@@ -270,8 +269,8 @@ namespace OBTAVEL.AssetBundles
                             }
                             else
                             {
-                                // The request succeeded but produced no bundle. A 404 means this
-                                // version is not on the server.
+                                // The request produced no bundle. A 404 means this version is not
+                                // on the server.
                                 if (webRequest.responseCode == 404)
                                 {
                                     ApplicationEventAgent.OnPause -= ApplicationPauseAgent_Event;
@@ -303,6 +302,7 @@ namespace OBTAVEL.AssetBundles
                     }
                     yield return new WaitForSeconds(3);
                 }
+                ApplicationEventAgent.OnPause -= ApplicationPauseAgent_Event;
             }
             else
             {

@@ -142,6 +142,11 @@ namespace OBTAVEL.AssetBundles
                         InitLanguage(Language.English);
                     }
                 }
+                else if (loaded_lang != Language.None)
+                {
+                    // A failed switch keeps the loaded language as the target.
+                    target_lang = loaded_lang;
+                }
             }
             else
             {
@@ -154,6 +159,7 @@ namespace OBTAVEL.AssetBundles
             language_sounds.Clear();
             BundlesManager.GetBundle(BundlesManager.localizedBundle).Unload(true);
             loaded_lang = Language.None;
+            target_lang = Language.None;
         }
 
         public void InitNonLanguage(AssetBundle loaded_bundle)
@@ -277,9 +283,10 @@ namespace OBTAVEL.AssetBundles
                         handler.AddSound((AudioClip)res[i], store);
                     }
                 }
-                // Marks ready even when no clips were found, so a broken bundle does not hang the
-                // loading state.
-                handler.SetReadyLanguage(handler.target_lang);
+                // The localized bundle marks ready even when no clips were found, so a broken bundle
+                // does not hang the loading state.
+                if (localized)
+                    handler.SetReadyLanguage(handler.target_lang);
             }
         }
     }

@@ -61,9 +61,9 @@ namespace OBTAVEL.AssetBundles
                         // so the cached copy matches.
                         if (update_delay <= 0 || Utils.HasTimePassed(timeCheckManifestPref, update_delay))
                         {
-                            // The value stored can reach 15, but the modulo on the next read
-                            // brings it back into range.
-                            cache_version = (int)cache_version + 1;
+                            // The counter wraps to 0 after 14, so the value stored is the one the
+                            // next read gives.
+                            cache_version = (cache_version + 1) % 15;
                             PlayerPrefs.SetInt(lastManifestCachePref, cache_version);
                             if (update_delay > 0)
                             {
