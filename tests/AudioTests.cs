@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Loader;
@@ -52,13 +53,13 @@ public class AudioTests
 		Host.Run(0.6f);
 		Assert.Equal(1, completed);
 		Assert.False(queue.IsPlaying());
-		var culture = System.Globalization.CultureInfo.CurrentCulture;
+		var culture = CultureInfo.CurrentCulture;
 		try
 		{
-			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 			Assert.InRange(AudioController.Play(new[] { "a", "||0.5", "b" }).Start().Length(), 2f, 2.2f);
 		}
-		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+		finally { CultureInfo.CurrentCulture = culture; }
 	}
 
 	[Fact]
