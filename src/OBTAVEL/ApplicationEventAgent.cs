@@ -18,9 +18,9 @@ namespace OBTAVEL
             {
                 if (!agent)
                 {
-                    GameObject obj = new GameObject("[ApplicationEventAgent]");
-                    DontDestroyOnLoad(obj);
-                    agent = obj.AddComponent<ApplicationEventAgent>();
+                    GameObject agentObject = new GameObject("[ApplicationEventAgent]");
+                    DontDestroyOnLoad(agentObject);
+                    agent = agentObject.AddComponent<ApplicationEventAgent>();
                 }
                 on_pause += value;
             }

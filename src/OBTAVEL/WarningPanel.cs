@@ -59,17 +59,17 @@ namespace OBTAVEL
         {
             if (!instance)
             {
-                var obj = new GameObject("WarningPanel", typeof(RectTransform));
-                DontDestroyOnLoad(obj);
-                instance = obj.AddComponent<WarningPanel>();
-                obj.AddComponent<Image>();
+                var panelObject = new GameObject("WarningPanel", typeof(RectTransform));
+                DontDestroyOnLoad(panelObject);
+                instance = panelObject.AddComponent<WarningPanel>();
+                panelObject.AddComponent<Image>();
 
-                var text = new GameObject("Message", typeof(RectTransform));
-                text.transform.SetParent(obj.transform, false);
-                instance.message = text.AddComponent<Text>();
+                var messageObject = new GameObject("Message", typeof(RectTransform));
+                messageObject.transform.SetParent(panelObject.transform, false);
+                instance.message = messageObject.AddComponent<Text>();
 
                 instance.accept_button = new GameObject("AcceptButton", typeof(RectTransform));
-                instance.accept_button.transform.SetParent(obj.transform, false);
+                instance.accept_button.transform.SetParent(panelObject.transform, false);
                 instance.accept_button.AddComponent<Image>();
                 instance.accept_button.AddComponent<Button>().onClick.AddListener(instance.Accept);
             }
