@@ -167,10 +167,10 @@ namespace OBTAVEL.AssetBundles
     {
         public static bool HasState(this ManifestLogic current, ManifestLogic valid)
         {
-            int b = (int)valid;
+            int validBits = (int)valid;
             // For example, current=0b110 with valid=0b010 gives true, and valid=0b001 gives false.
             // A valid of 0 is always true.
-            return ((int)current & b) == b;
+            return ((int)current & validBits) == validBits;
         }
     }
 }

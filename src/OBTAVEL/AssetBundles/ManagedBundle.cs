@@ -445,12 +445,12 @@ namespace OBTAVEL.AssetBundles
         public static bool operator ==(ManagedBundle bundle1, ManagedBundle bundle2)
         {
             // Casts to object keep the null checks from calling this operator again.
-            bool nl1 = (object)bundle1 == null;
-            bool nl2 = (object)bundle2 == null;
+            bool bundle1IsNull = (object)bundle1 == null;
+            bool bundle2IsNull = (object)bundle2 == null;
 
-            if (nl1 != nl2)
+            if (bundle1IsNull != bundle2IsNull)
                 return false;
-            if (nl1)
+            if (bundle1IsNull)
                 return true;
 
             return bundle1.path == bundle2.path;
