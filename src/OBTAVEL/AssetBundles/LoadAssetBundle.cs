@@ -458,7 +458,6 @@ namespace OBTAVEL.AssetBundles
         {
             if (bundle)
             {
-                AssetBundle manifestBundle = bundle;
                 AssetBundleManifest manifest = bundle.LoadAsset<AssetBundleManifest>("AssetBundleManifest");
 
                 if (OnLoadDone != null)
@@ -467,7 +466,7 @@ namespace OBTAVEL.AssetBundles
                 }
 
                 // Unloaded with false, so the manifest object already handed out stays valid.
-                NextFrameCall.Add(() => { manifestBundle.Unload(false); });
+                NextFrameCall.Add(() => { bundle.Unload(false); });
             }
             else if (OnLoadDone != null)
             {

@@ -87,7 +87,7 @@ namespace OBTAVEL.AssetBundles
                     return name; 
                 }
                 else
-                    return Path.GetFileName(loader.identifier as string);
+                    return Path.GetFileName(loader.identifier);
             }
         }
         #endregion
