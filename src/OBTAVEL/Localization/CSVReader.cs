@@ -19,7 +19,7 @@ namespace OBTAVEL.Localization
 		public static List<Dictionary<string, object>> Read (string data)
 		{
 			var out_data	= new List<Dictionary<string, object>>();
-			var separators	= new char[]{'"'};
+			var quote_chars	= new char[]{'"'};
 			
 			var lines			= Regex.Split (data, LINE_SPLIT_RE);
 			// Header-only or empty input gives an empty list.
@@ -41,7 +41,7 @@ namespace OBTAVEL.Localization
 				{
 					var value = values[j];
 					// Strips outer quotes and removes every backslash from the value.
-					value = value.TrimStart (separators).TrimEnd (separators).Replace("\\", "");
+					value = value.TrimStart (quote_chars).TrimEnd (quote_chars).Replace("\\", "");
 					object finalvalue = value;
 					int n_value;
 					// Int is tried first, so "3" becomes int and "3.5" becomes float; others stay

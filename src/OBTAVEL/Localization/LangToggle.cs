@@ -11,11 +11,11 @@ namespace OBTAVEL.Localization
 		public Languages.Language lang;
 		
 		bool initialized = false;
-		protected override void OnValueChanged(bool param)
+		protected override void OnValueChanged(bool is_on)
 		{
 			// Ignores the change from Start's initial SetToggle, so loading does not re-set the
 			// language.
-			if (initialized && param)
+			if (initialized && is_on)
 				Languages.SetLanguage(lang);
 		}
 		

@@ -17,7 +17,7 @@ namespace OBTAVEL.Localization
 			toggle.onValueChanged.AddListener(OnValueChanged);
 		}
 
-		protected abstract void OnValueChanged(bool param);
+		protected abstract void OnValueChanged(bool is_on);
 
 		public void SetToggle(bool is_on)
 		{

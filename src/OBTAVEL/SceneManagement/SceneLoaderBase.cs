@@ -306,8 +306,8 @@ namespace OBTAVEL.SceneManagement
 					{
 						// Types that do not implement ISceneOffer or lack a parameterless
 						// constructor throw here and are logged and skipped.
-						var obj = (ISceneOffer)Activator.CreateInstance(types[i]);
-						if (!obj.IsEmpty()) offers_list.Add(obj);
+						var offer = (ISceneOffer)Activator.CreateInstance(types[i]);
+						if (!offer.IsEmpty()) offers_list.Add(offer);
 					}
 					catch (Exception e)
 					{
@@ -450,19 +450,19 @@ namespace OBTAVEL.SceneManagement
 				
 				for (int loading_part = 0; loading_part < loaddable_list.Count; loading_part++)
 				{
-					var temp_loadable = loaddable_list[loading_part];
+					var loadable = loaddable_list[loading_part];
 					// With 4 loadables, the third starts at 2 * 0.25 = 0.5 and adds progress / 4.
 					var done_percent = loading_part * (1f / loaddable_list.Count);
 					
 					var instructions	= new Stack<IEnumerator>(1);
-					instructions.Push(temp_loadable.GetEnumerator());
+					instructions.Push(loadable.GetEnumerator());
 					
 					while (instructions.Count > 0)
 					{
 						var current = instructions.Peek();
 						if (current.MoveNext())
 						{
-							var load_percent_next = done_percent + (temp_loadable.progress / loaddable_list.Count);
+							var load_percent_next = done_percent + (loadable.progress / loaddable_list.Count);
 							// Progress moves at most deltaTime per step, so the bar moves smoothly
 							// and never jumps.
 							load_percent		= UnityEngine.Mathf.MoveTowards(load_percent, load_percent_next, UnityEngine.Time.deltaTime);
@@ -478,7 +478,7 @@ namespace OBTAVEL.SceneManagement
 							else
 							{
 								yield return next;
-								var progress_string = temp_loadable.GetProgressBytesString();
+								var progress_string = loadable.GetProgressBytesString();
 								if (!string.IsNullOrEmpty(progress_string))
 								{
 									if (!service_mes)
