@@ -42,7 +42,7 @@ namespace OBTAVEL.Localization
 				
 				foreach (var pair in lang_icons)
 				{
-					var toggle_obj = (GameObject)Instantiate(toggle_prefab);
+					var toggle_obj = Instantiate(toggle_prefab);
 					toggle_obj.name						= pair.Key.ToString();
 					// Unity may change localScale on reparenting, so scale is reset right after.
 					toggle_obj.transform.SetParent(toggles_parrent);

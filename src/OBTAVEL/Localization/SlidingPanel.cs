@@ -108,7 +108,7 @@ namespace OBTAVEL.Localization
 			if (children.Length <= 1)
 				result = 1f;
 			else
-				result = (active_item)/((float)children.Length-1f);
+				result = (active_item)/(children.Length-1f);
 			
 			return result;
 		}
