@@ -469,25 +469,25 @@ public class UIManager : MonoBehaviour
 
     public void ShowMissionCompletePanel(Mission completedMission)
     {
-        string s = string.Empty;
+        string missionState = string.Empty;
 
         switch (completedMission)
         {
             case Mission.Taxi:
-                s = "TaxiMissionComplete";
+                missionState = "TaxiMissionComplete";
                 break;
             case Mission.Police:
-                s = "PoliceMissionComplete";
+                missionState = "PoliceMissionComplete";
                 break;
             case Mission.FireFight:
-                s = "FirerescueMissionComplete";
+                missionState = "FirerescueMissionComplete";
                 break;
             case Mission.Tutorial:
-                s = "TutorialComplete";
+                missionState = "TutorialComplete";
                 break;
         }
 
-        AnalyticsManager.LogEvent(GameEvents.MissionState.ToString(), s);
+        AnalyticsManager.LogEvent(GameEvents.MissionState.ToString(), missionState);
 
         _missionCompletePanel.ShowPanel(completedMission);
     }
@@ -735,8 +735,8 @@ public class UIManager : MonoBehaviour
                 // The coefficient is divided by 1 plus the current boost, so a boosted car still
                 // maps into 0..1. For example, coef 1.5 with boost 0.5 gives 1.0, the arrow at
                 // -118°. Coef 0 puts it at +118°, and Lerp clamps values outside the range.
-                var val = movingCoef / (1 + CarController.instance.CurrentMaxSpeedBoost);
-                speedometerArrow.eulerAngles = new Vector3(0, 0, Mathf.Lerp(118, -118, val));
+                var speedFraction = movingCoef / (1 + CarController.instance.CurrentMaxSpeedBoost);
+                speedometerArrow.eulerAngles = new Vector3(0, 0, Mathf.Lerp(118, -118, speedFraction));
                 prevMovingSpeedCoef = movingCoef;
             }
 
