@@ -210,19 +210,19 @@ public class Road : MonoBehaviour
     /// </summary>
     public RoadCoordinates GetNextOnlyDirection(Direction currentMovingDirection, Direction alternativeMovingdirection = Direction.None)
     {
-        float roadIndex = (int)currentMovingDirection / 2;
+        int roadIndex = (int)currentMovingDirection / 2;
 
         if (currentMovingDirection == Direction.W)
             roadIndex--;
 
-        if(onlyNextDirections[(int)roadIndex] != RoadCoordinates.zero)
-            return onlyNextDirections[(int)roadIndex];
+        if(onlyNextDirections[roadIndex] != RoadCoordinates.zero)
+            return onlyNextDirections[roadIndex];
 
         // Если существует альтернативное направление - вторичное к основному - используем его
         roadIndex = (int)alternativeMovingdirection / 2;
         if (alternativeMovingdirection == Direction.W)
             roadIndex--;
-        return onlyNextDirections[(int)roadIndex];
+        return onlyNextDirections[roadIndex];
     }
 
     public void ToggleDirection(Direction directionToToggle)
