@@ -40,7 +40,6 @@ public class TaxiCutsceneController : MonoBehaviour {
 			HighwayTraficControler.instance.SetTraficEnableState(false, true);
 		}
 		if (takeAPassanger) {
-			var rotation = new Vector3(0, 90, 0);
 			// Boarding starts 0.1 s after the camera switches to the cutscene mode.
 			DOVirtual.DelayedCall(0.1f, GetInCarScene);
 		}

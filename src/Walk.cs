@@ -25,7 +25,6 @@ public class Walk : MonoBehaviour, IUpdatableComponent
     {
         animationController = transform.GetComponent<SkeletonAnimation>();
 
-        Road r = null;
         int i = 0;
         float randomOffset = UnityEngine.Random.Range(-0.5f, 0.5f);
         // Each branch walks the road grid away from startRoad in both directions along the road's
@@ -35,8 +34,6 @@ public class Walk : MonoBehaviour, IUpdatableComponent
         if (positionOnRoad == Direction.S)
         {
             ++i;
-            // This value of r is never read afterwards.
-            r = NavigationController.instance.roadObjectsMap[startRoad.coordinates.x + i, startRoad.coordinates.y + 1];
             // The map is indexed without bounds checks, so a road running to the grid edge with no
             // blocker would index outside the map.
             while (NavigationController.instance.roadObjectsMap[startRoad.coordinates.x + i, startRoad.coordinates.y + 1] == null &&
