@@ -128,10 +128,10 @@ public class MissionsController : MonoBehaviour
 		_taxiClientsPool = new Queue<TaxiCharacter>();
 		for (var i = 0; i < 2; ++i)
         {
-			var newClient = Instantiate(_taxiCharacterPrefab);
-			var clientObject = newClient.GetComponent<TaxiCharacter>();
-			ReturnTaxiClientToPool(clientObject);
-			clientObject.OnReturnToPool += ReturnTaxiClientToPool;
+			var clientObject = Instantiate(_taxiCharacterPrefab);
+			var client = clientObject.GetComponent<TaxiCharacter>();
+			ReturnTaxiClientToPool(client);
+			client.OnReturnToPool += ReturnTaxiClientToPool;
 		}
 	}
 	private void ReturnTaxiClientToPool(TaxiCharacter clientToReturn)
@@ -143,7 +143,7 @@ public class MissionsController : MonoBehaviour
 	}
     #endregion
     #region Mission start and reset
-    public void StartMissionController(bool openMisiionsanelOnStart = true)
+    public void StartMissionController(bool openMissionsPanelOnStart = true)
     {
 		// Before all are complete, each finished mission is moved to the tail in Police, Taxi,
 		// FireFight order, so unfinished ones come first in the panels.
@@ -172,7 +172,7 @@ public class MissionsController : MonoBehaviour
 
 		// The police subtype queue is shuffled once per call, then rotated by StartPoliceMission.
 		policeMissionsQueue.Shuffle();
-		MakeAvailableNextMission(openMisiionsanelOnStart);
+		MakeAvailableNextMission(openMissionsPanelOnStart);
 	}
 
 	private void MakeAvailableNextMission(bool openMissionsPanel = true)
