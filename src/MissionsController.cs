@@ -757,7 +757,7 @@ public class MissionsController : MonoBehaviour
 			mission = Mission.HighwayPrepare;
 		}
 		OpenHighwayEnter();
-		navigationController.SetNewDestinationPoint(new RoadCoordinates(1, 1));
+		navigationController.SetNewDestinationPoint(highwayEnterRoadCoordinates);
 	}
 
 	public void LeaveHighway(float delay = 0)
@@ -1341,7 +1341,7 @@ public class MissionsController : MonoBehaviour
 		}
 		currentGatheredWaterBarrels++;
 		// Progress is a fraction; 6 of 15 gives 0.4.
-		uiManager.UpdateWaterGatheringPanel((float)currentGatheredWaterBarrels / (float)neededWaterBarrelsAmount);
+		uiManager.UpdateWaterGatheringPanel((float)currentGatheredWaterBarrels / neededWaterBarrelsAmount);
 		Game.AudioHandler.PlayBarelPicked();
 
 		if (currentGatheredWaterBarrels >= neededWaterBarrelsAmount)
