@@ -319,7 +319,7 @@ public class CarController : MonoBehaviour
 	public void OnCriminalCatched()
 	{
 		movingCoef = 0;
-		Game.AudioHandler.PlayCarBreakSound();
+		Game.AudioHandler.PlayCarBrakeSound();
 	}
 
 	#endregion

@@ -40,7 +40,7 @@ public class PoliceCutsceneController : MonoBehaviour
 		if (isRaid)
 		{
 			raidBlocker.SetActive(true);
-			Game.AudioHandler.PlayCarBreakSound();
+			Game.AudioHandler.PlayCarBrakeSound();
 		}
 		else
 		{

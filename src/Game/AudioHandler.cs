@@ -130,7 +130,7 @@ namespace Game
             AudioController.PlaySound("car_signal" + UnityEngine.Random.Range(0, 3), StreamGroup.FX, 1, false);
         }
 
-        public static void PlayBreakSound()
+        public static void PlayBrakeSound()
         {
             AudioController.PlaySound("brake", StreamGroup.FX, 1, false);
         }
@@ -535,7 +535,7 @@ namespace Game
             AudioController.StopSound("siren");
         }
 
-        public static void PlayCarBreakSound()
+        public static void PlayCarBrakeSound()
         {
             AudioController.PlaySound("car_brake", StreamGroup.FX, 1, false);
         }
@@ -550,13 +550,13 @@ namespace Game
             AudioController.PlaySound("hp-33", StreamGroup.VOICE, 1, false);
         }
 
-        public static void PlayTutorialTurnTip(TutorialController.TurnDirection turnOfSpeech)
+        public static void PlayTutorialTurnTip(TutorialController.TurnDirection turnDirection)
         {
             // The hint is skipped while any voice line plays, so a turn tip doesn't talk over
             // other speech.
             if (!AudioController.GetGroup(StreamGroup.VOICE).IsSoundPlayingAny())
             {
-                if (turnOfSpeech == TutorialController.TurnDirection.Left)
+                if (turnDirection == TutorialController.TurnDirection.Left)
                 {
                     AudioController.PlaySound("hp-35", StreamGroup.VOICE, 1, false);
                 }
