@@ -53,7 +53,7 @@ public class CameraTarget : MonoBehaviour
     {
         if (!isEnabled)
             return;
-        var p = target.TransformPoint(offset);
+        var position = target.TransformPoint(offset);
         if (carController.state == CarController.State.MovingCity)
         {
             if (carController.movingDirection == Direction.N ||
@@ -63,38 +63,38 @@ public class CameraTarget : MonoBehaviour
                 { 
                     // Eases across lanes 20% per frame from the last eased value, e.g. 0 toward 5
                     // gives 1, then 1.8, then 2.44.
-                    p = Vector3.Lerp(p.SetX(tempConstVal), p.SetX(carController.roadConstantValue), 0.2f);
-                    tempConstVal = p.x;
+                    position = Vector3.Lerp(position.SetX(tempConstVal), position.SetX(carController.roadConstantValue), 0.2f);
+                    tempConstVal = position.x;
                     // Stops easing once within 0.1 units, then pins straight to the lane value.
-                    if (Mathf.Abs(p.x - carController.roadConstantValue) < 0.1F)
+                    if (Mathf.Abs(position.x - carController.roadConstantValue) < 0.1F)
                     {
                         lerpToCenter = false;
                     }
                 }
                 else
-                    p = p.SetX(carController.roadConstantValue);
+                    position = position.SetX(carController.roadConstantValue);
             }
             else
             {
                 if (lerpToCenter)
                 {
-                    p = Vector3.Lerp(p.SetZ(tempConstVal), p.SetZ(carController.roadConstantValue), 0.2f);
-                    tempConstVal = p.z;
-                    if (Mathf.Abs(p.z - carController.roadConstantValue) < 0.1F)
+                    position = Vector3.Lerp(position.SetZ(tempConstVal), position.SetZ(carController.roadConstantValue), 0.2f);
+                    tempConstVal = position.z;
+                    if (Mathf.Abs(position.z - carController.roadConstantValue) < 0.1F)
                     {
                         lerpToCenter = false;
                     }
                 }
                 else
-                    p = p.SetZ(carController.roadConstantValue);
+                    position = position.SetZ(carController.roadConstantValue);
             }
-            transformRef.position = p;
+            transformRef.position = position;
         }
         else
         {
             // Outside city driving the anchor trails the target by 20% of the gap each frame, so
             // motion is frame-rate dependent.
-            transformRef.position = Vector3.Lerp(transformRef.position, p, 0.2f);
+            transformRef.position = Vector3.Lerp(transformRef.position, position, 0.2f);
         }
     }
 

@@ -40,9 +40,9 @@ public class MenuSpeakerPerson : MonoBehaviour
     {
         // The int Random.Range excludes the upper bound, so any clip of the controller can be
         // picked.
-        AnimationClip _randomClip = _avaliableClips[Random.Range(0, _avaliableClips.Length)];
+        AnimationClip randomClip = _avaliableClips[Random.Range(0, _avaliableClips.Length)];
 
-        _animator.Play(_randomClip.name, 0, normalizedTime);
+        _animator.Play(randomClip.name, 0, normalizedTime);
     }
 
     /// <summary>

@@ -45,9 +45,9 @@ public class MissionCompletePanel : MonoBehaviour {
 			_missionCompleteImage.gameObject.SetActive(false);
 		}
 
-		Sprite missionImage = _missionsText.GetMissionImage(completedMission);
-		if (missionImage != null) {
-			_missionText.sprite = missionImage;
+		Sprite textSprite = _missionsText.GetMissionImage(completedMission);
+		if (textSprite != null) {
+			_missionText.sprite = textSprite;
 			if (!_missionText.gameObject.activeSelf) {
 				_missionText.gameObject.SetActive(true);
 			}

@@ -23,26 +23,26 @@ public class MissionsImagesSet {
 	/// image on null.
 	/// </summary>
 	public Sprite GetMissionImage(Mission typeOfMission) {
-		Sprite im = null;
+		Sprite image = null;
 
 		switch (typeOfMission) {
 			case Mission.Taxi:
-				im = _taxiMission;
+				image = _taxiMission;
 				break;
 
 			case Mission.Police:
-				im = _policeMission;
+				image = _policeMission;
 				break;
 
 			case Mission.FireFight:
-				im = _firerescueMission;
+				image = _firerescueMission;
 				break;
 
 			case Mission.Tutorial:
-				im = _tutorialMission;
+				image = _tutorialMission;
 				break;
 		}
-		return im;
+		return image;
 	}
 
 }
