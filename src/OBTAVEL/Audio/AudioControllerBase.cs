@@ -171,20 +171,20 @@ namespace OBTAVEL.Audio
             }
         }
 
-        public static void MuteAllStreams (bool param, bool save_settings = false)
+        public static void MuteAllStreams (bool mute, bool save_settings = false)
         {
             for (int i = 0; i < groups.Length; i++)
-                groups[i].Mute(param, save_settings);
+                groups[i].Mute(mute, save_settings);
         }
 
-        public static void EnableSounds (bool param, bool save_settings = false)
+        public static void EnableSounds (bool enabled, bool save_settings = false)
         {
-            MuteAllStreams (!param, save_settings);
+            MuteAllStreams (!enabled, save_settings);
         }
 
-        public static void Pause(bool param)
+        public static void Pause(bool pause)
         {
-            AudioListener.pause = param;
+            AudioListener.pause = pause;
         }
 
         public static int StopSound(string snd_name)

@@ -167,19 +167,19 @@ namespace OBTAVEL.Audio
 			}
 		}
 
-		public void Mute(bool param, bool save_settings = false)
+		public void Mute(bool muted, bool save_settings = false)
 		{
-			mute = param;
+			mute = muted;
 
 			if (save_settings)
 			{
-				PlayerPrefs.SetInt(settings_muted_pref + stream_type_name, param ? 1 : 0);
+				PlayerPrefs.SetInt(settings_muted_pref + stream_type_name, muted ? 1 : 0);
 				NextFrameCall.SavePrefs();
 			}
 
 			if (OnGroupMuted!=null)
 			{
-				OnGroupMuted(param);
+				OnGroupMuted(muted);
 			}
 		}
 
