@@ -20,9 +20,9 @@ namespace OBTAVEL
         {
             if (!runner)
             {
-                GameObject obj = new GameObject("[CoroutineHandler]");
-                UnityEngine.Object.DontDestroyOnLoad(obj);
-                runner = obj.AddComponent<Runner>();
+                GameObject runner_object = new GameObject("[CoroutineHandler]");
+                UnityEngine.Object.DontDestroyOnLoad(runner_object);
+                runner = runner_object.AddComponent<Runner>();
             }
             return runner;
         }

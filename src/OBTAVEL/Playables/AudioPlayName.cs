@@ -60,9 +60,9 @@ namespace OBTAVEL.Playables
                 {
                     // Other languages get pitched to match the reference length, limited to plus
                     // or minus 15 percent so voices stay natural.
-                    float p = (float)CalculatePitch(clip, standard_duration);
+                    float pitch = (float)CalculatePitch(clip, standard_duration);
 
-                    audio.stream.Pitch(Mathf.Clamp(p, 0.85f, 1.15f));
+                    audio.stream.Pitch(Mathf.Clamp(pitch, 0.85f, 1.15f));
 
                     // Pitch above 1 shortens the clip on the timeline, e.g. 3 s at 1.15 lasts
                     // about 2.61 s.
