@@ -109,7 +109,7 @@ namespace OBTAVEL.Audio
                 if (snd_names[i].StartsWith(PAUSE))
                 {
                     float pause_time = 0;
-                    if (float.TryParse(snd_names[i].Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out pause_time))
+                    if (float.TryParse(snd_names[i].Substring(PAUSE.Length), NumberStyles.Float, CultureInfo.InvariantCulture, out pause_time))
                         cur_pause += pause_time;
                 }
                 else
@@ -146,7 +146,7 @@ namespace OBTAVEL.Audio
         {
             // Music always goes to group 2 with no duplicates, so calling it again with a track
             // already playing does not start a second copy.
-            return Play(clip).Group(2).Volume(volume).AllowDuplicate(false).Loop (loop).Start().Length();
+            return Play(clip).Group(StreamGroup.MUSIC).Volume(volume).AllowDuplicate(false).Loop (loop).Start().Length();
         }
 
         public static void SetVolume (float volume)

@@ -141,9 +141,9 @@ namespace OBTAVEL.Audio
 
             // Voice lines use group 1; a muted group returns null, so callers must check before
             // they wait.
-            if(AudioControllerBase.GetGroup(1).IsMuted())return null;
+            if(AudioControllerBase.GetGroup((int)StreamGroup.VOICE).IsMuted())return null;
 
-            Group(1);
+            Group(StreamGroup.VOICE);
 
             if (animation_action != null)
             {
