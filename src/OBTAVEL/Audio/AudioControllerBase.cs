@@ -67,7 +67,7 @@ namespace OBTAVEL.Audio
                 LogMessage("ArgumentNull - AudioClip can not be empty!", true);
                 // Returns a handler with no clips instead of null, so chained calls still work and
                 // Start only fires completion.
-                return new AudioHandler((AudioClip[])null);
+                return new AudioHandler(null);
             }
         }
 
@@ -76,7 +76,7 @@ namespace OBTAVEL.Audio
             if (clips == null || clips.Length == 0)
             {
                 LogMessage("ArgumentNull - AudioClips can not be empty!", true);
-                return new AudioHandler((AudioClip[])null);
+                return new AudioHandler(null);
             }
 
             return new AudioHandler (clips);
@@ -87,7 +87,7 @@ namespace OBTAVEL.Audio
             AudioClip clip = LocalizationManager.GetSound(snd_name);
             if (clip) return new AudioHandler(new AudioClip[] { clip });
 
-            return new AudioHandler((AudioClip[])null);
+            return new AudioHandler(null);
         }
 
         public static AudioHandler Play(string [] snd_names)
@@ -95,7 +95,7 @@ namespace OBTAVEL.Audio
             if (snd_names == null || snd_names.Length == 0)
             {
                 LogMessage("ArgumentNull - Audio clip names can not be empty!", true);
-                return new AudioHandler((AudioClip[])null);
+                return new AudioHandler(null);
             }
 
             var clips_list = new List<AudioClip>();
@@ -131,7 +131,7 @@ namespace OBTAVEL.Audio
             if (clips_list.Count == 0)
             {
                 LogMessage("No sound was found for a queue! Sound Names: " + string.Join(", ", snd_names), true);
-                return new AudioHandler((AudioClip[])null);
+                return new AudioHandler(null);
             }
 
             return new AudioHandler(clips_list.ToArray()).Intervals(intervals_list.ToArray());
