@@ -67,7 +67,7 @@ namespace OBTAVEL.Audio
                 LogMessage("ArgumentNull - AudioClip can not be empty!", true);
                 // Returns a handler with no clips instead of null, so chained calls still work and
                 // Start only fires completion.
-                return new AudioHandler((AudioClip[])null);
+                return new AudioHandler(null);
             }
         }
 
@@ -76,7 +76,7 @@ namespace OBTAVEL.Audio
             if (clips == null || clips.Length == 0)
             {
                 LogMessage("ArgumentNull - AudioClips can not be empty!", true);
-                return new AudioHandler((AudioClip[])null);
+                return new AudioHandler(null);
             }
 
             return new AudioHandler (clips);
@@ -87,7 +87,7 @@ namespace OBTAVEL.Audio
             AudioClip clip = LocalizationManager.GetSound(snd_name);
             if (clip) return new AudioHandler(new AudioClip[] { clip });
 
-            return new AudioHandler((AudioClip[])null);
+            return new AudioHandler(null);
         }
 
         public static AudioHandler Play(string [] snd_names)
@@ -95,7 +95,7 @@ namespace OBTAVEL.Audio
             if (snd_names == null || snd_names.Length == 0)
             {
                 LogMessage("ArgumentNull - Audio clip names can not be empty!", true);
-                return new AudioHandler((AudioClip[])null);
+                return new AudioHandler(null);
             }
 
             var clips_list = new List<AudioClip>();
@@ -109,7 +109,7 @@ namespace OBTAVEL.Audio
                 if (snd_names[i].StartsWith(PAUSE))
                 {
                     float pause_time = 0;
-                    if (float.TryParse(snd_names[i].Substring(2), NumberStyles.Float, CultureInfo.InvariantCulture, out pause_time))
+                    if (float.TryParse(snd_names[i].Substring(PAUSE.Length), NumberStyles.Float, CultureInfo.InvariantCulture, out pause_time))
                         cur_pause += pause_time;
                 }
                 else
@@ -131,7 +131,7 @@ namespace OBTAVEL.Audio
             if (clips_list.Count == 0)
             {
                 LogMessage("No sound was found for a queue! Sound Names: " + string.Join(", ", snd_names), true);
-                return new AudioHandler((AudioClip[])null);
+                return new AudioHandler(null);
             }
 
             return new AudioHandler(clips_list.ToArray()).Intervals(intervals_list.ToArray());
@@ -146,7 +146,7 @@ namespace OBTAVEL.Audio
         {
             // Music always goes to group 2 with no duplicates, so calling it again with a track
             // already playing does not start a second copy.
-            return Play(clip).Group(2).Volume(volume).AllowDuplicate(false).Loop (loop).Start().Length();
+            return Play(clip).Group(StreamGroup.MUSIC).Volume(volume).AllowDuplicate(false).Loop (loop).Start().Length();
         }
 
         public static void SetVolume (float volume)
@@ -171,20 +171,20 @@ namespace OBTAVEL.Audio
             }
         }
 
-        public static void MuteAllStreams (bool param, bool save_settings = false)
+        public static void MuteAllStreams (bool mute, bool save_settings = false)
         {
             for (int i = 0; i < groups.Length; i++)
-                groups[i].Mute(param, save_settings);
+                groups[i].Mute(mute, save_settings);
         }
 
-        public static void EnableSounds (bool param, bool save_settings = false)
+        public static void EnableSounds (bool enabled, bool save_settings = false)
         {
-            MuteAllStreams (!param, save_settings);
+            MuteAllStreams (!enabled, save_settings);
         }
 
-        public static void Pause(bool param)
+        public static void Pause(bool pause)
         {
-            AudioListener.pause = param;
+            AudioListener.pause = pause;
         }
 
         public static int StopSound(string snd_name)
